@@ -1,0 +1,185 @@
+namespace DDFDTFrameWork
+{
+    using ZenbeFen.BaseDefinitions;
+    using ZenbeFen.Communication;
+    using ZenbeFen.Communication.Hart;
+    using System;
+    using System.Xml;
+
+    /// <summary>Definition of CWCDICommXmlConverter class</summary>
+    public class CWCDICommXmlConverter : CWHartCommXmlConverter
+    {
+        #region constants
+
+        /// <summary>Converter schema for communication</summary>
+        private const string CSCHEMA_COMMUNICATION = "FDTCDIWebProxyCommunicationSchema.xml";
+
+        /// <summary>Busgategory of interface</summary>
+        private const string CBUSCATEGORY_CDI = "3ADCBF59-94CD-47E8-A18C-506B4EDE2A2A";
+
+        /// <summary>Protocol names</summary>
+        private const string CPROTOCOL_NAME_CDI = "CDI";
+
+        #endregion constants
+
+        #region internal variables
+
+        /// <summary>TCP Uri</summary>
+        private string _sTcpUri = null;
+
+        /// <summary>TCP Port</summary>
+        private string _sTcpPort = null;
+
+        #endregion internal variables
+        
+        #region constructors
+
+        /// <summary>CWCDICommXmlConverter is the constructor of the CWCDICommXmlConverter object</summary>
+        public CWCDICommXmlConverter() : base()
+        {
+        }
+
+        #endregion constructors
+
+        #region base xml converter functions
+        /// <summary>ConvertConnectRequest converts from a given device address to the connect request</summary>
+        public override string ConvertConnectRequest(object objAddress)
+        {
+            string strXML = "<?xml version=\"1.0\"?>" +
+                                "<FDT xmlns=\"x-schema:FDTCDIWebProxyCommunicationSchema.xml\" xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\">" +
+                                    "<ConnectRequest fdt:tag=\"" + HARTTag + "\"></ConnectRequest>" +
+                                "</FDT>";
+            return strXML;
+        }
+
+        /// <summary>Parse CI answer</summary>
+        public override bool ConvertConnectResponse(string strConnectResponse, ref BaseCommConnectInfo connectInfo)
+        {
+            bool bReturn = base.ConvertConnectResponse(strConnectResponse, ref connectInfo);
+            if (bReturn)
+            {
+                _sTcpPort = GetAttrFromConnectResponse(strConnectResponse, "tcpPort");
+                _sTcpUri = GetAttrFromConnectResponse(strConnectResponse, "tcpUrl");
+                bReturn = (_sTcpUri != null && _sTcpPort != null);
+            }
+            return bReturn;
+        }
+
+        /// <summary>ConvertDisconnectRequest for communication handles CI answer</summary>
+        public override string ConvertDisconnectRequest(string strCommunicationReference)
+        {
+            string strXML = "<?xml version=\"1.0\"?>" +
+                                "<FDT xmlns=\"x-schema:FDTCDIWebProxyCommunicationSchema.xml\" xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\">" +
+                                    "<DisconnectRequest" + CWHartCommXmlConverter.BuildHARTCommunicationReferenceAttributeFrame(
+                                        strCommunicationReference) + ">" +
+                                    "</DisconnectRequest>" +
+                                "</FDT>";
+            return strXML;
+        }
+
+        /// <summary>ConvertDisconnectRequest overloaded</summary>
+        public override string ConvertDisconnectRequest(BaseDisconnectInfo disconnectInfo)
+        {
+            return ConvertDisconnectRequest(disconnectInfo.CommunicationReference);
+        }
+
+        /// <summary>Parse CI answer</summary>
+        public override bool ConvertDisconnectResponse(string strDisconnectResponse, ref BaseDisconnectInfo disconnectInfo)
+        {
+            bool bReturn = base.ConvertDisconnectResponse(strDisconnectResponse, ref disconnectInfo);
+            if (bReturn)
+            {
+                try
+                {
+                    // cw code has bugs, process answer
+                    XmlSeeker xml = new XmlSeeker(strDisconnectResponse);
+                    XmlNode node = xml.SelectSingleNode("//x:FDT/fdt:CommunicationError");
+                    if (node != null)
+                    {
+                        bReturn = false;
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// GetAttrFromConnectResponse
+        /// Helper function to extract an attribute from the connect response
+        /// </summary>
+        private string GetAttrFromConnectResponse(string strConnect, string strAttrId)
+        {
+            string ret = null;
+            try
+            {
+                XmlSeeker xml = new XmlSeeker(strConnect);
+                XmlNode node = xml.SelectSingleNode("//x:FDT/x:ConnectResponse");
+                if (node != null)
+                {
+                    XmlNode minNode = node.Attributes.GetNamedItem(strAttrId);
+                    if (minNode != null)
+                    {
+                        ret = minNode.InnerText;
+                    }
+                }
+            }
+            catch
+            {
+                ret = null;
+            }
+            return ret;
+        }
+
+        /// <summary>Get TCP uri</summary>
+        public string TcpUri
+        {
+            get
+            {
+                return _sTcpUri;
+            }
+        }
+
+        /// <summary>Get TCP port</summary>
+        public string TcpPort
+        {
+            get
+            {
+                return _sTcpPort;
+            }
+        }
+
+        #endregion base xml converter functions
+
+
+        #region ICWCommXMLConverter events and properties
+
+        /// <summary>ProtocolId of converter</summary>  
+        public override string ProtocolId
+        {
+            get
+            {
+                return CBUSCATEGORY_CDI;
+            }
+        }
+
+        /// <summary>SDKProtocolName of communication xml converter</summary>
+        public override string SDKProtocolName
+        {
+            get
+            {
+                return CPROTOCOL_NAME_CDI;
+            }
+        }
+
+        /// <summary>AddProtocolSchemas called by FDT for adding protocl schemas</summary>
+        public override void AddProtocolSchemas()
+        {
+            AddSchema("x-schema:" + CSCHEMA_COMMUNICATION, CSCHEMA_COMMUNICATION);
+        }
+
+        #endregion ICWCommXmlConverter events and properties
+    }
+}
