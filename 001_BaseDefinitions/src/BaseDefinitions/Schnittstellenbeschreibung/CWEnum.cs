@@ -4,6 +4,20 @@ namespace ZenbeFen.BaseDefinitions
 {
     public enum APPLIDS
     {
+        // aliases: FunctionInfo (APPLID_*), ChannelFunctionInfo (FDT_ID_*), 008 (APPLID_fdt*), 004 (OP_*)
+        APPLID_UNDEFINED = UNDEFINED, FDT_ID_INVALID = UNDEFINED,
+        APPLID_ADJUST_SET_VALUE = ADJUSTSETVALUE, FDT_ID_ADJUST_SETVALUE = ADJUSTSETVALUE, APPLID_fdtAdjustSetValue = ADJUSTSETVALUE, OP_SIMULATIONANALOGVALUE = ADJUSTSETVALUE,
+        APPLID_fdtAssetManagement = ASSETMANAGEMENT,
+        APPLID_AUDIT_TRAIL = AUDITTRAIL, FDT_ID_AUDIT_TRAIL = AUDITTRAIL, APPLID_fdtAuditTrail = AUDITTRAIL,
+        APPLID_fdtManagement = MANAGEMENT,
+        APPLID_CONFIGURATION = CONFIGURATION, FDT_ID_CONFIGURATION = CONFIGURATION, APPLID_fdtConfiguration = CONFIGURATION, OP_DEVICESDAT = CONFIGURATION,
+        APPLID_DIAGNOSE = DIAGNOSIS, FDT_ID_DIAGNOSIS = DIAGNOSIS, APPLID_fdtDiagnosis = DIAGNOSIS, OP_DIAGNOSTIC = DIAGNOSIS,
+        APPLID_FORCE = FORCE, FDT_ID_FORCE = FORCE, APPLID_fdtForce = FORCE, OP_PARAMETERFORCE = FORCE,
+        APPLID_OBSERVE = OBSERVE, FDT_ID_OBSERVE = OBSERVE, APPLID_fdtObserve = OBSERVE, OP_MONITOR = OBSERVE,
+        APPLID_OFFLINE_COMPARE = OFFLINECOMPARE, FDT_ID_OFFLINE_COMPARE = OFFLINECOMPARE, APPLID_fdtOfflineCompare = OFFLINECOMPARE,
+        APPLID_OFFLINE_PARAMETR = OFFLINEPARAMETERIZE, FDT_ID_OFFLINE_PARAMETERIZE = OFFLINEPARAMETERIZE, APPLID_fdtOfflineParameterize = OFFLINEPARAMETERIZE, OP_OFFPARAMETRIZE = OFFLINEPARAMETERIZE,
+        APPLID_ONLINE_COMPARE = ONLINECOMPARE, FDT_ID_ONLINE_COMPARE = ONLINECOMPARE, APPLID_fdtOnlineCompare = ONLINECOMPARE, OP_ONCOMPARISON = ONLINECOMPARE,
+        APPLID_ONLINE_PARAMETR = ONLINEPARAMETERIZE, FDT_ID_ONLINE_PARAMETERIZE = ONLINEPARAMETERIZE, APPLID_fdtOnlineParameterize = ONLINEPARAMETERIZE, OP_ONPARAMETRIZE = ONLINEPARAMETERIZE,
         UNDEFINED = -1,
         ADJUSTSETVALUE = 1,
         ASSETMANAGEMENT = 2,
@@ -21,6 +35,7 @@ namespace ZenbeFen.BaseDefinitions
 
     public enum BUSCATEGORIES
     {
+        HARTBUS = FDT_HART,
         FDT_DTM = 0,
         FDT_DEVICE = 1,
         FDT_MODULE = 2,
@@ -38,6 +53,9 @@ namespace ZenbeFen.BaseDefinitions
 
     public enum CLASSIFICATION
     {
+        // every "not classified" name is UNDEFINED (-1): DDCommDTM tests -1, DeviceTypeInfo omits the attribute for it
+        CLASSIFICATION_INVALID = UNDEFINED, CLASSIFICATION_UNDEFINED = UNDEFINED, NonClassified = UNDEFINED, unknown = UNDEFINED,
+        SPEED_DRIVE = SPEEDDRIVE, ELECTROCHEMICAL_ANALYZER = ELECTROCHEMICAL_ANALYSER,
         UNDEFINED = -1,
         DTM_SPECIFIC = 0,
         FLOW = 1,
@@ -60,6 +78,7 @@ namespace ZenbeFen.BaseDefinitions
 
     public enum COMMTYPE
     {
+        COMMTYPE_NORMAL = REQUIRED,
         REQUIRED = 0,
         SUPPORTED = 1,
         BOTH = 2
@@ -67,6 +86,13 @@ namespace ZenbeFen.BaseDefinitions
 
     public enum COMMUNICATION_ERROR
     {
+        // every "no error" name is NONE: a good HART response sets NOT_INIT, the transaction manager tests != NONE
+        NOT_INIT = NONE, COMM_ERROR_None = NONE, COMMUNICATION_ERROR_NONE = NONE,
+        COMMUNICATION_ERROR_ABORT = ABORT, COMMUNICATION_ERROR_BUSY = BUSY, REQUEST_REJECTED = BUSY,
+        COMMUNICATION_ERROR_INVALID_COMMUNICATION_REFERENCE = INVALID_COMMREF,
+        COMMUNICATION_ERROR_NO_CONNECTION = NO_CONNECTION, NO_CONNETION = NO_CONNECTION, COMM_ERROR_ConnectRequestRefused = NO_CONNECTION,
+        COMMUNICATION_ERROR_NO_PARALLEL_SERVICES = NO_PARALLEL_SERVICE, COMMUNICATION_ERROR_NO_PENDING_REQUEST = NO_PENDING_REQUEST,
+        UNKNOWN = UNKNOWN_ERROR, COMMUNICATION_ERROR_TIMEOUT = TIMEOUT, COMMUNICATION_ERROR_PROTOCOL_SPECIFIC = DTM_SPECIFIC,
         NONE = -1,
         ABORT = 0,
         BUSY = 1,
@@ -84,6 +110,7 @@ namespace ZenbeFen.BaseDefinitions
     /// </summary>
     public enum CWSTATUS
     {
+        CW_E_INVALIDARG = Error, CW_S_ASYNC_OK = Done,
         // Backgroundthread has reported error
         min = -1,
         Error = -1,
@@ -108,12 +135,18 @@ namespace ZenbeFen.BaseDefinitions
 
     public enum DATASET
     {
+        // ONLINE/OFFLINE index the business object's two data sets; BOTH/DATASET_DTM only tag functions
+        Online = ONLINE, Device = ONLINE, DATASET_ONLINE = ONLINE, CURRENT = ONLINE,
+        Offline = OFFLINE, Database = OFFLINE, DATASET_OFFLINE = OFFLINE, NORMAL = OFFLINE,
+        BOTH = 2, DATASET_DTM = BOTH,
         ONLINE = 0,
         OFFLINE = 1
     }
 
     public enum DATASET_STATE
     {
+        // persisted as a byte and switched on: NORMAL, MODIFIED, VALIDATED, CONFIRMED stay distinct
+        NORMAL = DEFAULT, VALIDATED = VALID_MODIFIED, MODIFIED = INVALID_MODIFIED, CONFIRMED = ALL_DATA_LOADED, DATASET_STATE_ACTIVE = ALL_DATA_LOADED,
         DEFAULT = 0,
         VALID_MODIFIED = 1,
         INVALID_MODIFIED = 2,
@@ -122,6 +155,9 @@ namespace ZenbeFen.BaseDefinitions
 
     public enum DATATYPES
     {
+        // CWGenericDataType writes D_*, CWCustomBusinessObject reads the plain names of the same property
+        D_BYTE = TYPE_BYTE, BYTE = TYPE_BYTE, D_INT = TYPE_INT, INT32 = TYPE_INT, D_FLOAT = TYPE_FLOAT, FLOAT = TYPE_FLOAT,
+        D_STRING = TYPE_STRING, ASCIISTRING = TYPE_STRING, D_WORD = TYPE_USHORT, UINT16 = TYPE_USHORT, D_INT16 = TYPE_SHORT, INT16 = TYPE_SHORT,
         TYPE_UNDEFINED = -1,
         TYPE_BYTE = 0,
         TYPE_INT = 1,
@@ -133,6 +169,9 @@ namespace ZenbeFen.BaseDefinitions
 
     public enum DTMACCESS
     {
+        DTMACCESS_READ = READONLY, MANUF_READ_ONLY = READONLY, DTMACCESS_WRITE = WRITEONLY, MANUF_WRITE_ONLY = WRITEONLY,
+        DTMACCESS_READWRITE = READWRITE, MANUF_READ_WRITE = READWRITE, DTMACCESS_ALL = READWRITE, DTMACCESS_OPSTANDARD = READWRITE,
+        FULL_ACCESS = READWRITE, EXTERNAL = READWRITE, User = READWRITE,
         READONLY = 1,
         WRITEONLY = 2,
         READWRITE = 3
@@ -140,6 +179,7 @@ namespace ZenbeFen.BaseDefinitions
 
     public enum DTM_TYPE
     {
+        SINGLE_DEVICE = DEVICE_DTM, COMMUNICATION = GATEWAY_DTM, DTM_TYPE_Gateway = GATEWAY_DTM, COMM = COMMUNICATION_DTM,
         DEVICE_DTM = 0,
         GATEWAY_DTM = 1,
         COMMUNICATION_DTM = 2
@@ -147,6 +187,11 @@ namespace ZenbeFen.BaseDefinitions
 
     public enum EXPORT
     {
+        // which variables: EXPLICIT = selected ones, IMPLICIT = persistent ones (also the default ALWAYS), ALL = all
+        DTMVARIABLE = EXPLICIT, DTMVariableSelection = EXPLICIT, ImportExportDialogData = EXPLICIT,
+        PERSISTENT = IMPLICIT, AllPersistentVariables = IMPLICIT, ALWAYS = IMPLICIT,
+        EXPORT_ONLY_OFFLINE = NOTHING,
+        ALLVARIABLES = ALL, AllVariables = ALL,
         EXPLICIT = 0,
         IMPLICIT = 1,
         NOTHING = 2,
@@ -155,6 +200,51 @@ namespace ZenbeFen.BaseDefinitions
 
     public enum FDT_STATE
     {
+        // One state machine, written by CWBaseDTM (STATE_*), the comm module (FDT_STATE_CamelCase) and the transaction
+        // manager (ST_*); the other families only read it. Columns: 001 value | CWBaseDTM | comm module | TM | others.
+        //  NOTLOADED        | STATE_CONSTRUCTED     |                             |                      |
+        //  NEWCREATED       | STATE_NEW             |                             |                      |
+        //  EXISTINGCREATED  | STATE_DATA            |                             |                      |
+        //  NEWENABLED       | STATE_ENVIRONMENT     |                             |                      | PacEvents INITIALIZED_PROCESSING
+        //  RUNNING          | STATE_SETDTMDEVICE    |                             |                      | 004 STATE_INITIALIZED; CWChannel ERROR
+        //  CONFIGURED       | STATE_CONFIGURED      |                             |                      | PacDelegates FDT_ST_OPENED; PacEvents/CWChannel INITIALIZED; 008 IDLE, CONNECT
+        //  COMMUNICATIONSET | STATE_DISCONNECTED    | FDT_STATE_Connected         | ST_OFFLINE           | PacDelegates FDT_ST_ONLINE; PacEvents ONLINE; CWChannel CHANGED; F_SM_STATE_READY;
+        //                   |                       |                             |                      |   FDTDTM_OPERATION_RETRY; 004 STATE_COMMUNICATION_SET, WAITING_FOR_ONLINE; 008 CONNECT_WEBSERVER
+        //  GOINGONLINE      | STATE_TRYCONNECT      | FDT_STATE_OnlineConnecting  | ST_ONLINE_VALIDATING | PacActiveX Connecting; FDTDTM_OPENCONNECTION; CWChannel OPEN; F_SM_STATE_READ_ONLY; 008 ONLINE_WAIT
+        //  ONLINE_VALIDATING| STATE_CONNECTING      | FDT_STATE_OnlineValid       | ST_CONNECTING        | PacActiveX CheckingDevice; FDTDTM_OPERATION_WAIT; CWChannel READONLY; PacEvents ONLINE_PROCESS;
+        //                   |                       |                             |                      |   F_SM_STATE_DEVICE_SIMULATED; 004 GOING_ONLINE; 008 DOWNLOAD, eDEAD
+        //  ONLINE           | STATE_CONNECTED       | FDT_STATE_Online            | ST_ONLINE            | PacActiveX Connected; FDT_ST_CONNECTED; FDT_STATE_CONNECTED; CWChannel INTEGRATED; FDTDTM_OPERATION;
+        //                   |                       |                             |                      |   F_SM_STATE_DEVICE_CONNECTED; PacEvents APPLICATION_ACTIVE, UPLOAD; 004 STATE_ONLINE, SLAVE_BUS_ACCESS, IDLE;
+        //                   |                       |                             |                      |   008 RETRIEVE_WEBSERVER_DATA, ONLINE_READY, eConfigured
+        //  GOINGOFFLINE     | STATE_DISCONNECTING   | FDT_STATE_OnlineDisconnecting|                     | PacActiveX Disconnecting; FDTDTM_CLOSECONNECTION; CWChannel READONLYCHANGED;
+        //                   |                       |                             |                      |   PacEvents INVOKED_FUNCTION(_RELEASED); 004 STATE_GOING_OFFLINE, IDLE_BUT_NOTIFY_OF_PRIMARY_LINE_ON
+        //  DESTROYED        | STATE_PREPARETODELETE |                             |                      | 008 FDT_STATE_TERMINATED (the last state CWBaseDTM broadcasts)
+        //  ZOMBIE           | STATE_MODULEGONE (not broadcast)                                            |
+        STATE_CONSTRUCTED = NOTLOADED, STATE_NEW = NEWCREATED, STATE_DATA = EXISTINGCREATED,
+        STATE_ENVIRONMENT = NEWENABLED, FDT_STATE_INITIALIZED_PROCESSING = NEWENABLED,
+        STATE_SETDTMDEVICE = RUNNING, STATE_INITIALIZED = RUNNING, FDT_STATE_ERROR = RUNNING,
+        STATE_CONFIGURED = CONFIGURED, FDT_ST_OPENED = CONFIGURED, FDT_STATE_INITIALIZED = CONFIGURED,
+        FDT_STATE_IDLE = CONFIGURED, FDT_STATE_CONNECT = CONFIGURED,
+        STATE_DISCONNECTED = COMMUNICATIONSET, FDT_STATE_Connected = COMMUNICATIONSET, ST_OFFLINE = COMMUNICATIONSET,
+        FDT_ST_ONLINE = COMMUNICATIONSET, FDT_STATE_ONLINE = COMMUNICATIONSET, FDT_STATE_CHANGED = COMMUNICATIONSET,
+        F_SM_STATE_READY = COMMUNICATIONSET, FDTDTM_OPERATION_RETRY = COMMUNICATIONSET, STATE_COMMUNICATION_SET = COMMUNICATIONSET,
+        WAITING_FOR_ONLINE = COMMUNICATIONSET, FDT_STATE_CONNECT_WEBSERVER = COMMUNICATIONSET,
+        STATE_TRYCONNECT = GOINGONLINE, FDT_STATE_OnlineConnecting = GOINGONLINE, ST_ONLINE_VALIDATING = GOINGONLINE,
+        Connecting = GOINGONLINE, FDTDTM_OPENCONNECTION = GOINGONLINE, FDT_STATE_OPEN = GOINGONLINE,
+        F_SM_STATE_READ_ONLY = GOINGONLINE, ONLINE_WAIT = GOINGONLINE,
+        STATE_CONNECTING = ONLINE_VALIDATING, FDT_STATE_OnlineValid = ONLINE_VALIDATING, ST_CONNECTING = ONLINE_VALIDATING,
+        CheckingDevice = ONLINE_VALIDATING, FDTDTM_OPERATION_WAIT = ONLINE_VALIDATING, FDT_STATE_READONLY = ONLINE_VALIDATING,
+        FDT_STATE_ONLINE_PROCESS = ONLINE_VALIDATING, F_SM_STATE_DEVICE_SIMULATED = ONLINE_VALIDATING, GOING_ONLINE = ONLINE_VALIDATING,
+        FDT_STATE_DOWNLOAD = ONLINE_VALIDATING, eDEAD = ONLINE_VALIDATING,
+        STATE_CONNECTED = ONLINE, FDT_STATE_Online = ONLINE, ST_ONLINE = ONLINE, Connected = ONLINE, FDT_ST_CONNECTED = ONLINE,
+        FDT_STATE_CONNECTED = ONLINE, FDT_STATE_INTEGRATED = ONLINE, FDTDTM_OPERATION = ONLINE, F_SM_STATE_DEVICE_CONNECTED = ONLINE,
+        FDT_STATE_APPLICATION_ACTIVE = ONLINE, FDT_STATE_UPLOAD = ONLINE, STATE_ONLINE = ONLINE, SLAVE_BUS_ACCESS = ONLINE, IDLE = ONLINE,
+        FDT_STATE_RETRIEVE_WEBSERVER_DATA = ONLINE, ONLINE_READY = ONLINE, eConfigured = ONLINE,
+        STATE_DISCONNECTING = GOINGOFFLINE, FDT_STATE_OnlineDisconnecting = GOINGOFFLINE, Disconnecting = GOINGOFFLINE,
+        FDTDTM_CLOSECONNECTION = GOINGOFFLINE, FDT_STATE_READONLYCHANGED = GOINGOFFLINE, FDT_STATE_INVOKED_FUNCTION = GOINGOFFLINE,
+        FDT_STATE_INVOKED_FUNCTION_RELEASED = GOINGOFFLINE, STATE_GOING_OFFLINE = GOINGOFFLINE, IDLE_BUT_NOTIFY_OF_PRIMARY_LINE_ON = GOINGOFFLINE,
+        STATE_PREPARETODELETE = DESTROYED, FDT_STATE_TERMINATED = DESTROYED,
+        STATE_MODULEGONE = ZOMBIE,
         NOTLOADED = 0,
         NEWCREATED = 1,
         EXISTINGCREATED = 2,
