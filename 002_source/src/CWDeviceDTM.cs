@@ -197,7 +197,7 @@ namespace CyleNor
             }
             catch (Exception ex)
             {
-                Tracer.Exception(Tracer.TRACE_MODULE.COMM, ex);
+                Tracer.Exception(TRACE_MODULE.COMM, ex);
             }
             Tracer.TraceOut();
 
@@ -249,7 +249,7 @@ namespace CyleNor
             }
             catch (Exception ex)
             {
-                Tracer.Exception(Tracer.TRACE_MODULE.COMM, ex);
+                Tracer.Exception(TRACE_MODULE.COMM, ex);
             }
             Tracer.TraceOut();
 
@@ -287,7 +287,7 @@ namespace CyleNor
             }
             catch (Exception ex)
             {
-                Tracer.Exception(Tracer.TRACE_MODULE.COMM, ex);
+                Tracer.Exception(TRACE_MODULE.COMM, ex);
             }
             Tracer.TraceOut();
 

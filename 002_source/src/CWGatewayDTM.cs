@@ -182,7 +182,7 @@ namespace CyleNor
             }
             catch (Exception ex)
             {
-                Tracer.Exception(Tracer.TRACE_MODULE.COMM, ex);
+                Tracer.Exception(TRACE_MODULE.COMM, ex);
             }
             if (!retVal)
             {
@@ -229,7 +229,7 @@ namespace CyleNor
             }
             catch (Exception ex)
             {
-                Tracer.Exception(Tracer.TRACE_MODULE.COMM, ex);
+                Tracer.Exception(TRACE_MODULE.COMM, ex);
             }
             if (!retVal)
             {
@@ -260,7 +260,7 @@ namespace CyleNor
             }
             catch (Exception ex)
             {
-                Tracer.Exception(Tracer.TRACE_MODULE.COMM, ex);
+                Tracer.Exception(TRACE_MODULE.COMM, ex);
             }
             Tracer.TraceOut();
 

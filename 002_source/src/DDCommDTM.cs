@@ -79,11 +79,11 @@ namespace CyleNor
                 if(dir.Name.StartsWith(DEVICETYPE_FILEPREFIX, StringComparison.Ordinal))
                 {
                     string strFilePath = _strDeviceTypePath + "\\" + dir.Name + "\\" + dir.Name + DEVICETYPE_FILESUFFIX;
-                    Tracer.Trace(Tracer.TRACE_MODULE.DATAMODULE, Tracer.TRACE_LEVEL.PATH, "Checking dll '" + strFilePath + "'");
+                    Tracer.Trace(TRACE_MODULE.DATAMODULE, TRACE_LEVEL.PATH, "Checking dll '" + strFilePath + "'");
 
                     if (File.Exists(strFilePath))
                     {
-                        Tracer.Trace(Tracer.TRACE_MODULE.DATAMODULE, Tracer.TRACE_LEVEL.PATH, "Found '" + strFilePath + "'");
+                        Tracer.Trace(TRACE_MODULE.DATAMODULE, TRACE_LEVEL.PATH, "Found '" + strFilePath + "'");
 
                         // try to load a DLL
                         Assembly device = null;
@@ -93,12 +93,12 @@ namespace CyleNor
                         }
                         catch (Exception exp)
                         {
-                            Tracer.Exception(Tracer.TRACE_MODULE.DATAMODULE, exp);
+                            Tracer.Exception(TRACE_MODULE.DATAMODULE, exp);
                         }
 
                         if (device != null)
                         {
-                            Tracer.Trace(Tracer.TRACE_MODULE.DATAMODULE, Tracer.TRACE_LEVEL.PATH, strFilePath + " successfully loaded");
+                            Tracer.Trace(TRACE_MODULE.DATAMODULE, TRACE_LEVEL.PATH, strFilePath + " successfully loaded");
 
                             ObjectHandle hDevice = null;
                             try
@@ -106,17 +106,17 @@ namespace CyleNor
                                 hDevice = Activator.CreateInstance(device.FullName, DEVICEDRIVER_CLASSIDENTIFICATION);
                                 if (hDevice != null)
                                 {
-                                    Tracer.Trace(Tracer.TRACE_MODULE.DATAMODULE, Tracer.TRACE_LEVEL.PATH, "Activation successful " + strFilePath);
+                                    Tracer.Trace(TRACE_MODULE.DATAMODULE, TRACE_LEVEL.PATH, "Activation successful " + strFilePath);
                                     pDevType = hDevice.Unwrap() as IDeviceDriver;
                                 }
                                 else
                                 {
-                                    Tracer.Trace(Tracer.TRACE_MODULE.DATAMODULE, Tracer.TRACE_LEVEL.PATH, "Activation failed " + strFilePath);
+                                    Tracer.Trace(TRACE_MODULE.DATAMODULE, TRACE_LEVEL.PATH, "Activation failed " + strFilePath);
                                 }
                             }
                             catch (Exception exp)
                             {
-                                Tracer.Exception(Tracer.TRACE_MODULE.DATAMODULE, exp);
+                                Tracer.Exception(TRACE_MODULE.DATAMODULE, exp);
                             }
 
 
@@ -147,12 +147,12 @@ namespace CyleNor
                         }
                         else
                         {
-                            Tracer.Trace(Tracer.TRACE_MODULE.DATAMODULE, Tracer.TRACE_LEVEL.PATH, "Load failed: " + strFilePath);
+                            Tracer.Trace(TRACE_MODULE.DATAMODULE, TRACE_LEVEL.PATH, "Load failed: " + strFilePath);
                         }
                     }
                     else
                     {
-                        Tracer.Trace(Tracer.TRACE_MODULE.DATAMODULE, Tracer.TRACE_LEVEL.PATH, "Not Found '" + strFilePath + "'");
+                        Tracer.Trace(TRACE_MODULE.DATAMODULE, TRACE_LEVEL.PATH, "Not Found '" + strFilePath + "'");
                     }
                 }
             }
@@ -198,7 +198,7 @@ namespace CyleNor
             }
             catch (Exception exp)
             {
-                Tracer.Exception(Tracer.TRACE_MODULE.DATAMODULE, exp);
+                Tracer.Exception(TRACE_MODULE.DATAMODULE, exp);
             }
         }
 
@@ -222,12 +222,12 @@ namespace CyleNor
                     }
                     catch (Exception exp)
                     {
-                        Tracer.Exception(Tracer.TRACE_MODULE.DATAMODULE, exp);
+                        Tracer.Exception(TRACE_MODULE.DATAMODULE, exp);
                     }
 
                     if (device != null)
                     {
-                        Tracer.Trace(Tracer.TRACE_MODULE.DATAMODULE, Tracer.TRACE_LEVEL.PATH, strFile + " successfully loaded");
+                        Tracer.Trace(TRACE_MODULE.DATAMODULE, TRACE_LEVEL.PATH, strFile + " successfully loaded");
  
                         try
                         {
@@ -238,7 +238,7 @@ namespace CyleNor
                         }
                         catch (Exception exp)
                         {
-                            Tracer.Exception(Tracer.TRACE_MODULE.DATAMODULE, exp);
+                            Tracer.Exception(TRACE_MODULE.DATAMODULE, exp);
                         }
 
                         if (_pDeviceDriver != null)
@@ -309,7 +309,7 @@ namespace CyleNor
             else
             {
                 string szMessage = "AssemblyName could not be read from persistent data set";
-                Tracer.Error(Tracer.TRACE_MODULE.DATAMODULE, Tracer.TRACE_LEVEL.PATH, szMessage);
+                Tracer.Error(TRACE_MODULE.DATAMODULE, TRACE_LEVEL.PATH, szMessage);
             }
 
 
@@ -449,7 +449,7 @@ namespace CyleNor
                 }
                 catch (Exception exp)
                 {
-                    Tracer.Exception(Tracer.TRACE_MODULE.COMM, exp);
+                    Tracer.Exception(TRACE_MODULE.COMM, exp);
                 }
 
                 // get assembly name by device name

@@ -625,7 +625,7 @@ namespace CyleNor
 					{
 						if (Tracer.IsEnabled)
 						{
-							Tracer.Error(Tracer.TRACE_MODULE.CWPLUGIN, Tracer.TRACE_LEVEL.LEVEL_1, "SetParameters: The variable " + dvName + " cannot be imported/exported!");
+							Tracer.Error(ZenbeFen.Tracer.TRACE_MODULE.CWPLUGIN, ZenbeFen.Tracer.TRACE_LEVEL.LEVEL_1, "SetParameters: The variable " + dvName + " cannot be imported/exported!");
 						}
 						DTMModule.Events.OnErrorMessage("SetParameters: The variable " + dvName + " cannot be imported/exported!");
 						ret = false;
@@ -635,7 +635,7 @@ namespace CyleNor
 				{
 					if (Tracer.IsEnabled)
 					{
-						Tracer.Error(Tracer.TRACE_MODULE.CWPLUGIN, Tracer.TRACE_LEVEL.LEVEL_1, "SetParameters: The variable " + dvName + " doesn't exist in the DTM!");
+						Tracer.Error(ZenbeFen.Tracer.TRACE_MODULE.CWPLUGIN, ZenbeFen.Tracer.TRACE_LEVEL.LEVEL_1, "SetParameters: The variable " + dvName + " doesn't exist in the DTM!");
 					}
 					DTMModule.Events.OnErrorMessage("SetParameters: The variable " + dvName + " doesn't exist in the DTM!");
 					ret = false;

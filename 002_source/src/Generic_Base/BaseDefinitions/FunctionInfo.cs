@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using ZenbeFen.BaseDefinitions;
-using CWTracer;
 using CyleNor;
 using System.IO;
 

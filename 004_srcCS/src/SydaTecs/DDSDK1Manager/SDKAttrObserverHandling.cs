@@ -1,5 +1,4 @@
 using System;
-using CWTracer;
 using Types;
 using DeviceDriverAccess;
 using SDKTypeLibGuid;

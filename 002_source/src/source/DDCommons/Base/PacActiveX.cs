@@ -11,7 +11,7 @@ namespace CyleNor
   using ZenbeFen.JobManager.DTMJob;
   using ZenbeFen.JobManager.FDTJob;
   using ZenbeFen.JobManager.PacJob;
-  using ZenbeFen.BaseDefinitions.FunctionInfo;
+  using static ZenbeFen.BaseDefinitions.FunctionInfo;
   using Jigfdt.Fdt100;
   using CWBASEINTERFACESLib;
 

@@ -5,11 +5,9 @@ namespace SydaTec.DDSDK1Manager
     using System;
     using System.Threading;
 
-    using ZenbeFen.Generic.Tracing;
     using ZenbeFen.JobManager;
 
     using DeviceDriverAccess;
-    using Types = ZenbeFen.CommunicationBase.AttValueCategory;
 
     using SDKTYPELIBLib;
     #endregion

@@ -1,6 +1,5 @@
 using System;
 using ZenbeFen.Tracer;
-using Types = ABB.Control.DeviceDriver.Types;
 using SDKTYPELIBLib;
 
 namespace SydaTec.DDSDK1Manager
@@ -20,7 +19,7 @@ namespace SydaTec.DDSDK1Manager
     protected override void OnInitialUpdate(ModuleInfoType ModuleData,
       Types.IAttributeValueBase newValue,
       Types.tAttributeFlags byFlags,
-      ABB.Control.DeviceDriver.Types.tParamFlags enFlags,
+      Types.tParamFlags enFlags,
       int iAttributeId,
       Types.eOnOfflineIdx byOnline)
     {
@@ -36,7 +35,7 @@ namespace SydaTec.DDSDK1Manager
       }
       catch (Exception _exc)
       {
-        Tracer.Exception(Tracer.TRACE_MODULE.mod_AP_SDK, _exc);
+        Tracer.Exception(TRACE_MODULE.mod_AP_SDK, _exc);
       }
     }
     #endregion // protected methods
@@ -44,7 +43,7 @@ namespace SydaTec.DDSDK1Manager
     #region public methods
     public override void OnUpdate(Types.IAttributeValueBase newValue,
       Types.tAttributeFlags byFlags,
-      ABB.Control.DeviceDriver.Types.tParamFlags enFlags,
+      Types.tParamFlags enFlags,
       int iAttributeId,
       Types.eOnOfflineIdx byOnline)
     {

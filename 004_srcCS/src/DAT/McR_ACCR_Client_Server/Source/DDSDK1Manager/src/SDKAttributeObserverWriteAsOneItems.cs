@@ -1,5 +1,4 @@
 using ZenbeFen.Tracer;
-using Types = ABB.Control.DeviceDriver.Types;
 
 namespace SydaTec.DDSDK1Manager
 {
@@ -16,7 +15,7 @@ namespace SydaTec.DDSDK1Manager
 
     protected override void OnInitialUpdate(ModuleInfoType ModuleData, Types.IAttributeValueBase newValue,
       Types.tAttributeFlags byFlags,
-      ABB.Control.DeviceDriver.Types.tParamFlags enFlags,
+      Types.tParamFlags enFlags,
       int iAttributeId,
       Types.eOnOfflineIdx bOnline)
     {
@@ -30,7 +29,7 @@ namespace SydaTec.DDSDK1Manager
 
     public override void OnUpdate(Types.IAttributeValueBase newValue,
       Types.tAttributeFlags byFlags,
-      ABB.Control.DeviceDriver.Types.tParamFlags enFlags,
+      Types.tParamFlags enFlags,
       int iAttributeId,
       Types.eOnOfflineIdx bOnline)
     {

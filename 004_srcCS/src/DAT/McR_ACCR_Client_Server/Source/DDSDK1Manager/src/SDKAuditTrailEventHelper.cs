@@ -789,7 +789,7 @@ namespace SydaTec.DDSDK1Manager
         }
         catch (Exception _exc)
         {
-          _pParent.DTMModule.Tracer.Exception(Tracer.TRACE_MODULE.mod_AP_SDK, _exc);
+          _pParent.DTMModule.Tracer.Exception(TRACE_MODULE.mod_AP_SDK, _exc);
         }
       }
     }
