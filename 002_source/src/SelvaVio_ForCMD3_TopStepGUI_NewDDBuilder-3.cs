@@ -402,7 +402,7 @@ namespace ZenbeFen.BaseDefinitions
     /// <summary>
     /// Class to create device type information element.
     /// </summary>
-    public class DeviceTypeInfo
+    public partial class DeviceTypeInfo
     {
         /// <summary>
         /// Constants to define various communication support.
