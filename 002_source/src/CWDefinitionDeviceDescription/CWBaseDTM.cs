@@ -398,7 +398,7 @@ namespace CyleNor
 
 			// tracer initialization. . .
 			_Tracer = new CWTracer();
-			_Tracer.Initialize(AssemblyName, DtmDataPath + "\\DebugCfg.xml");
+			_Tracer.Initialize(AssemblyName, Path.Combine(DtmDataPath, "DebugCfg.xml"));
 
 			// fdt communciation . . .
 			SetState (FDT_STATE.STATE_CONSTRUCTED);
@@ -3477,8 +3477,8 @@ namespace CyleNor
 			}
 
 
-			string strDataPath =  System.Environment.GetFolderPath( System.Environment.SpecialFolder.CommonApplicationData ) + @"\CodeWrights\" +
-				strClassName;
+			string strDataPath =  Path.Combine(System.Environment.GetFolderPath( System.Environment.SpecialFolder.CommonApplicationData ), "CodeWrights",
+				strClassName);
 
 			if ( Directory.Exists( strDataPath ) == false)
 			{

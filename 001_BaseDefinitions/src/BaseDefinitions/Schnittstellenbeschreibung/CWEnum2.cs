@@ -26,7 +26,7 @@ namespace ZenbeFen.BaseDefinitions
 	/// <summary>Windows LCIDs (a CultureInfo is built from them, and they are the FDT languageId).</summary>
 	public enum LANGUAGE_ID
 	{
-		LANGUAGE_ID_EN = 1033, LANGUAGE_ENGLISH_US = 1033, LANGUAGE_ID_DE = 1031, LANGUAGE_ID_ES = 1034,
+		LANGUAGE_ID_EN = 1033, LANGUAGE_ENGLISH_US = 1033, LANGUAGE_ID_DE = 1031, LANGUAGE_ID_ES = 3082,
 		LANGUAGE_ID_FR = 1036, LANGUAGE_ID_IT = 1040, LANGUAGE_ID_JP = 1041, LANGUAGE_ID_CN = 2052
 	}
 
