@@ -65,14 +65,17 @@ namespace DeviceDriver
 			_db.MethodMenuItemExecute(item, enOnOffline, callback);
 		}
 
-		public void AnyMenuItemEnterScope(int iTloId, eOnOfflineIdx idx, tChangeScopeCallback callback)
+		// The scope change is queued and reported through the callback; no menu item object is handed out.
+		public IMenuItem AnyMenuItemEnterScope(int iTloId, eOnOfflineIdx idx, tChangeScopeCallback callback)
 		{
 			_db.AnyMenuItemEnterScope((short)iTloId, idx, callback);
+			return null;
 		}
 
-		public void AnyMenuItemExitScope(int iTloId, eOnOfflineIdx idx, tChangeScopeCallback callback)
+		public IMenuItem AnyMenuItemExitScope(int iTloId, eOnOfflineIdx idx, tChangeScopeCallback callback)
 		{
 			_db.AnyMenuItemExitScope((short)iTloId, idx, callback);
+			return null;
 		}
 
 		public void ValueMenuItemSetValue(int item, eOnOfflineIdx enOnOffline, object value, tSetValueCallBack callback)
@@ -284,12 +287,34 @@ namespace DeviceDriver
 
 		public string GetTLOName(short TLO)
 		{
-			return null;
+			return _db.GetTLOName(TLO);
 		}
 
 		public System.Collections.IEnumerator GetTLOEnumerator()
 		{
-			return null;
+			// TLO ids run from 1 (0 is the place holder of the data set)
+			for (short i = 1; i < _db.Count; i++)
+			{
+				yield return i;
+			}
+		}
+
+		public TypeCode GetTLOType(short TLO)
+		{
+			CAttrVarValue value = _db.GetAttrVarValue(eOnOfflineIdx.eOffline, TLO);
+			if (value == null)
+			{
+				return TypeCode.Empty;
+			}
+			if (value is IParamValueString)
+			{
+				return TypeCode.String;
+			}
+			if (value is IParamValueDate)
+			{
+				return TypeCode.DateTime;
+			}
+			return Type.GetTypeCode(value.GetValueAnyType().GetType());
 		}
 
 		public int GetTLOAttributeId(short TLO, short AttributeTypeId)

@@ -96,6 +96,27 @@ namespace DeviceDriver
 			FireUpdate();
 		}
 
+		//! Ende der Observierung eines einzelnen Attributes (Gegenstueck zu StartObserve).
+		public virtual void StopObserve(int iAttrId, tObserverCallBack observer)	//! AttributeId and observer callback given to StartObserve.
+		{
+			lock (_alObsCallBack.SyncRoot)
+			{
+				for (int i = 0; i < _alAttrId.Count; i++)
+				{
+					if ((int)_alAttrId[i] == iAttrId && Equals(_alObsCallBack[i], observer))
+					{
+						_alAttrId.RemoveAt(i);
+						_alObsCallBack.RemoveAt(i);
+						break;
+					}
+				}
+				if (_alAttrId.Count == 0)
+				{
+					_enAttrFlags &= ~tAttributeFlags.ObserverListExists;
+				}
+			}
+		}
+
 		//! Triggern eines Observers
 		public virtual void TriggerObserve(int iAttrId, tObserverCallBack observer)
 		{
@@ -212,7 +233,7 @@ namespace DeviceDriver
 						else
 						{
 							// Active read of variables.
-							int[] ai = RdHdlCmd.ReadVarIds;
+							short[] ai = RdHdlCmd.ReadVarIds;
 							for (int i = 0; i < ai.Length; ++i)
 							{
 								CAttrVarValue avv = thisVar.DataBase.GetAttrVarValue(eOnOfflineIdx.offline, ai[i]) as CAttrVarValue;

@@ -80,6 +80,9 @@ namespace DeviceDriver
         [Description("__DDC_ADDONS.0.__DDC__HOSTLOCALE")]
         __DDC_ADDONS_0___DDC__HOSTLOCALE,
         __DDC__DOWNLOAD_MENU,
+        __DDC__CONNECTION_MENU,
+        __DDC__ROOT_MENU,
+        __DDC__OFFLINE_ROOT_MENU,
         __DDC__FDTUserLevel,
         __DDC__DATASETLOCKSTATE,
         __DDC__BUS_ADDRESS,

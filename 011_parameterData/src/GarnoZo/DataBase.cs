@@ -272,7 +272,7 @@ namespace DeviceDriver
 			if(bRun && rspCode != 0)
 			{
 				CResponseCode responseCode = cqi.HartProtocol.ResponseCodeActive(cqi.Cmd.ResponseCodes);
-				if(responseCode == null || responseCode.ResponseAction != ddT.Types.eResponseAction.eAlert)
+				if(responseCode == null || responseCode.ResponseAction != CResponseCode.enResponseAction.Success)
 				{
 					if(rspCode != _ciHARTFieldDeviceSpecificeResponseCode)
 					{
@@ -383,7 +383,7 @@ namespace DeviceDriver
 			{
 				if(_dsOffline != null)
 				{
-					int AttrNum = GetTLOAttributeId(GetTLOId(ddT.enumTLO.__DDC__DYNAMIC_REFRESHTIME), (short)ddT.Types.eAttributeType.eValue);
+					int AttrNum = GetTLOAttributeId(GetTLOId(enumTLO.__DDC__DYNAMIC_REFRESHTIME), (short)ddT.Types.eAttributeType.eValue);
 					Types.tAttributeFlags enFlags;
 					Types.tParamFlags enParamFlags;
 					Types.IAttributeValueBase ret = TriggerObserve(AttrNum, Types.eOnOfflineIdx.eOffline, out enFlags, out enParamFlags);
@@ -491,7 +491,7 @@ namespace DeviceDriver
 
 		internal short GetTLOId(enumTLO eTlo, params int[] index)
 		{
-			return GetTLOId(ddT.CConsts.GetEnumDescription(eTlo, index));
+			return GetTLOId(CConsts.GetEnumDescription(eTlo, index));
 		}
 
 		public	int					GetTLOAttributeId(short shTLOid, short shAttributeTypeId)

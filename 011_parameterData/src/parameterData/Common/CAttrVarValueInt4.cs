@@ -1,5 +1,5 @@
 using System;
-using DeviceDriver.Types;
+using Types;
 
 namespace DeviceDriver
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using DeviceDriver.Types;
+using Types;
 
 namespace DeviceDriver
 {

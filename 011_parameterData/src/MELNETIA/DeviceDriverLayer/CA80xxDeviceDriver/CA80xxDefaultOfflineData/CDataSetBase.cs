@@ -74,19 +74,19 @@ namespace DeviceDriver
 				CTLOvariable	var	= GetTlo(i) as CTLOvariable;
 				if(var != null)
 				{
-					CAttr	attr	= var.GetAttr(Types.etaVarValue) as CAttrVarValue;
+					CAttr	attr	= var.GetAttr(AttributeTypes.Value) as CAttrVarValue;
 					if(attr != null)
 						attr.DataBase = dataBase;
 
-					attr	= var.GetAttr(Types.etaUnit) as CAttrVarUnit;
+					attr	= var.GetAttr(AttributeTypes.Unit) as CAttrVarUnit;
 					if(attr != null)
 						attr.DataBase = dataBase;
 
-					attr	= var.GetAttr(Types.etaEnums) as CAttrVarEnums;
+					attr	= var.GetAttr(AttributeTypes.Enums) as CAttrVarEnums;
 					if(attr != null)
 						attr.DataBase = dataBase;
 
-					attr	= var.GetAttr(Types.etaLabel) as CAttrVarLabelEnum;
+					attr	= var.GetAttr(AttributeTypes.Label) as CAttrVarLabelEnum;
 					if(attr != null)
 						attr.DataBase = dataBase;
 				}
@@ -228,7 +228,7 @@ namespace DeviceDriver
 			{
 				if(tlo is CTLOvariable)
 				{
-					CAttrVarValue	attrVarValue = tlo.GetAttr(Types.etaVarValue) as CAttrVarValue;
+					CAttrVarValue	attrVarValue = tlo.GetAttr(AttributeTypes.Value) as CAttrVarValue;
 					if (attrVarValue != null)
 					    attrVarValue.CheckRefreshTime();
 				}
@@ -309,41 +309,41 @@ namespace DeviceDriver
 				{
 					if(tlo is CTLOvariable)
 					{
-						CAttrVarLabel	varlabel	= tlo.GetAttr(Types.etaLabel) as CAttrVarLabel;
+						CAttrVarLabel	varlabel	= tlo.GetAttr(AttributeTypes.Label) as CAttrVarLabel;
 						if(varlabel != null)
 							varlabel.SetLanguageId(sLangId);
 
-						CAttrVarHelp	varhelp		= tlo.GetAttr(Types.etaHelp) as CAttrVarHelp;
+						CAttrVarHelp	varhelp		= tlo.GetAttr(AttributeTypes.Help) as CAttrVarHelp;
 						if(varhelp != null)
 							varhelp.SetLanguageId(sLangId);
 
-						CAttrVarUnit	varUnit		= tlo.GetAttr(Types.etaUnit)	as CAttrVarUnit;
+						CAttrVarUnit	varUnit		= tlo.GetAttr(AttributeTypes.Unit)	as CAttrVarUnit;
 						if(varUnit != null)
 							varUnit.SetLanguageId(sLangId);
 
-						CAttrVarEnums	varEnums	= tlo.GetAttr(Types.etaEnums)	as CAttrVarEnums;
+						CAttrVarEnums	varEnums	= tlo.GetAttr(AttributeTypes.Enums)	as CAttrVarEnums;
 						if(varEnums != null)
 							varEnums.CallUpdate();
 					}
 					else
 						if(tlo is CTLOmenu)
 					{
-						CAttrMenuLabel	menulabel	= tlo.GetAttr(Types.etaLabel)	as CAttrMenuLabel;
+						CAttrMenuLabel	menulabel	= tlo.GetAttr(AttributeTypes.Label)	as CAttrMenuLabel;
 						if(menulabel != null)
 							menulabel.SetLanguageId(sLangId);
 
-						CAttrMenuHelp		menuhelp	= tlo.GetAttr(Types.etaHelp)	as CAttrMenuHelp;
+						CAttrMenuHelp		menuhelp	= tlo.GetAttr(AttributeTypes.Help)	as CAttrMenuHelp;
 						if(menuhelp != null)
 							menuhelp.SetLanguageId(sLangId);
 					}
 					else
 						if(tlo is CTLOmethod)
 					{
-						CAttrMethodLabel meththodlabel	= tlo.GetAttr(Types.etaLabel)	as CAttrMethodLabel;
+						CAttrMethodLabel meththodlabel	= tlo.GetAttr(AttributeTypes.Label)	as CAttrMethodLabel;
 						if(meththodlabel != null)
 							meththodlabel.SetLanguageId(sLangId);
 
-						CAttrMethodHelp	methodhelp	= tlo.GetAttr(Types.etaHelp)	as CAttrMethodHelp;
+						CAttrMethodHelp	methodhelp	= tlo.GetAttr(AttributeTypes.Help)	as CAttrMethodHelp;
 						if(methodhelp != null)
 							methodhelp.SetLanguageId(sLangId);
 					}
@@ -409,7 +409,7 @@ namespace DeviceDriver
 					if(bAlreadyInWriteList == false)
 					{
 						CTLOvariable	var				= GetTlo(shIdx) as CTLOvariable;
-						CAttrVarValue	attrVarValue	= var.GetAttr(Types.etaVarValue) as CAttrVarValue;
+						CAttrVarValue	attrVarValue	= var.GetAttr(AttributeTypes.Value) as CAttrVarValue;
 
 						attrVarValue.AddReadCmd(cmd);
 					}
@@ -419,7 +419,7 @@ namespace DeviceDriver
 				foreach(short shIdX in cmd.WriteVarIds)
 				{
 					CTLOvariable			var			= GetTlo(shIdX) as CTLOvariable;
-					CAttrVarValue			attrvarvalue= var.GetAttr(Types.etaVarValue) as CAttrVarValue;
+					CAttrVarValue			attrvarvalue= var.GetAttr(AttributeTypes.Value) as CAttrVarValue;
 
 					if(attrvarvalue.ReadOnly == false)
 						attrvarvalue.AddWriteCmd(cmd);
@@ -1104,7 +1104,7 @@ namespace DeviceDriver
 			CAttrVarValue attrvarvalue = null;
 			CTLOvariable tlo = GetTlo(CConsts.GetEnumDescription(etlo, index)) as CTLOvariable;
 			if(tlo != null)
-				attrvarvalue = tlo.GetAttr(Types.etaVarValue) as CAttrVarValue;
+				attrvarvalue = tlo.GetAttr(AttributeTypes.Value) as CAttrVarValue;
 
 			return attrvarvalue;
 		}
