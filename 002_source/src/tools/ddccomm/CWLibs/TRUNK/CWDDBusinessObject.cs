@@ -91,7 +91,7 @@ namespace CyleNor
 				{
 					// Read DD address of dataset modified state attribute (Value)
 					// Set some initial value and start observing
-					_iDataSetStateDDAttribute = _DeviceDriver.GetTLOAttributeId(iTLOId, (short)DeviceDriverAccess.Types.eElementType.etValue);
+					_iDataSetStateDDAttribute = _DeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etValue);
 					if (_iDataSetStateDDAttribute != 0)
 					{
                   Types.eOnOfflineIdx eOnline = Types.eOnOfflineIdx.eOffline;
@@ -108,7 +108,7 @@ namespace CyleNor
 				{
 					// Read DD address of method status attribute (Value)
 					// and start observing
-					_iMethodStatusDDAttribute = _DeviceDriver.GetTLOAttributeId(iTLOId, (short)DeviceDriverAccess.Types.eElementType.etValue);
+					_iMethodStatusDDAttribute = _DeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etValue);
 					if (_iMethodStatusDDAttribute != 0)
 					{
                   Types.eOnOfflineIdx eOnline = Types.eOnOfflineIdx.eOffline;
@@ -289,7 +289,7 @@ namespace CyleNor
 			Types.IAttrValueBoolean myValueAValue = null;
         Types.IAttrValueSingleValueBase myValue = null;
 
-			iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)DeviceDriverAccess.Types.eElementType.etVisibility);
+			iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etVisibility);
 			if (iAttrId != 0)
 			{
 				Types.tAttributeFlags byAttrType = 0;
@@ -298,7 +298,7 @@ namespace CyleNor
             myValueAValue = aDeviceDriver.TriggerObserve(iAttrId, Types.eOnOfflineIdx.eOffline, out byAttrType, out paramFlags) as Types.IAttrValueBoolean;
             if ((myValueAValue != null) && (myValueAValue.GetValue() == true))
             {
-					iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)DeviceDriverAccess.Types.eElementType.etValue);
+					iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etValue);
 					if (iAttrId != 0)
 					{
 						myValue = aDeviceDriver.TriggerObserve(iAttrId, Types.eOnOfflineIdx.eOffline, out byAttrType, out paramFlags) as Types.IAttrValueSingleValueBase;
@@ -316,7 +316,7 @@ namespace CyleNor
 
 								// Add bit enum attribute
 								bitEnumVariable = ExportAddBitEnum(xmlDocument, rootNode, strVarName);
-								iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)DeviceDriverAccess.Types.eElementType.etValueList);
+								iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etValueList);
 								if (iAttrId != 0)
 								{
 									myItemList = aDeviceDriver.TriggerObserve(iAttrId, Types.eOnOfflineIdx.eOffline, out byAttrType, out paramFlags) as Types.IAttrValueEnumList;
@@ -366,7 +366,7 @@ namespace CyleNor
                                (myValue is Types.IAttrValueEnum3) ||
                                (myValue is Types.IAttrValueEnum4))
 							{
-								iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)DeviceDriverAccess.Types.eElementType.etValueList);
+								iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etValueList);
 								if (iAttrId != 0)
 								{
 									uint uiBitMask;
@@ -649,7 +649,7 @@ namespace CyleNor
 					if ((myValueAValue != null) && (myValueAValue.GetValue() == true))
 					{
 						// Write value
-						iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)DeviceDriverAccess.Types.eElementType.etValue);
+						iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etValue);
 						if (iAttrId != 0)
 						{
 							_SetSignal = new AutoResetEvent(false);

@@ -77,7 +77,7 @@ namespace CyleNor
 
 				if(dinfo.Name.StartsWith(DEVICETYPE_FILEPREFIX, StringComparison.Ordinal))
 				{
-					string strFilePath = _strDeviceTypePath + "\\" + dinfo.Name + "\\" + dinfo.Name + DEVICETYPE_FILESUFFIX;
+					string strFilePath = Path.Combine(_strDeviceTypePath, dinfo.Name, dinfo.Name + DEVICETYPE_FILESUFFIX);
 
 					Tracer.Trace(TRACE_MODULE.TRACE_COMMON, TRACE_LEVEL.TRACE_LEVEL_1,"Checking dll '" + strFilePath + "'");
 
@@ -164,7 +164,7 @@ namespace CyleNor
 			{
 				// Start the file 
 				string strFilePath = this.GetDFOPath();
-				string strFileName = strFilePath + "\\" + DEVICELIST_FILE;
+				string strFileName = Path.Combine(strFilePath, DEVICELIST_FILE);
 				if(!Directory.Exists(strFilePath))
 				{
 					Directory.CreateDirectory(strFilePath);
@@ -197,7 +197,7 @@ namespace CyleNor
 
 			if(_pDeviceDriver == null)
 			{
-				strAssemblyPath = _strDeviceTypePath + "\\" + strAssemblyName.Substring(0,strAssemblyName.LastIndexOf('.')) + "\\" + strAssemblyName;
+				strAssemblyPath = Path.Combine(_strDeviceTypePath, strAssemblyName.Substring(0,strAssemblyName.LastIndexOf('.')), strAssemblyName);
             
 				if(File.Exists(strAssemblyPath))
 				{
@@ -347,12 +347,12 @@ namespace CyleNor
 						// Set your DTM Icon to the FileType-Icon of the DeviceDriver
 						// They should all use the same, cause you can (AFAIK) not change that one
 						// This icon is shown in the Device-Download dialog.
-						string strIconFilePath = strFilePath.Substring(0, strFilePath.LastIndexOf(".")) + "\\Device.ico";
+						string strIconFilePath = Path.Combine(strFilePath.Substring(0, strFilePath.LastIndexOf(".")), "Device.ico");
 						if(File.Exists(strIconFilePath))
 						{
 							devInfo.SetIcon(strIconFilePath);
 						}
-						string ipath = strFilePath.Substring(0, strFilePath.LastIndexOf(".")) + "\\" + IDENTDATADAT_FILE;
+						string ipath = Path.Combine(strFilePath.Substring(0, strFilePath.LastIndexOf(".")), IDENTDATADAT_FILE);
 						if(File.Exists(ipath))
 						{
 							devInfo.AddGSDFile(ipath);
@@ -393,7 +393,7 @@ namespace CyleNor
 
 			//...1st, try Program Files path
 			bool bDFOFound = false;
-			string dfoFile = GetDFOPath() +"\\"+ DEVICELIST_FILE;
+			string dfoFile = Path.Combine(GetDFOPath(), DEVICELIST_FILE);
 			if (File.Exists(dfoFile))
 			{
 				bDFOFound = true;
@@ -401,7 +401,7 @@ namespace CyleNor
 			else
 			{
 				//...2nd, find it where the DLL is
-				dfoFile = DtmDataPath + "\\" + DEVICELIST_FILE;
+				dfoFile = Path.Combine(DtmDataPath, DEVICELIST_FILE);
 				if(File.Exists(dfoFile))
 				{
 					bDFOFound = true;
