@@ -276,7 +276,7 @@ namespace DeviceDriver
                         {
                             if (DeviceIsBusy())
                             {
-                                FinishUpDownLoad(enumTLO.en_up_down_load_status_up_load_failed, "Device is busy. Please try again later.");
+                                FinishUpDownLoad(enumTLO.en_up_down_load_status_down_load_failed, "Device is busy. Please try again later.");
                                 break;
                             }
                             string data = ((CAttrVarValueAsciiString)_db.GetAttrVarValue(Types.eOnOfflineIdx.Offline, _db.GetTLOId(enumTLO.var_persistent_data))).GetValueString();
@@ -726,6 +726,10 @@ namespace DeviceDriver
                     length = 0;
                 }
             }
+            if (result == null && response != null)
+            {
+                response.Close();
+            }
             return result;
         }
 
@@ -780,13 +784,14 @@ namespace DeviceDriver
                 {
                     if (length > totalRead)
                     {
-                        buffer = new byte[totalRead - 1];
-                        Array.Copy(getData, 0, buffer, 0, totalRead - 1);
+                        buffer = new byte[totalRead];
+                        Array.Copy(getData, 0, buffer, 0, totalRead);
                         getData = buffer;
                     }
                     res = true;
                     _progress.Set(_UpperProgressLimitPercent);
                 }
+                reader.Close();
             }
             _progress.Stop();
             return res;
@@ -941,6 +946,7 @@ namespace DeviceDriver
                     }
                     totalRead += read;
                 }
+                reader.Close();
                 res = (totalRead > 0);
             }
             return res;
@@ -1008,6 +1014,7 @@ namespace DeviceDriver
                 catch
                 {
                 }
+                myResp.Close();
             }
             catch (Exception ex)
             {
