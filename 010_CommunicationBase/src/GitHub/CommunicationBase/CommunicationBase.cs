@@ -14,6 +14,12 @@ namespace ZenbeFen.Communication
         Done = 6,
         DoneSynchronous = 7,
         max = DoneSynchronous,
+
+        // names of the transaction manager, its FDT part and the SDK (same states)
+        TSTATE_IN_QUEUE = Queued, TSTATE_DISPATCHED = Running, TSTATE_FINISHED = Done, TSTATE_FAILED = Error,
+        PENDING = Running, ERROR = Error, SUCCEEDED = Done, RESENDING = Suspended,
+        STARTING = Queued, IN_PROCESS = Running, TERMINATED = Done, DONE = DoneSynchronous, FAILED = Error,
+        CANCELING = BreakByCaller, CANCELED = Canceled,
     };
 
     public enum TransactionRequestErrorCode
@@ -21,6 +27,10 @@ namespace ZenbeFen.Communication
         CommunicationPossible = 0,
         CommunicationNotPossible = 1,
         ShuttingDown = 2,
+
+        SUCCESS = CommunicationPossible,
+        INCORRECT_STATE = CommunicationNotPossible,
+        COMMUNICATION_INVALID = ShuttingDown,
     }
 
 

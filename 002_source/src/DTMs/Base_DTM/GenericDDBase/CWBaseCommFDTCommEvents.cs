@@ -360,7 +360,7 @@ namespace CyleNor
                     }
                     try
                     {
-                        bRet = this._FdtCommunication.ConnectRequest(DTMModule, CInfo.InvokeId.ToLower(), XMLConverter.ProtocolId, CInfo.FieldbusFrameRequest);
+                        bRet = this._FdtCommunication.ConnectRequest((Jigfdt.Fdt100.IFdtCommunicationEvents)DTMModule, CInfo.InvokeId.ToLower(), XMLConverter.ProtocolId, CInfo.FieldbusFrameRequest);
                     }
                     catch (Exception e)
                     {
@@ -383,7 +383,7 @@ namespace CyleNor
                     }
                     try
                     {
-                        bRet = this._FdtCommunication.ConnectRequest(DTMModule, CInfo.InvokeId.ToLower(), XMLConverter.ProtocolId, CInfo.FieldbusFrameRequest);
+                        bRet = this._FdtCommunication.ConnectRequest((Jigfdt.Fdt100.IFdtCommunicationEvents)DTMModule, CInfo.InvokeId.ToLower(), XMLConverter.ProtocolId, CInfo.FieldbusFrameRequest);
                     }
                     catch (Exception e)
                     {
@@ -561,7 +561,7 @@ namespace CyleNor
                 bool bRet = false;
                 try
                 {
-                    bRet = _FdtCommunication.ConnectRequest(DTMModule, CInfo.InvokeId, XMLConverter.ProtocolId, CInfo.FieldbusFrameRequest);
+                    bRet = _FdtCommunication.ConnectRequest((Jigfdt.Fdt100.IFdtCommunicationEvents)DTMModule, CInfo.InvokeId, XMLConverter.ProtocolId, CInfo.FieldbusFrameRequest);
                 }
                 catch (Exception e)
                 {
