@@ -1,4 +1,3 @@
-using SDKFFPROTOCOLLib;
 using ZenbeFen.Base;
 using ZenbeFen.BaseDefinitions;
 using ZenbeFen.Tracer;

@@ -17,6 +17,12 @@ namespace CyleNor
 		private CWBaseBusinessObject	_BOModule;
 		private string					_strChannelName;
 
+		/// <summary>A channel needs its name and the modules of its DTM.</summary>
+		protected CWBaseChannel()
+		{
+			throw new InvalidOperationException("A channel needs its name and the modules of its DTM.");
+		}
+
 		public CWBaseChannel(string ChannelName, CWBaseDTM DTMModule, CWBaseComm CommModule, CWBaseBusinessObject BOModule)
 		{
 			if (DTMModule == null || CommModule == null || BOModule == null)
