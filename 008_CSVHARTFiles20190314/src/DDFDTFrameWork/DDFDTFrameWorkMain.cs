@@ -26,6 +26,7 @@ using DeviceDriverAccess;                  // device driver
 using Types;
 using Variables;
 using CyleNor;
+using TCOMM_ERROR = ZenbeFen.BaseDefinitions.COMMUNICATION_ERROR;  // the transaction result codes
 using ZenbeFen.AboutBox ;
 using ZenbeFen.JobManager;       // job types based on classes do_job.
 #endregion
