@@ -1154,7 +1154,7 @@ namespace DDFDTFrameWork
             if (TInfo is HARTTransactionInfo)
             {
                 HARTTransactionInfo HARTTransInfo = (HARTTransactionInfo)TInfo;
-                if (HARTTransInfo.CommError == TCOMM_ERROR.COMM_NO_ERROR
+                if (HARTTransInfo.CommError == COMMUNICATION_ERROR.NONE
                     && HARTTransInfo.CommandResponse == 0
                     && HARTTransInfo.DataResponse.Length >= _ciCmd77MinRspLen
                     )

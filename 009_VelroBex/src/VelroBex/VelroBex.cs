@@ -9,6 +9,7 @@ namespace ZenbeFen.AboutBox
 	/// <summary>
 	/// About Box COM object
 	/// </summary>
+	[ProgId("ZenbeFen.AboutBox.CyroMexAboutBox")]
 	public class VelroBex : GenericAboutBox
 	{
 		/// <summary>
