@@ -1155,7 +1155,7 @@ namespace DDFDTFrameWork
             if (TInfo is HARTTransactionInfo)
             {
                 HARTTransactionInfo HARTTransInfo = (HARTTransactionInfo)TInfo;
-                if (HARTTransInfo.CommError == COMMUNICATION_ERROR.NONE
+                if (HARTTransInfo.CommError == TCOMM_ERROR.COMM_NO_ERROR
                     && HARTTransInfo.CommandResponse == 0
                     && HARTTransInfo.DataResponse.Length >= _ciCmd77MinRspLen
                     )
