@@ -93,6 +93,7 @@ namespace DDFDTFrameWork
         /// <summary>DDFDTFrameWork communication class creator</summary>
         public DDFDTFrameWorkComm()
         {
+            SetXMLConverter = new CWCDICommXmlConverter();
         }
 
         #endregion constructors
@@ -312,7 +313,7 @@ namespace DDFDTFrameWork
                         XmlDocument xmlConfiguration = null;
                         if (DeviceConfiguration != null && DeviceConfiguration != string.Empty &&
                             dtmModuleClass.ReadAndValidateXML(DeviceConfiguration,
-                            (dtmModuleClass as CWBaseDTM).DtmDataPath + "\\" + "DeviceConfigurationSchema.xsd", ref xmlConfiguration))
+                            Path.Combine((dtmModuleClass as CWBaseDTM).DtmDataPath, "DeviceConfigurationSchema.xsd"), ref xmlConfiguration))
                         {
                             // read configuration store datapath
                             XmlNamespaceManager oNSMgr = new XmlNamespaceManager(xmlConfiguration.NameTable);

@@ -65,8 +65,8 @@ namespace DDFDTFrameWork
         private const string _csBoolFalseNumber = "0";
         private const string _csBoolFalseString = "FALSE";
         // XSD files
-        internal const string _cstrDeviceConfigurationSchema = @"\DeviceConfigurationSchema.xsd";
-        internal const string _cstrCM44DocumentationSchema = @"\CM44DocumentationSchema.xsd";
+        internal static readonly string _cstrDeviceConfigurationSchema = Path.DirectorySeparatorChar + "DeviceConfigurationSchema.xsd";
+        internal static readonly string _cstrCM44DocumentationSchema = Path.DirectorySeparatorChar + "CM44DocumentationSchema.xsd";
         // DTM Parameters
         internal const string _cstrDTMParameterSchema = @"DTMParameterSchema.xml";
         internal const string _cstrDTMParameterSchemaDef = @"x-schema:DTMParameterSchema.xml";
@@ -207,6 +207,19 @@ namespace DDFDTFrameWork
 
         #endregion
 
+        /// <summary>Creates the DTM's parts and joins them: comm module, business object, host resource, tables and job executer.</summary>
+        public DDFDTFrameWorkMain()
+        {
+            _htOpenFunctions = new Hashtable();
+            _htPrintFunctionUris = new Hashtable();
+            _delJobExecuter = new delAsyncJobExecute(ExecuteJob);
+            m_Comm = new DDFDTFrameWorkComm();
+            m_BO = new CWDDBusinessObject();
+            InitializeComponents(m_Comm, m_BO);
+            _HostResource = new CHostResource();
+            Resource.SetResourceManager(_HostResource);
+        }
+
         [ComRegisterFunctionAttribute]
         public static void RegisterClass(string key)
         {
@@ -287,8 +300,8 @@ namespace DDFDTFrameWork
             DevTyp.AddBusCategory(CWCDITCPIPCommXmlConverter.ProtocolId, CWCDITCPIPCommXmlConverter.SDKProtocolName, COMMTYPE.COMMTYPE_NORMAL);
 
 
-            if (File.Exists(DtmDataPath + @"\Device.ico"))
-                DevTyp.SetIcon(DtmDataPath + @"\Device.ico");
+            if (File.Exists(Path.Combine(DtmDataPath, "Device.ico")))
+                DevTyp.SetIcon(Path.Combine(DtmDataPath, "Device.ico"));
 
             this.AddDeviceTypeAssemblies(ref DtmInfo, DevTyp);
         }
@@ -343,7 +356,7 @@ namespace DDFDTFrameWork
                 FuncInfo.AddStandardFunction(APPLIDS.APPLID_fdtOnlineParameterize, APPLIDS.APPLID_fdtOnlineParameterize.ToString(), String.Empty, _ciFunctionIdOnlineParam, _htOpenFunctions.Contains(_ciFunctionIdOnlineParam) ? STATUS.DISABLED : STATUS.ENABLED, "CSPxx.OnlineUI", _cstrInitOnline, DATASET.ONLINE);
             }
 
-            FuncInfo.AddUserFunction(_cstrDefaultLabelAbout, _cstrFDTNameAbout, String.Empty, _ciFunctionIdAboutBox, _htOpenFunctions.Contains(_ciFunctionIdAboutBox) ? STATUS.DISABLED : STATUS.ENABLED | STATUS.INVISIBLE, FEATURE.DISPLAY_USE_INTERNAL_URI | FEATURE.DISPLAY_NOT_RESIZABLE, "ZenbeFen.AboutBox.CyroMexAboutBox", _cstrInitAbout, DATASET.BOTH, _cstrManufacturerIconPath);
+            FuncInfo.AddUserFunction(_cstrDefaultLabelAbout, _cstrFDTNameAbout, String.Empty, _ciFunctionIdAboutBox, _htOpenFunctions.Contains(_ciFunctionIdAboutBox) ? STATUS.DISABLED : STATUS.ENABLED | STATUS.INVISIBLE, FEATURE.DISPLAY_USE_INTERNAL_URI | FEATURE.DISPLAY_NOT_RESIZABLE, "ZenbeFen.AboutBox.CyroMexAboutBox", _cstrInitAbout, DATASET.BOTH, Path.Combine(DtmDataPath, _cstrManufacturerIconPath));
             
             return true;
         }
@@ -1199,7 +1212,7 @@ namespace DDFDTFrameWork
 
                 s.Append("<?xml version=\"1.0\"?><FDT xmlns=\"x-schema:DTMDocumentationSchema.xml\" xmlns:fdt=\"x-");
                 s.Append("schema:FDTDataTypesSchema.xml\" xmlns:dtmi=\"x-schema:DTMInformationSchema.xml\" title=\"");
-                Match m = System.Text.RegularExpressions.Regex.Match(sPackedXml, "title\\s=\\s*\"(.*?)\"");
+                Match m = System.Text.RegularExpressions.Regex.Match(sPackedXml, "title\\s*=\\s*\"(.*?)\"");
                 if (m.Success && m.Groups.Count >= 2)
                 {
                     s.Append(m.Groups[1].Value);
