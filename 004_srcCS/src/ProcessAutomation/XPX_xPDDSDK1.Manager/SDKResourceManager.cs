@@ -28,7 +28,7 @@ namespace SydaTec.DDSDK1Manager
 			if( !_bDianavActivated )
 			{
 				// try to load XML file & schema
-				if (BaseFunctions.ReadAndValidateXML( _strDataPath + "\\Dianav.xml", _strDataPath + "\\Dianav_schema.xsd", ref _Dianav, this.Tracer ))
+				if (BaseFunctions.ReadAndValidateXML( System.IO.Path.Combine( _strDataPath, "Dianav.xml" ), System.IO.Path.Combine( _strDataPath, "Dianav_schema.xsd" ), ref _Dianav, this.Tracer ))
 				{
 					_NameSpaceMgrDianav = new XmlNamespaceManager(_Dianav.NameTable);
 					this.InitializeXMLNSManager (ref _NameSpaceMgrDianav, _Dianav.DocumentElement);
@@ -43,7 +43,7 @@ namespace SydaTec.DDSDK1Manager
 		{
 			if( !_bDianavLocActivated )
 			{
-				if (BaseFunctions.ReadAndValidateXML( _strDataPath + "\\Dianavloc.xml", _strDataPath + "\\Dianavloc_schema.xsd", ref _DianavLoc, this.Tracer ))
+				if (BaseFunctions.ReadAndValidateXML( System.IO.Path.Combine( _strDataPath, "Dianavloc.xml" ), System.IO.Path.Combine( _strDataPath, "Dianavloc_schema.xsd" ), ref _DianavLoc, this.Tracer ))
 				{
 					_NameSpaceMgrDianavLoc = new XmlNamespaceManager(_DianavLoc.NameTable);
 					this.InitializeXMLNSManager(ref _NameSpaceMgrDianavLoc, _DianavLoc.DocumentElement );
@@ -110,7 +110,7 @@ namespace SydaTec.DDSDK1Manager
 
 			Int32[] iResult = null;
 
-			if( _DefaultEnumItemList.Contains( strObject ) )
+			if( _DefaultEnumItemList != null && _DefaultEnumItemList.Contains( strObject ) )
 			{
 				iResult = (Int32[])_DefaultEnumItemList[ strObject ];
 			}
@@ -276,6 +276,27 @@ namespace SydaTec.DDSDK1Manager
 		}
 
 
+		#region IPacResource Members
+
+		/// <summary>Usable when the structure (Dianav.xml) or the label file (Dianavloc.xml) could be loaded.</summary>
+		public bool IsUsable
+		{
+			get
+			{
+				dynActivateDianav();
+				dynActivateDianavLoc();
+				return _bDianavActivated || _bDianavLocActivated;
+			}
+		}
+
+		/// <summary>The manager is a resource itself, not a container for another one.</summary>
+		public bool SetResourceManager( CyleNor.ICompResource pCompResource )
+		{
+			return false;
+		}
+
+		#endregion
+
 		#region ICompResource Members
 
 		/// <summary>
@@ -308,6 +329,8 @@ namespace SydaTec.DDSDK1Manager
 					strScope = "GLOBAL";
 				// first try to find a description in current language for given scope
 				string	strXPath = "//dn:DIANAVLOC/LANG[@ID=\"" + _CurrentLanguage + "\"]/SCOPE[@ID=\"" + strScope + "\"]/ID[@NAME=\"" + strObjectName + "\"]/LABEL";
+				if( _DianavLoc == null )
+					return strResult;
 				XmlNode xmlNodeTranslation = _DianavLoc.SelectSingleNode( strXPath, _NameSpaceMgrDianavLoc );
 				if (xmlNodeTranslation == null && strScope != "GLOBAL")
 				{ // if not found: try to find an entry for "GLOBAL" scope in "en"
@@ -357,6 +380,7 @@ namespace SydaTec.DDSDK1Manager
 
 			// select the one node at xpath
 			XmlNodeList xmlNodeArray = null;
+			if( _Dianav != null )
 			xmlNodeArray = _Dianav.SelectNodes( strXPath, _NameSpaceMgrDianav );
 
 			if(xmlNodeArray!=null)
@@ -447,6 +471,7 @@ namespace SydaTec.DDSDK1Manager
 
 			// select the one node at xpath
 			XmlNodeList xmlNodeArray = null;
+			if( _Dianav != null )
 			xmlNodeArray = _Dianav.SelectNodes( strXPath, _NameSpaceMgrDianav );
 
 			if(xmlNodeArray!=null)

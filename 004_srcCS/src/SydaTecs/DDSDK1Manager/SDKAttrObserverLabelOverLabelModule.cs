@@ -22,7 +22,7 @@ namespace SydaTec.DDSDK1Manager
 				if (!_bUpdated)
 				{
 					Update(ModuleData, "Dummy Label");
-					ObjectObserver.ObserverManager.SDKManager.RequestModule("LabelModule", new LabelModuleAsyncStatus(this));
+					((ISDKManager)ObjectObserver.ObserverManager.SDKManager).RequestModule("LabelModule", new LabelModuleAsyncStatus(this));
 				}
 				else
 				{
