@@ -13,5 +13,3 @@ namespace ZenbeFen.Communication.FFH1
     }
 }
 
-// A library of the maker that CWCommFFH1Agent names in a using directive; nothing of it is used.
-namespace ZenbeFen.Base { }
