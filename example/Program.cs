@@ -105,6 +105,9 @@ namespace Example
 			{
 				bool ok = dtm.SetCommunication(comm);
 				ok &= frame.WaitFor("OnlineStateChanged online", Wait) != null;
+				// online initialization: the DTM fetches configuration.xml from the device's web server
+				for (DateTime end = DateTime.Now.AddMilliseconds(Wait); DateTime.Now < end && Array.IndexOf(web.Requests, "GET " + DeviceWebServer.ConfigurationUri) < 0; System.Threading.Thread.Sleep(20)) Application.DoEvents();
+				ok &= frame.WaitFor("FunctionChanged", Wait) != null;
 				Console.WriteLine("    web server requests: " + string.Join(", ", web.Requests));
 				Console.WriteLine("    HART transactions with the device: " + device.TransactionCount);
 				return ok && Array.IndexOf(web.Requests, "GET " + DeviceWebServer.ConfigurationUri) >= 0;
@@ -164,11 +167,13 @@ namespace Example
 		static bool ShowFunctions(string functions)
 		{
 			int n = 0;
-			foreach (XmlElement f in Load(functions).SelectNodes("//*[@*[local-name()='functionId']]"))
+			foreach (XmlElement f in Load(functions).SelectNodes("//*[@functionId]"))
 			{
 				n++;
-				string id = f.GetAttribute("functionId", "x-schema:FDTFunctionCallSchema.xml");
-				Console.WriteLine("    " + f.LocalName + " " + (id != "" ? id : f.GetAttribute("functionId")) + ": " + f.GetAttribute("label") + " " + f.GetAttribute("applicationId"));
+				var status = (XmlElement)f.GetElementsByTagName("Status", f.NamespaceURI)[0];
+				var appId = (XmlElement)f.GetElementsByTagName("ApplicationId", "x-schema:FDTApplicationIdSchema.xml")[0];
+				Console.WriteLine("    " + f.LocalName + " " + f.GetAttribute("functionId") + " '" + (f.HasAttribute("label") ? f.GetAttribute("label") : f.GetAttribute("name", "x-schema:FDTDataTypesSchema.xml")) + "'"
+					+ (appId != null ? " " + appId.GetAttribute("applicationId") : "") + (status?.GetAttribute("enabled") == "1" ? "" : " (disabled)") + (status?.GetAttribute("hidden") == "1" ? " (hidden)" : ""));
 			}
 			return n > 0;
 		}
