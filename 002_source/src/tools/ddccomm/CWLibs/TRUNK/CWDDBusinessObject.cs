@@ -711,7 +711,7 @@ namespace CyleNor
 							for (ushort j = 0; j < oDirmOMenuList.GetItemCount(); j++)
 							{
 								Types.tListItemFlags byItemFlags = oDirmOMenuList.GetItem_Flags(j, aDeviceDriver, Types.eOnOfflineIdx.eOffline);
-								string strTypeName = oDirmOMenuList.GetItemAttribute_Type(j);
+								string strTypeName = oDirmOMenuList.GetItemAttribute_Type(j).ToString();
 							}
 						}
 						// Create menu shapshot
@@ -1184,7 +1184,7 @@ namespace CyleNor
 								for (ushort j = 0; j < myMenuItemList.GetItemCount(); j++)
 								{
 									Types.tListItemFlags byItemFlags = myMenuItemList.GetItem_Flags(j, aDeviceDriver, onofflineIdx);
-									string strTypeName = myMenuItemList.GetItemAttribute_Type(j);
+									string strTypeName = myMenuItemList.GetItemAttribute_Type(j).ToString();
 								}
 							}
 							// Create menu shapshot
