@@ -214,7 +214,7 @@ namespace SydaTec.DDSDK1Manager
 
 				if ( InstanceData != null )
 				{
-					InstanceData.UpdateConnectionStatus( DTMModule.CommModule.XMLConverter.SDKProtocolName, _enConnectionState );
+					InstanceData.UpdateConnectionStatus( DTMModule.CommModule.XMLConverter?.SDKProtocolName, _enConnectionState );
 					DeviceDriverModule.OnLanguageIDChange( DTMModule.GetCurrentLangIdString() );
 
 					string strInitString = "";
@@ -306,7 +306,8 @@ namespace SydaTec.DDSDK1Manager
 					{
 						StartEnhancedSDKEnvironment();
 
-						IntPtr hTestToolWindow = BaseFunctions.FindWindow( null, "CWTestTool" );
+						// user32 exists on Windows only
+						IntPtr hTestToolWindow = Environment.OSVersion.Platform == PlatformID.Win32NT ? BaseFunctions.FindWindow( null, "CWTestTool" ) : IntPtr.Zero;
 						if ( hTestToolWindow != IntPtr.Zero )
 						{
 							if ( Tracer.IsEnabled )
