@@ -35,6 +35,8 @@ namespace CyleNor
 		// Constants for PersistentData/XML Resources
 		private const string PERSISTENT_ASSEMBLYNAME = "_DTM_AssemblyName";
 		private const string IDENTDATADAT_FILE       = "identdata.dat";
+		// name of the DD SDK manager component (part of the persistence key of its data)
+		private const string SDKMANAGER_COMPONENT    = "DDSDKManager";
 
 		public IDeviceDriver DeviceDriver
 		{
@@ -247,6 +249,19 @@ namespace CyleNor
 				Events.OnErrorMessage("A device type assembly was already loaded.");
 			}
 
+			return bRet;
+		}
+
+		/// <summary>
+		/// Joins the DD SDK manager, which starts the device driver and hosts the SDK modules
+		/// </summary>
+		protected override bool InitializeComponents(CWBaseComm CommModule, CWBaseBusinessObject BOModule)
+		{
+			bool bRet = base.InitializeComponents(CommModule, BOModule);
+			if(bRet)
+			{
+				Components.AddComponent(SDKMANAGER_COMPONENT, new SydaTec.DDSDK1Manager.DDSDKManager());
+			}
 			return bRet;
 		}
 
