@@ -76,6 +76,15 @@ namespace DDFDTFrameWork.Tests
         }
 
         [Fact]
+        public void StructureResourcesAreEmptyWithoutDianavFiles()
+        {
+            var dtm = SdkTestDtm.Configured();
+            Assert.Null(dtm.Resource.GetRootMenus("DeviceDriver"));
+            Assert.Null(dtm.Resource.GetMenuElements("DeviceDriver", "__DDC__ROOT_MENU"));
+            Assert.Null(dtm.Resource.GetEnumItems("var_loop_current_mode"));
+        }
+
+        [Fact]
         public void CommServerCompletesWithCommunicationErrorWhenTheTransactionFails()
         {
             // not connected: the transaction manager refuses the request
