@@ -46,6 +46,20 @@ namespace DDFDTFrameWork.Tests
         }
 
         [Fact]
+        public void CurrentEnumItemLabelObserverGivesTheValueWithItsLabel()
+        {
+            var dtm = SdkTestDtm.Configured();
+            var id = dtm.Sdk.GetObjectID(enumSDKAccessType.SDKAT_VALUE, "var_loop_current_mode");
+            var observer = dtm.Sdk.GetObjectObserver(id).GetStdAttributeObserver(enumSDKStdAttributeObserver.enSDKAttrObsrvCurrentEnumItemLabel);
+            var callback = new ObserverCallback();
+            observer.Enable(observer.Attach(12, callback));
+            Assert.True(callback.Updated.Wait(Timeout));
+            var value = (object[])callback.Value;
+            Assert.Equal(0, Convert.ToInt32(value[0]));
+            Assert.Equal("Disabled", value[1]);
+        }
+
+        [Fact]
         public void ValueWrittenThroughDDProcessingReachesTheDeviceAsHartCommand()
         {
             var device = new HartDevice();
@@ -73,6 +87,19 @@ namespace DDFDTFrameWork.Tests
             loaded.Load(stream);
             Assert.True(loaded.Environment("TIC1", loaded.Frame));
             Assert.Equal("SAVED-1", loaded.OfflineString("var_long_tag"));
+        }
+
+        [Fact]
+        public void RequestedModulesCompleteWithErrorWhenUnknownOrTheDeviceDriver()
+        {
+            var dtm = SdkTestDtm.Configured();
+            var status = new AsyncStatus();
+            dtm.Sdk.RequestModule("LabelModule", status);
+            Assert.Equal(enumSDKAsyncStatus.SDK_ASYNC_ERROR, status.WaitDone(Timeout));
+            Assert.Contains("LabelModule", status.ErrorInformation);
+            status = new AsyncStatus();
+            dtm.Sdk.RequestModule("DeviceDriver", status);
+            Assert.Equal(enumSDKAsyncStatus.SDK_ASYNC_ERROR, status.WaitDone(0));
         }
 
         [Fact]
