@@ -20,7 +20,7 @@ namespace DDFDTFrameWork.Tests
     {
         public readonly HartDevice Device = new HartDevice { LongTag = "CA80 TAG" };
         public readonly CommunicationDtm Parent;
-        public readonly CommFrame Frame = new CommFrame();
+        public readonly Frame Frame = new Frame();
         public readonly TestComm Comm = new TestComm();
         public readonly TestDtm Dtm;
 
@@ -127,7 +127,7 @@ namespace DDFDTFrameWork.Tests
     }
 
     /// <summary>The frame: container of the DTM, receives its events.</summary>
-    internal sealed class CommFrame : IFdtContainer, IDtmEvents
+    internal sealed class Frame : IFdtContainer, IDtmEvents
     {
         public readonly List<string> Events = new List<string>();
 
