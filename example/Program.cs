@@ -65,7 +65,7 @@ namespace Example
 				return deviceType != null;
 			});
 			Step("IDtm.InitNew(device type)", () => dtm.InitNew(deviceType));
-			Step("IDtm.Config(user information)", () => dtm.Config("<FDT xmlns=\"x-schema:FDTUserInformationSchema.xml\"><FDTUserInformation userName=\"example\" userLevel=\"planningEngineer\" administrator=\"1\"/></FDT>"));
+			Step("IDtm.Config(user information)", () => dtm.Config(UserInformation));
 			Step("IDtm.SetLanguage(1033)", () => dtm.SetLanguage(1033));
 			Step("IDtm.GetFunctions", () => ShowFunctions(dtm.GetFunctions("<FDT xmlns=\"x-schema:FDTOperationPhaseSchema.xml\" operationPhase=\"engineering\"/>")));
 			Step("IDtmParameter.GetParameters", () =>
@@ -86,7 +86,7 @@ namespace Example
 			Step("IPersistStreamInit.Save", () =>
 			{
 				dtm.Save(stream, true);
-				Console.WriteLine("    " + stream.Data.Length + " bytes, dirty afterwards: " + (dtm.IsDirty() == 0));
+				Console.WriteLine("    " + stream.Data.Length + " bytes");
 				return stream.Data.Length > 0;
 			});
 			Step("IPersistStreamInit.Load into a second instance", () =>
@@ -94,7 +94,7 @@ namespace Example
 				second = new DDFDTFrameWorkMain();
 				stream.Data.Position = 0;
 				second.Load(stream);
-				bool ok = second.Environment(SystemTag + "_copy", frame);
+				bool ok = second.Environment(SystemTag + "_copy", frame) && second.Config(UserInformation);
 				var p = new XmlParameters(second.GetParameters("FDT"), null, "", "");
 				Console.WriteLine("    second instance: tag '" + p.FDTTag + "', slave address '" + p.SlaveAddress + "'");
 				ok &= second.PrepareToRelease() && frame.WaitFor("PreparedToRelease", Wait) != null;
@@ -137,11 +137,14 @@ namespace Example
 			});
 			Step("IDtm.PrepareToRelease", () => dtm.PrepareToRelease() && frame.WaitFor("PreparedToRelease", Wait) != null);
 
+			Console.WriteLine("HART transactions with the device: " + device.TransactionCount);
 			web.Dispose();
 			Console.WriteLine();
 			Console.WriteLine(_failed == 0 ? "All " + _step + " steps worked." : _failed + " of " + _step + " steps failed.");
 			return _failed == 0 ? 0 : 1;
 		}
+
+		const string UserInformation = "<FDT xmlns=\"x-schema:FDTUserInformationSchema.xml\"><FDTUserInformation userName=\"example\" userLevel=\"planningEngineer\" administrator=\"1\"/></FDT>";
 
 		static void Step(string title, Func<bool> run)
 		{

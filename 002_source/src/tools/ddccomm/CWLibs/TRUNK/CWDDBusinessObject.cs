@@ -615,7 +615,8 @@ namespace CyleNor
 						if (!((paramFlags & Types.tParamFlags.pfTransferToSensor) > 0))
 						{
 							objVarValue = xmlParameters.GetParameterValue(aDeviceDriver.GetTLOName(shTLOID));
-							returnValue = returnValue | WriteDDVariable(xmlParameters, aDeviceDriver.GetTLOName(shTLOID), objVarValue);
+							if (objVarValue != null)
+								returnValue = returnValue | WriteDDVariable(xmlParameters, aDeviceDriver.GetTLOName(shTLOID), objVarValue);
 						}
 					}
 				}
@@ -1132,11 +1133,8 @@ namespace CyleNor
 			// Check for set action & errors
 			if (Status == Types.eOnOfflineIdx.eOffline &&  _SetSignal != null)
 			{
-				if (((flags & Types.tParamFlags.pfCommunicationError) > 0) || ((flags & Types.tParamFlags.pfWriteProtected) > 0))
-				{
 					_SetParameterFlags = flags;
 					_SetSignal.Set();
-				}
 			}
 		}
 		#endregion
