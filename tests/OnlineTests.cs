@@ -1,0 +1,126 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Xml;
+using DDFDTFrameWork;
+using Stubs;
+using Xunit;
+
+namespace DDFDTFrameWork.Tests
+{
+    /// <summary>DDFDTFrameWorkMain as a frame drives it: configured, given the communication DTM stand-in (CDI) and online
+    /// with the HART device and its web server stand-ins on 127.0.0.1.</summary>
+    sealed class OnlineRig : IDisposable
+    {
+        public readonly HartDevice Device = new HartDevice { LongTag = "CA80 TAG" };
+        public readonly DeviceWebServer Web = new DeviceWebServer { Tag = "CA80 TAG" };
+        public readonly FdtFrame Frame = new FdtFrame();
+        public readonly DDFDTFrameWorkMain Dtm = new DDFDTFrameWorkMain();
+
+        public OnlineRig(string configuration = DeviceWebServer.DefaultConfiguration)
+        {
+            Web.Configuration = configuration;
+            Web.Start();
+            Dtm.InitNew();
+            Assert.True(Dtm.Environment("CA80", Frame));
+            var info = new XmlDocument();
+            info.LoadXml(Dtm.GetInformation());
+            var type = info.GetElementsByTagName("DtmDeviceType", "x-schema:FDTDataTypesSchema.xml")[0];
+            Assert.True(Dtm.InitNew("<FDT xmlns=\"x-schema:DTMInitSchema.xml\" xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\">" + type.OuterXml + "</FDT>"));
+            Assert.True(Dtm.Config("<FDT xmlns=\"x-schema:FDTUserInformationSchema.xml\"><FDTUserInformation userLevel=\"maintenance\" userName=\"test\"/></FDT>"));
+            Assert.True(Dtm.SetCommunication(new CommunicationDtm(Device, "127.0.0.1", Web.Port) { SupportedProtocols = new[] { CommunicationDtm.CdiProtocolId } }));
+            // the online initialization ends with the device's functions in the function list, or with an error
+            Assert.True(Wait(() => Frame.Errors.Count > 0 || Functions.Contains("functionId=\"256\"")), "online initialization");
+        }
+
+        public string Functions => Dtm.GetFunctions("<FDT xmlns=\"x-schema:FDTOperationPhaseSchema.xml\" operationPhase=\"engineering\"/>");
+
+        public static string FunctionCall(int id) => "<FDT xmlns=\"x-schema:DTMFunctionCallSchema.xml\" xmlns:func=\"x-schema:FDTFunctionCallSchema.xml\">"
+            + "<FDTFunctionCall func:functionId=\"" + id + "\"/></FDT>";
+
+        public static bool Wait(Func<bool> condition, int ms = 10000)
+        {
+            for (var end = DateTime.Now.AddMilliseconds(ms); !condition(); Thread.Sleep(20))
+                if (DateTime.Now > end) return false;
+            return true;
+        }
+
+        public void Dispose()
+        {
+            Dtm.PrepareToReleaseCommunication();
+            Frame.WaitFor("PreparedToReleaseCommunication");
+            Web.Dispose();
+        }
+    }
+
+    public class OnlineTests
+    {
+        [Fact]
+        public void GoingOnlineTakesTheFunctionsFromTheDeviceConfiguration()
+        {
+            using (var rig = new OnlineRig())
+            {
+                Assert.Contains("Online True", rig.Frame.Events);
+                Assert.Contains("GET configuration.xml", rig.Web.Requests);
+                Assert.Contains("label=\"Diagnosis\"", rig.Functions);
+                Assert.Empty(rig.Frame.Errors);
+            }
+        }
+
+        [Fact]
+        public void DeviceWithoutConfigurationIsReportedAndKeepsTheDtmsOwnFunctions()
+        {
+            using (var rig = new OnlineRig(null))
+            {
+                Assert.Contains("Failed to connect to web server!", rig.Frame.Errors);
+                Assert.Equal(15, rig.Web.Requests.Count(r => r == "GET configuration.xml"));
+                Assert.DoesNotContain("Diagnosis", rig.Functions);
+                Assert.Contains("functionId=\"2\"", rig.Functions);
+            }
+        }
+
+        [Fact]
+        public void UploadFetchesThePreparedDeviceData()
+        {
+            using (var rig = new OnlineRig())
+            {
+                Assert.True(rig.Dtm.UploadRequest("up", ""));
+                Assert.True(rig.Frame.WaitFor("UploadFinished"));
+                Assert.Contains("UploadFinished True", rig.Frame.Events);
+                Assert.Contains("GET upload.dat", rig.Web.Requests);
+            }
+        }
+
+        [Fact]
+        public void DownloadSendsTheUploadedDataBack()
+        {
+            using (var rig = new OnlineRig())
+            {
+                byte[] data = Encoding.ASCII.GetBytes("CA80 parameter set 2");
+                rig.Web.Data = data;
+                Assert.True(rig.Dtm.UploadRequest("up", "") && rig.Frame.WaitFor("UploadFinished"));
+                rig.Web.Data = new byte[0];
+                Assert.True(rig.Dtm.DownloadRequest("down", ""));
+                Assert.True(rig.Frame.WaitFor("DownloadFinished"));
+                Assert.Contains("DownloadFinished True", rig.Frame.Events);
+                Assert.Equal(1, rig.Web.DownloadCount);
+                Assert.Equal(data, rig.Web.Data);
+            }
+        }
+
+        [Fact]
+        public void DocumentationOfTheOnlineFunctionIsTheDevicesPrintPageConverted()
+        {
+            using (var rig = new OnlineRig())
+            {
+                var doc = new XmlDocument();
+                doc.LoadXml(rig.Dtm.GetDocumentation(OnlineRig.FunctionCall(2)));
+                Assert.Equal("x-schema:DTMDocumentationSchema.xml", doc.DocumentElement.NamespaceURI);
+                Assert.Equal("CA80 TAG", doc.DocumentElement.GetAttribute("title"));
+                Assert.Contains("GET print.xml", rig.Web.Requests);
+                Assert.Equal("", rig.Dtm.GetDocumentation(OnlineRig.FunctionCall(256)));
+            }
+        }
+    }
+}
