@@ -28,8 +28,13 @@ namespace Example
 			string tag = args.Length > 0 ? args[0] : "CSPxx_TAG";
 			string address = args.Length > 1 ? args[1] : "0";
 			string ip = args.Length > 2 ? args[2] : "127.0.0.1";
-			int port = args.Length > 3 ? int.Parse(args[3]) : 0;
+			int port = 0;
 			string parameterFile = args.Length > 4 ? args[4] : null;
+			if (args.Length > 5 || args.Length > 3 && !int.TryParse(args[3], out port) || args.Length > 1 && !byte.TryParse(address, out _))
+			{
+				Console.WriteLine("usage: DDFDTFrameWork.Example.exe [tag [slaveAddress [ipAddress [port (0: any free one) [parameterDocument]]]]]");
+				return 2;
+			}
 
 			var device = new HartDevice { LongTag = tag };
 			var web = new DeviceWebServer(port) { Tag = tag };
@@ -126,7 +131,10 @@ namespace Example
 			{
 				string doc = dtm.GetDocumentation(FunctionCall(2));
 				Console.WriteLine("    " + Frame.Short(doc));
-				return !string.IsNullOrEmpty(doc) && Load(doc).DocumentElement.LocalName == "FDT";
+				if (string.IsNullOrEmpty(doc)) return false;
+				XmlElement root = Load(doc).DocumentElement;
+				Console.WriteLine("    title '" + root.GetAttribute("title") + "', " + root.SelectNodes("//*").Count + " elements, " + doc.Length + " characters");
+				return root.NamespaceURI == "x-schema:DTMDocumentationSchema.xml";
 			});
 			Step("Open the GUI of function 2", () => ShowGui(dtm, 2));
 			Step("Open the GUI of the About function (20002)", () => ShowGui(dtm, 20002));
@@ -199,11 +207,20 @@ namespace Example
 			return doc.OuterXml;
 		}
 
+		static System.Collections.Generic.IEnumerable<string> Texts(Control c)
+		{
+			foreach (Control child in c.Controls)
+			{
+				if (!string.IsNullOrWhiteSpace(child.Text)) yield return child.Text.Replace("\r", "").Replace("\n", " | ");
+				foreach (string t in Texts(child)) yield return t;
+			}
+		}
+
 		/// <summary>Opens the GUI of a function as the frame does: the container the DTM names, connected through the DTM's GUI connector; shown briefly, then closed.</summary>
 		static bool ShowGui(DDFDTFrameWorkMain dtm, int functionId)
 		{
 			string call = FunctionCall(functionId), invokeId = "gui" + functionId;
-			Console.WriteLine("    container: " + dtm.GetActiveXProgId(call) + " {" + dtm.GetActiveXGuid(call) + "}");
+			Console.WriteLine("    GUI container the DTM names: ProgId '" + dtm.GetActiveXProgId(call) + "', GUID '" + dtm.GetActiveXGuid(call) + "' (the stand-in GuiContainer hosts it)");
 			using (var form = new GuiContainer(((ICWGUIConnProvider)dtm).GetGuiConnector(), invokeId, call))
 			{
 				if (form.Error != null) { Console.WriteLine("    " + form.Error); return false; }
@@ -211,6 +228,7 @@ namespace Example
 				for (DateTime end = DateTime.Now.AddSeconds(1); DateTime.Now < end; System.Threading.Thread.Sleep(20)) Application.DoEvents();
 				Console.WriteLine("    inner control " + form.ProgId + ": " + form.InnerControl.GetType().FullName + ", shown " + form.Visible
 					+ (form.StatusText(0) != null ? ", status '" + form.StatusText(0) + "'" : ""));
+				foreach (string text in Texts(form.InnerControl)) Console.WriteLine("    shows: " + text);
 				form.Close();
 				return true;
 			}
