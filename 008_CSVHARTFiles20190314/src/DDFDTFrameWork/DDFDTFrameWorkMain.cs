@@ -1083,6 +1083,13 @@ namespace DDFDTFrameWork
         protected override bool HandleIDtmParameter_SetParameters(string parameterPath, string FdtXmlDocument)
         {
             bool bRet = false;
+            bool bBase = false; // the document's variables first: the TCP/IP address of the bus information wins over its exported copy
+			try 
+			{
+                bBase = base.HandleIDtmParameter_SetParameters(parameterPath, FdtXmlDocument);
+			} 
+			catch (Exception) 
+			{}
             try
             {
                 XmlDocument xmlDocumentParameters = new XmlDocument();
@@ -1102,13 +1109,7 @@ namespace DDFDTFrameWork
             {
                 bRet = false;
             }
-			try 
-			{
-                bRet = base.HandleIDtmParameter_SetParameters(parameterPath, FdtXmlDocument) ? bRet : false;
-			} 
-			catch (Exception) 
-			{}
-            return bRet;
+            return bRet && bBase;
         }
 
         public void OnAddressDataUpdateChanged(string strNewValue)

@@ -633,7 +633,7 @@ namespace CyleNor
 			IDeviceDriver aDeviceDriver = GetDeviceDriver();
 
 			short     iTLOId = aDeviceDriver.GetTLOId(strVarName);
-			if (iTLOId != 0)
+			if (iTLOId != 0 && objVarValue != null) // a variable the document does not hold is not written
 			{
 				int    iAttrId = 0;
 				Types.IAttrValueBoolean myValueAValue = null;
@@ -1129,14 +1129,11 @@ namespace CyleNor
 
 		private void SetValueCallback(Types.IAttributeValueBase value, Types.tParamFlags flags, int Attr, Types.eOnOfflineIdx Status)
 		{
-			// Check for set action & errors
+			// Check for set action & errors: the driver calls back once per set, its flags tell the errors
 			if (Status == Types.eOnOfflineIdx.eOffline &&  _SetSignal != null)
 			{
-				if (((flags & Types.tParamFlags.pfCommunicationError) > 0) || ((flags & Types.tParamFlags.pfWriteProtected) > 0))
-				{
 					_SetParameterFlags = flags;
 					_SetSignal.Set();
-				}
 			}
 		}
 		#endregion
