@@ -615,8 +615,7 @@ namespace CyleNor
 						if (!((paramFlags & Types.tParamFlags.pfTransferToSensor) > 0))
 						{
 							objVarValue = xmlParameters.GetParameterValue(aDeviceDriver.GetTLOName(shTLOID));
-							if (objVarValue != null)
-								returnValue = returnValue | WriteDDVariable(xmlParameters, aDeviceDriver.GetTLOName(shTLOID), objVarValue);
+							returnValue = returnValue | WriteDDVariable(xmlParameters, aDeviceDriver.GetTLOName(shTLOID), objVarValue);
 						}
 					}
 				}
