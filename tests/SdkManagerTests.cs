@@ -31,6 +31,16 @@ namespace DDFDTFrameWork.Tests
         }
 
         [Fact]
+        public void ReleaseStopsTheDeviceDriverAndCompletes()
+        {
+            var frame = new FdtFrame();
+            var dtm = MainDtm.Configured(frame);
+            Assert.True(dtm.PrepareToRelease());
+            Assert.True(frame.WaitFor("PreparedToRelease"));
+            Assert.Equal(FDT_STATE.STATE_MODULEGONE, dtm.CurrentState);
+        }
+
+        [Fact]
         public void ValueObserverAttachedThroughTheSdkManagerReceivesTheDDsValue()
         {
             var sdk = MainDtm.Configured(new FdtFrame()).Sdk();
