@@ -16,7 +16,7 @@ namespace SydaTec.DDSDK1Manager
 	/// </summary>
 	public class SDKCommServer : ISDKCommServer, ITransactionCallback
 	{
-		// the module (e.g. the device driver) repeats a failed command itself
+		// a failed transaction goes back to the module at once, not repeated by the transaction manager
 		private const uint c_nRetries = 0;
 
 		private CWBaseDTM           _DTMModule;
