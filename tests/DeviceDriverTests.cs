@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Concurrent;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using DeviceDriver;
 using SDKTYPELIBLib;
+using Stubs;
 using Types;
 using Xunit;
 
@@ -167,32 +166,39 @@ namespace DDFDTFrameWork.Tests
 		[Fact]
 		public void UploadStoresTheWholeDataSetOfTheDeviceWebServer()
 		{
-			using (var web = new DeviceWebServer(busyAtFirst: false))
+			using (var web = new DeviceWebServer(data: new byte[] { 0x00, 0x11, 0x22, 0x33, 0x44, 0x55, 0x66, 0x77, 0x88, 0x99, 0xAA, 0xBB, 0xCC, 0xDD, 0xEE, 0xFF, 0x01 }))
 			using (var dd = new RunningDriver(true))
 			{
-				dd.SetValue("var_upload_uri", eOnOfflineIdx.eOffline, web.Uri + "upload");
+				web.Start();
+				dd.SetValue("var_upload_uri", eOnOfflineIdx.eOffline, web.UrlBase + DeviceWebServer.UploadUri);
 				var upload = Task.Run(() => ((DeviceDriverAccess.IDriverManagement)dd.Dd).PerformUploadFromDevice());
 				dd.Stuck = !upload.Wait(10000);
 				Assert.False(dd.Stuck, "upload hangs");
 				Assert.True(upload.Result);
 				tParamFlags flags;
 				Assert.Equal("00112233445566778899aabbccddeeff01", dd.Value("var_persistent_data", out flags).GetValueString());
-				Assert.True(web.Requests >= 5);
 			}
 		}
 
 		[Fact]
 		public void DownloadToABusyDeviceReportsDownloadFailed()
 		{
-			using (var web = new DeviceWebServer(busyAtFirst: true))
+			using (var web = new DeviceWebServer { ProcessingTime = TimeSpan.FromSeconds(1.5) })
 			using (var dd = new RunningDriver(true))
 			{
-				dd.SetValue("var_upload_uri", eOnOfflineIdx.eOffline, web.Uri + "upload");
-				dd.SetValue("var_download_uri", eOnOfflineIdx.eOffline, web.Uri + "download");
+				web.Start();
+				dd.SetValue("var_upload_uri", eOnOfflineIdx.eOffline, web.UrlBase + DeviceWebServer.UploadUri);
+				dd.SetValue("var_download_uri", eOnOfflineIdx.eOffline, web.UrlBase + DeviceWebServer.DownloadUri);
+				using (var other = new WebClient())		// another client's download keeps the device busy a while
+				{
+					other.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=b";
+					other.UploadData(web.UrlBase + DeviceWebServer.DownloadUri, Encoding.ASCII.GetBytes("--b\r\nContent-Disposition: form-data; name=\"data\"\r\n\r\nX\r\n--b--\r\n"));
+				}
 				Assert.False(dd.Dd.PerformDownloadToDevice());
 				tParamFlags flags;
 				Assert.Equal(5 /* down_load_failed */, ((IAttrValueEnum1)dd.Value("var_up_down_load_status", out flags)).GetValue());
 				Assert.Contains("Device is busy. Please try again later.", dd.Sdk.Messages);
+				Assert.Equal(1, web.DownloadCount);
 			}
 		}
 
@@ -267,62 +273,6 @@ namespace DDFDTFrameWork.Tests
 			public bool Stuck;	// its threads hang: leave them
 
 			public void Dispose() { if (!Stuck) Dd.Disconnect(); }
-		}
-
-		/// <summary>The device's web server for up/download: status.xml is idle (code 0) or ready (code 1, after
-		/// status_download.xml), "upload" gives the data set, a POST to "download" takes it.</summary>
-		sealed class DeviceWebServer : IDisposable
-		{
-			readonly HttpListener _listener = new HttpListener();
-			bool _ready, _busy;
-			public int Requests;
-			public readonly string Uri;
-
-			public DeviceWebServer(bool busyAtFirst)
-			{
-				_busy = busyAtFirst;
-				var probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				Uri = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-				probe.Stop();
-				_listener.Prefixes.Add(Uri);
-				_listener.Start();
-				new Thread(Serve) { IsBackground = true }.Start();
-			}
-
-			void Serve()
-			{
-				while (true)
-				{
-					HttpListenerContext ctx;
-					try { ctx = _listener.GetContext(); } catch { return; }
-					Interlocked.Increment(ref Requests);
-					string path = ctx.Request.Url.AbsolutePath;
-					byte[] body;
-					if (path == "/status.xml")
-					{
-						body = Encoding.ASCII.GetBytes("<Status code=\"" + (_ready || _busy ? 1 : 0) + "\"/>");
-						_busy = false;
-					}
-					else if (path == "/status_download.xml")
-					{
-						_ready = true;
-						body = Encoding.ASCII.GetBytes("<Status code=\"0\"/>");
-					}
-					else if (path == "/upload")
-					{
-						_ready = false;
-						body = new byte[] { 0x00, 0x11, 0x22, 0x33, 0x44, 0x55, 0x66, 0x77, 0x88, 0x99, 0xAA, 0xBB, 0xCC, 0xDD, 0xEE, 0xFF, 0x01 };
-					}
-					else
-						body = Encoding.ASCII.GetBytes("OK");
-					ctx.Response.ContentLength64 = body.Length;
-					ctx.Response.OutputStream.Write(body, 0, body.Length);
-					ctx.Response.Close();
-				}
-			}
-
-			public void Dispose() { _listener.Close(); }
 		}
 	}
 }

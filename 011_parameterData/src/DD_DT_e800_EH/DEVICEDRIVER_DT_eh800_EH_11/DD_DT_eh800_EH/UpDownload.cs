@@ -72,6 +72,7 @@ namespace DeviceDriver
         private Int32 _iUDlMenuItemId = 0;              // Upload/Download input menu item id
         private CAttrMenuItems _UDlMenu = null;         // Reference to menu object - Note: menu object destroyed on menu stop observe
         private Boolean _bDeviceIsOnline = false;       // Device online flag
+        private bool _bMethodDone = false;              // Flag to indicate the executed method has completed
 
 
         //- Methods ------------------------------------------------------------
@@ -527,6 +528,7 @@ namespace DeviceDriver
         //****************************************************************************
         private void OnMethodCompleted(Types.eMethodExecStatus status)
         {
+            _bMethodDone = true;
             _WaitTrigger.Set();
         }
 
@@ -713,8 +715,12 @@ namespace DeviceDriver
                         CAttrMethodExec attrMethodExec = _db.GetAttr(id, Types.eOnOfflineIdx.OnLine) as CAttrMethodExec;
                         if (attrMethodExec != null)
                         {
+                            _bMethodDone = false;
                             _db.MethodMenuItemExecute(id, Types.eOnOfflineIdx.OnLine, OnMethodCompleted);
-                            _WaitTrigger.WaitOne();
+                            while ((_bRun) && (!_bMethodDone))
+                            {
+                                _WaitTrigger.WaitOne();
+                            }
                             attrMethodExec = null;
                         }
                     }
