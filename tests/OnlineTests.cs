@@ -13,7 +13,6 @@ namespace DDFDTFrameWork.Tests
     /// with the HART device and its web server stand-ins on 127.0.0.1.</summary>
     sealed class OnlineRig : IDisposable
     {
-        public readonly HartDevice Device = new HartDevice { LongTag = "CA80 TAG" };
         public readonly DeviceWebServer Web = new DeviceWebServer { Tag = "CA80 TAG" };
         public readonly FdtFrame Frame = new FdtFrame();
         public readonly DDFDTFrameWorkMain Dtm = new DDFDTFrameWorkMain();
@@ -22,14 +21,8 @@ namespace DDFDTFrameWork.Tests
         {
             Web.Configuration = configuration;
             Web.Start();
-            Dtm.InitNew();
-            Assert.True(Dtm.Environment("CA80", Frame));
-            var info = new XmlDocument();
-            info.LoadXml(Dtm.GetInformation());
-            var type = info.GetElementsByTagName("DtmDeviceType", "x-schema:FDTDataTypesSchema.xml")[0];
-            Assert.True(Dtm.InitNew("<FDT xmlns=\"x-schema:DTMInitSchema.xml\" xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\">" + type.OuterXml + "</FDT>"));
-            Assert.True(Dtm.Config("<FDT xmlns=\"x-schema:FDTUserInformationSchema.xml\"><FDTUserInformation userLevel=\"maintenance\" userName=\"test\"/></FDT>"));
-            Assert.True(Dtm.SetCommunication(new CommunicationDtm(Device, "127.0.0.1", Web.Port) { SupportedProtocols = new[] { CommunicationDtm.CdiProtocolId } }));
+            MainDtm.Configured(Frame, Dtm);
+            Assert.True(Dtm.SetCommunication(new CommunicationDtm(new HartDevice(), "127.0.0.1", Web.Port) { SupportedProtocols = new[] { CommunicationDtm.CdiProtocolId } }));
             // the online initialization ends with the device's functions in the function list, or with an error
             Assert.True(Wait(() => Frame.Errors.Count > 0 || Functions.Contains("functionId=\"256\"")), "online initialization");
         }
