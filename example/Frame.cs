@@ -64,17 +64,19 @@ namespace Example
 		// IFdtDialog: no one to ask, so the message's default button is the answer
 		public string UserDialog(string systemTag, string xmlDocument)
 		{
-			Log(systemTag, "UserDialog " + Short(xmlDocument));
-			string answer = "buttonOk";
+			string answer = "buttonOk", text = Short(xmlDocument);
 			try
 			{
 				var doc = new XmlDocument { XmlResolver = null };
 				doc.LoadXml(xmlDocument);
 				var message = (XmlElement)doc.DocumentElement.FirstChild;
 				if (message.HasAttribute("messageDefault")) answer = message.GetAttribute("messageDefault");
+				text = "'" + message.GetAttribute("title") + "': ";
+				foreach (XmlElement line in message.GetElementsByTagName("TextLine", message.NamespaceURI))
+					text += line.GetAttribute("string", "x-schema:FDTDataTypesSchema.xml") + " ";
 			}
 			catch (Exception) { }
-			Log(systemTag, "  answered " + answer, false);
+			Log(systemTag, "UserDialog " + text + "-> answered " + answer);
 			return "<FDT xmlns=\"x-schema:FDTUserMessageSchema.xml\"><FDTUserMessage resultStatus=\"ok\" resultMessage=\"" + answer + "\"/></FDT>";
 		}
 

@@ -85,12 +85,13 @@ namespace Example
 				string doc = parameterFile != null ? File.ReadAllText(parameterFile) : UserParameters(parameters, tag, address, ip, web.Port);
 				bool ok = dtm.SetParameters("FDT", doc);
 				var p = new XmlParameters(dtm.GetParameters("FDT"), null, "", "");
-				Console.WriteLine("    now: tag '" + p.FDTTag + "', slave address '" + p.SlaveAddress + "'");
+				Console.WriteLine("    now: tag '" + p.FDTTag + "', slave address '" + p.SlaveAddress + "', TCP/IP address " + p.GetParameter("var_ip_address") + ":" + p.GetParameter("var_ip_port"));
 				return ok;
 			});
 			Step("IPersistStreamInit.Save", () =>
 			{
 				dtm.Save(stream, true);
+				frame.WaitFor("UnlockDataSet", Wait);
 				Console.WriteLine("    " + stream.Data.Length + " bytes");
 				return stream.Data.Length > 0;
 			});
