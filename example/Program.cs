@@ -38,7 +38,8 @@ namespace Example
 
 			var device = new HartDevice { LongTag = tag };
 			var web = new DeviceWebServer(port) { Tag = tag };
-			web.Start();
+			try { web.Start(); }
+			catch (Exception e) { Console.WriteLine("The device web server stand-in cannot serve on 127.0.0.1:" + port + ": " + e.Message); return 1; }
 			Console.WriteLine("Device web server stand-in: " + web.UrlBase + (ip != "127.0.0.1" ? "  (the device at " + ip + " is not contacted: its stand-in serves on 127.0.0.1)" : ""));
 			// the parent communication DTM: a CDI channel whose connect response names the web server
 			var comm = new CommunicationDtm(device, "127.0.0.1", web.Port) { SupportedProtocols = new[] { CommunicationDtm.CdiProtocolId } };
