@@ -4,7 +4,6 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using CWBASEINTERFACESLib;
@@ -44,7 +43,7 @@ namespace Example
 			// the parent communication DTM: a CDI channel whose connect response names the web server
 			var comm = new CommunicationDtm(device, "127.0.0.1", web.Port) { SupportedProtocols = new[] { CommunicationDtm.CdiProtocolId } };
 
-			DDFDTFrameWorkMain dtm = null, second = null;
+			DDFDTFrameWorkMain dtm = null;
 			Frame frame = null;
 			string deviceType = null, parameters = null;
 			var stream = new ComStream();
@@ -98,15 +97,13 @@ namespace Example
 			});
 			Step("IPersistStreamInit.Load into a second instance", () =>
 			{
-				second = new DDFDTFrameWorkMain();
+				var second = new DDFDTFrameWorkMain();
 				stream.Data.Position = 0;
 				second.Load(stream);
 				bool ok = second.Environment(SystemTag + "_copy", frame) && second.Config(UserInformation);
 				var p = new XmlParameters(second.GetParameters("FDT"), null, "", "");
 				Console.WriteLine("    second instance: tag '" + p.FDTTag + "', slave address '" + p.SlaveAddress + "'");
-				ok &= second.PrepareToRelease() && frame.WaitFor("PreparedToRelease", Wait) != null;
-				second = null;
-				return ok;
+				return ok & second.PrepareToRelease() && frame.WaitFor("PreparedToRelease", Wait) != null;
 			});
 			Step("IDtm.SetCommunication(communication DTM stand-in) and going online", () =>
 			{
