@@ -5,7 +5,9 @@ namespace ZenbeFen.BaseDefinitions
 	public enum GUI_CONTAINER
 	{
 		CW_IS_APPLICATION, BaseDTMContainer, CWGUIContainer, CMMLMBContainer, CWGUIContainer2, EXTERNAL,
-		UI_CONTAINER_PROCESSMANAGER, GUI_AUTO_CONTAINER, WindowsContainer
+		GUI_AUTO_CONTAINER, WindowsContainer,
+		// the DD device DTMs' container: GUI container 7, the one the SDK manager names for its modules too
+		UI_CONTAINER_PROCESSMANAGER = CWGUIContainer2
 	}
 
 	public enum USERLEVEL
