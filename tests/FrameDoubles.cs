@@ -102,3 +102,43 @@ namespace DDFDTFrameWork.Tests
         public void Clone(out UCOMIStream ppstm) => throw new NotSupportedException();
     }
 }
+
+namespace DDFDTFrameWork.Tests
+{
+    /// <summary>
+    /// The parent's communication as a frame hands it over, recording the connect request; it can refuse the connect,
+    /// or hold the connect response until <see cref="Release"/>.
+    /// </summary>
+    class HeldComm : IFdtCommunication, IFdtCommunicationEvents
+    {
+        readonly Stubs.CommunicationDtm _comm;
+        readonly ManualResetEventSlim _gate = new ManualResetEventSlim(true);
+        IFdtCommunicationEvents _dtm;
+        public string ProtocolId, ConnectFrame;
+        public bool Refuse;
+
+        public HeldComm(Stubs.CommunicationDtm comm) { _comm = comm; }
+        public void Hold() => _gate.Reset();
+        public void Release() => _gate.Set();
+
+        public bool ConnectRequest(IFdtCommunicationEvents callBack, string invokeId, string protocolId, string fieldbusFrame)
+        {
+            ProtocolId = protocolId;
+            ConnectFrame = fieldbusFrame;
+            _dtm = callBack;
+            return !Refuse && _comm.ConnectRequest(this, invokeId, protocolId, fieldbusFrame);
+        }
+        public void OnConnectResponse(string invokeId, string response) { _gate.Wait(10000); _dtm.OnConnectResponse(invokeId, response); }
+        public void OnTransactionResponse(string invokeId, string response) => _dtm.OnTransactionResponse(invokeId, response);
+        public void OnDisconnectResponse(string invokeId, string response) => _dtm.OnDisconnectResponse(invokeId, response);
+        public void OnAbort(string communicationReference) => _dtm.OnAbort(communicationReference);
+
+        public bool DisconnectRequest(string invokeId, string fieldbusFrame) => _comm.DisconnectRequest(invokeId, fieldbusFrame);
+        public void Abort(string fieldbusFrame) => _comm.Abort(fieldbusFrame);
+        public string GetSupportedProtocols() => _comm.GetSupportedProtocols();
+        public bool TransactionRequest(string invokeId, string fieldbusFrame) => _comm.TransactionRequest(invokeId, fieldbusFrame);
+        public bool SequenceBegin(string fieldbusFrame) => _comm.SequenceBegin(fieldbusFrame);
+        public bool SequenceStart(string fieldbusFrame) => _comm.SequenceStart(fieldbusFrame);
+        public bool SequenceEnd(string fieldbusFrame) => _comm.SequenceEnd(fieldbusFrame);
+    }
+}
