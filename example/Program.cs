@@ -219,7 +219,9 @@ namespace Example
 		static bool ShowGui(DDFDTFrameWorkMain dtm, int functionId)
 		{
 			string call = FunctionCall(functionId), invokeId = "gui" + functionId;
-			Console.WriteLine("    GUI container the DTM names: ProgId '" + dtm.GetActiveXProgId(call) + "', GUID '" + dtm.GetActiveXGuid(call) + "' (the stand-in GuiContainer hosts it)");
+			string progId = dtm.GetActiveXProgId(call);
+			Console.WriteLine("    GUI container the DTM names: ProgId '" + progId + "', GUID '" + dtm.GetActiveXGuid(call) + "' (the stand-in GuiContainer hosts it)");
+			if (progId == "") return false;
 			using (var form = new GuiContainer(((ICWGUIConnProvider)dtm).GetGuiConnector(), invokeId, call))
 			{
 				if (form.Error != null) { Console.WriteLine("    " + form.Error); return false; }
