@@ -24,9 +24,10 @@ namespace DDFDTFrameWork.Tests
                 Assert.Equal("CA80 TAG", Encoding.ASCII.GetString(response.DataResponse).TrimEnd('\0'));
 
                 Assert.True(rig.Comm.DisconnectRequest());
-                CommRig.WaitFor(() => rig.State == FDT_STATE.COMMUNICATIONSET, "offline");
+                // SetState sets the state before it raises online:False
+                CommRig.WaitFor(() => rig.Frame.Has("online:False"), "offline");
+                Assert.Equal(FDT_STATE.COMMUNICATIONSET, rig.State);
                 Assert.Equal("", rig.Comm.CommunicationReference);
-                Assert.True(rig.Frame.Has("online:False"));
             }
         }
 
@@ -67,8 +68,9 @@ namespace DDFDTFrameWork.Tests
             {
                 rig.GoOnline();
                 rig.Parent.SendAbort();
-                CommRig.WaitFor(() => rig.State == FDT_STATE.COMMUNICATIONSET, "offline");
-                Assert.Equal("", rig.Comm.CommunicationReference);
+                // OnAbort sets the state, raises online:False, then drops the reference
+                CommRig.WaitFor(() => rig.Comm.CommunicationReference == "", "reference dropped");
+                Assert.Equal(FDT_STATE.COMMUNICATIONSET, rig.State);
                 Assert.True(rig.Frame.Has("online:False"));
             }
         }
