@@ -33,7 +33,7 @@ namespace DeviceDriverAccess
 		IMenuItem AnyMenuItemExitScope(int iTloId, eOnOfflineIdx idx, tChangeScopeCallback callback);
 	}
 
-	public interface IDeviceDriver : IAttributeIDTable, ISimpleObserve, IControlManagement
+	public interface IDeviceDriver : IAttributeIDTable, ISimpleObserve, IControlManagement, IDeviceType
 	{
 		/// <summary>Type code of the value of a variable TLO.</summary>
 		TypeCode GetTLOType(short TLO);
