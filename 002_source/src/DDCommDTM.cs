@@ -78,7 +78,7 @@ namespace CyleNor
                 // check for the device type assembly DLL
                 if(dir.Name.StartsWith(DEVICETYPE_FILEPREFIX, StringComparison.Ordinal))
                 {
-                    string strFilePath = _strDeviceTypePath + "\\" + dir.Name + "\\" + dir.Name + DEVICETYPE_FILESUFFIX;
+                    string strFilePath = Path.Combine(_strDeviceTypePath, dir.Name, dir.Name + DEVICETYPE_FILESUFFIX);
                     Tracer.Trace(TRACE_MODULE.DATAMODULE, TRACE_LEVEL.PATH, "Checking dll '" + strFilePath + "'");
 
                     if (File.Exists(strFilePath))
@@ -162,7 +162,7 @@ namespace CyleNor
             {
                 // create the DFO path if not existing
                 string strDFOPath = GetDFOPath();
-                string strDFOFilePath = strDFOPath + "\\" + DEVICELIST_FILE;
+                string strDFOFilePath = Path.Combine(strDFOPath, DEVICELIST_FILE);
                 if (!Directory.Exists(strDFOPath))
                 {
                     Directory.CreateDirectory(strDFOPath);
@@ -210,7 +210,7 @@ namespace CyleNor
             if (_pDeviceDriver == null)
             {
 
-                strFile = _strDeviceTypePath + "\\" + strAssemblyName.Substring(0, strAssemblyName.LastIndexOf('.')) + "\\" + strAssemblyName;
+                strFile = Path.Combine(_strDeviceTypePath, strAssemblyName.Substring(0, strAssemblyName.LastIndexOf('.')), strAssemblyName);
 
                 // check if the file exists
                 if (File.Exists(strFile))
@@ -377,11 +377,11 @@ namespace CyleNor
                         }
 
                         // add optional informations
-                        string strIconPath = strFilePath.Substring(0, strFilePath.LastIndexOf(".")) + "\\Device.ico";
+                        string strIconPath = Path.Combine(strFilePath.Substring(0, strFilePath.LastIndexOf(".")), "Device.ico");
                         if (File.Exists(strIconPath))
                             devInfo.SetIcon(strIconPath);
 
-                        string strIdentdataPath = strFilePath.Substring(0, strFilePath.LastIndexOf(".")) + "\\" + IDENTDATADAT_FILE;
+                        string strIdentdataPath = Path.Combine(strFilePath.Substring(0, strFilePath.LastIndexOf(".")), IDENTDATADAT_FILE);
                         if (File.Exists(strIdentdataPath))
                             devInfo.AddGSDFile(strIdentdataPath);
 
@@ -416,14 +416,14 @@ namespace CyleNor
 
             // Get DFO path
             bool bFoundDFO = false;
-            string strDFOFilePath = GetDFOPath() + "\\" + DEVICELIST_FILE;
+            string strDFOFilePath = Path.Combine(GetDFOPath(), DEVICELIST_FILE);
             if (File.Exists(strDFOFilePath))
             {
                 bFoundDFO = true;
             }
             else
             {
-                strDFOFilePath = DtmDataPath + "\\" + DEVICELIST_FILE;
+                strDFOFilePath = Path.Combine(DtmDataPath, DEVICELIST_FILE);
                 if (File.Exists(strDFOFilePath))
                 {
                     bFoundDFO = true;

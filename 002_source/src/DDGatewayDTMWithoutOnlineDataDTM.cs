@@ -101,7 +101,7 @@ namespace CyleNor
                 pDeviceType = null;
                 if (DeviceTypeDirectory.Name.StartsWith(DEVICETYPE_FILEPREFIX, StringComparison.Ordinal))
                 {
-                    string strPath = _strDeviceTypePath + "\\" + DeviceTypeDirectory.Name + "\\" + DeviceTypeDirectory.Name + DEVICETYPE_FILESUFFIX;
+                    string strPath = Path.Combine(_strDeviceTypePath, DeviceTypeDirectory.Name, DeviceTypeDirectory.Name + DEVICETYPE_FILESUFFIX);
 
                     Tracer.Trace(CW.TRACE_MODULE.TM_DETAIL, CW.TRACE_LEVEL.TL_INFO, @"Checking dll '" + strPath + @"'");
                     if (File.Exists(strPath))
@@ -175,7 +175,7 @@ namespace CyleNor
                 try
                 {
                     string strDFOPath = GetDFOPath();
-                    string strFilePath = strDFOPath + "\\" + DEVICELIST_FILE;
+                    string strFilePath = Path.Combine(strDFOPath, DEVICELIST_FILE);
                     if (!Directory.Exists(strDFOPath))
                     {
                         Directory.CreateDirectory(strDFOPath);
@@ -217,7 +217,7 @@ namespace CyleNor
 
             if (_pDeviceDriver == null)
             {
-                strFilePath = _strDeviceTypePath + "\\" + strAssemblyName.Substring(0, strAssemblyName.LastIndexOf('.')) + "\\" + strAssemblyName;
+                strFilePath = Path.Combine(_strDeviceTypePath, strAssemblyName.Substring(0, strAssemblyName.LastIndexOf('.')), strAssemblyName);
                 if (File.Exists(strFilePath))
                 {
                     Assembly pAssembly = null;
@@ -277,14 +277,14 @@ namespace CyleNor
             bool bFolderExists = false;
             // search the device name in DeviceList.
             // The DeviceList "Devices.dfo" should be located in the "_DFO" folder
-            string strFilePath = GetDFOPath() + @"\" + DEVICELIST_FILE;
+            string strFilePath = Path.Combine(GetDFOPath(), DEVICELIST_FILE);
             if (File.Exists(strFilePath))
             {
                 bFolderExists = true;
             }
             else
             {
-                strFilePath = DtmDataPath + @"\" + DEVICELIST_FILE;
+                strFilePath = Path.Combine(DtmDataPath, DEVICELIST_FILE);
                 if (File.Exists(strFilePath))
                 {
                     bFolderExists = true;
@@ -430,13 +430,13 @@ namespace CyleNor
                             devInfo.Information = strDeviceTypeInformation;
                         }
 
-                        string strDeviceIcon = strFilePath.Substring(0, strFilePath.LastIndexOf(".")) + @"\" + "Device.ico";
+                        string strDeviceIcon = Path.Combine(strFilePath.Substring(0, strFilePath.LastIndexOf(".")), "Device.ico");
                         if (File.Exists(strDeviceIcon))
                         {
                             devInfo.SetIcon(strDeviceIcon);
                         }
 
-                        string strGSDPath = strFilePath.Substring(0, strFilePath.LastIndexOf(".")) + @"\" + IDENTDATADAT_FILE;
+                        string strGSDPath = Path.Combine(strFilePath.Substring(0, strFilePath.LastIndexOf(".")), IDENTDATADAT_FILE);
                         if (File.Exists(strGSDPath))
                         {
                             devInfo.AddGSDFile(strGSDPath);

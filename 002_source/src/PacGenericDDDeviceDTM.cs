@@ -60,7 +60,7 @@ namespace CyleNor
                 IDeviceType pDeviceType = null;
                 if (diType.Name.Substring(0, DEVICETYPE_FILEPREFIX.ToString().Length) == DEVICETYPE_FILEPREFIX)
                 {
-                    string strFilePath = _strDeviceTypePath + "\\" + diType.Name + "\\" + diType.Name + DEVICETYPE_FILESUFFIX;
+                    string strFilePath = Path.Combine(_strDeviceTypePath, diType.Name, diType.Name + DEVICETYPE_FILESUFFIX);
                     Tracer.Trace(TRACE_MODULE.CONFIGURATION, TRACE_LEVEL.DEBUG1_LEVEL, "Checking dll '" + strFilePath + "'");
                     if (File.Exists(strFilePath))
                     {
@@ -132,7 +132,7 @@ namespace CyleNor
             try
             {
                 string strDFOPath = GetDFOPath();
-                string strFile = strDFOPath + "\\" + DEVICELIST_FILE;
+                string strFile = Path.Combine(strDFOPath, DEVICELIST_FILE);
                 // create directory if any
                 if (!Directory.Exists(strDFOPath))
                 {
@@ -184,9 +184,9 @@ namespace CyleNor
             {
 
                 strDeviceTypeFile = _strDeviceTypePath
-                    + "\\"
+                    + Path.DirectorySeparatorChar
                     + strAssemblyName.Substring(0, strAssemblyName.LastIndexOf('.'))
-                    + "\\"
+                    + Path.DirectorySeparatorChar
                     + strAssemblyName;
 
                 if (File.Exists(strDeviceTypeFile))
@@ -249,14 +249,14 @@ namespace CyleNor
             bool bRes = false;
             bool bListFound = false;
 
-            string strListFile = GetDFOPath() + "\\" + DEVICELIST_FILE;
+            string strListFile = Path.Combine(GetDFOPath(), DEVICELIST_FILE);
             if (File.Exists(strListFile))
             {
                 bListFound = true;
             }
             else
             {
-                strListFile = DtmDataPath + "\\" + DEVICELIST_FILE;
+                strListFile = Path.Combine(DtmDataPath, DEVICELIST_FILE);
                 if (File.Exists(strListFile))
                 {
                     bListFound = true;
@@ -387,13 +387,13 @@ namespace CyleNor
                             dtInfo.Information = strDeviceTypeInformation;
                         }
 
-                        string strIconFileName = strFilePath.Substring(0, strFilePath.LastIndexOf("."))+ "\\Device.ico";
+                        string strIconFileName = Path.Combine(strFilePath.Substring(0, strFilePath.LastIndexOf(".")), "Device.ico");
                         if (File.Exists(strIconFileName))
                         {
                             dtInfo.SetIcon(strIconFileName);
                         }
 
-                        string strGSD = strFilePath.Substring(0, strFilePath.LastIndexOf("."))+"\\"+IDENTDATADAT_FILE;
+                        string strGSD = Path.Combine(strFilePath.Substring(0, strFilePath.LastIndexOf(".")), IDENTDATADAT_FILE);
                         if (File.Exists(strGSD))
                         {
                             dtInfo.AddGSDFile(strGSD);

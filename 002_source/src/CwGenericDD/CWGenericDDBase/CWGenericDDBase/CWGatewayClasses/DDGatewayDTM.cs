@@ -73,7 +73,7 @@ namespace CyleNor
 				//Check Directory naming convention: DTxxxx
 				if (i.Name.Length >= DEVICETYPE_FILEPREFIX.Length && i.Name.Substring(0, DEVICETYPE_FILEPREFIX.ToString().Length) == DEVICETYPE_FILEPREFIX)
 				{
-					string strFilePath = _strDeviceTypePath + @"\" + i.Name + @"\" + i.Name + DEVICETYPE_FILESUFFIX;
+					string strFilePath = Path.Combine(_strDeviceTypePath, i.Name, i.Name + DEVICETYPE_FILESUFFIX);
 					Tracer.Trace(TRACE_MODULE.UNKNOWN, TRACE_LEVEL.DEBUG, "Checking dll '" + strFilePath + "'");
 					if (File.Exists(strFilePath))
 					{
@@ -152,7 +152,7 @@ namespace CyleNor
 			try
 			{
 				string path = GetDFOPath();
-				string DFOFile = path + "\\" + DEVICELIST_FILE;
+				string DFOFile = Path.Combine(path, DEVICELIST_FILE);
 				if(!Directory.Exists(path))
 				{
 					Directory.CreateDirectory(path);
@@ -187,12 +187,12 @@ namespace CyleNor
 			#region functions
 			bool bLoaded = false;
 			bool bFound	 = false;
-			string strFilePath = GetDFOPath() + "\\" + DEVICELIST_FILE;
+			string strFilePath = Path.Combine(GetDFOPath(), DEVICELIST_FILE);
 			if( File.Exists(strFilePath) )
 				bFound = true;
 			else
 			{	
-				strFilePath = DtmDataPath + "\\" + DEVICELIST_FILE;
+				strFilePath = Path.Combine(DtmDataPath, DEVICELIST_FILE);
 				if( File.Exists(strFilePath) )
 					bFound = true;
 			}
@@ -242,7 +242,7 @@ namespace CyleNor
 			string strFileName = strAssemblyName;
 			if (_pDeviceDriver == null)
 			{	
-				strFileName = _strDeviceTypePath + @"\" + strAssemblyName.Substring(0, strAssemblyName.LastIndexOf('.')) + @"\" + strAssemblyName;
+				strFileName = Path.Combine(_strDeviceTypePath, strAssemblyName.Substring(0, strAssemblyName.LastIndexOf('.')), strAssemblyName);
 				if (File.Exists (strFileName) )
 				{
 					Assembly ThisAssembly = null;
@@ -383,7 +383,7 @@ namespace CyleNor
 
 						//check for Device Icon for later usage
 						string strIconFile = strFilePath.Substring(0, strFilePath.LastIndexOf("."));
-						strIconFile += @"\Device.ico";
+						strIconFile = Path.Combine(strIconFile, "Device.ico");
 						if (File.Exists(strIconFile))
 						{
 							diType.SetIcon(strIconFile);
@@ -391,7 +391,7 @@ namespace CyleNor
 
 						//check for EDD-File for later usage
 						string strEDDFile = strFilePath.Substring(0, strFilePath.LastIndexOf("."));
-						strEDDFile += @"\" + IDENTDATADAT_FILE;
+						strEDDFile = Path.Combine(strEDDFile, IDENTDATADAT_FILE);
 						if (File.Exists(strEDDFile))
 						{
 							diType.AddGSDFile(strEDDFile);
