@@ -163,6 +163,12 @@ namespace Jigfdt.Fdt100
         string GetFBInstanceData(string fbInstance);
         bool SelectFBInstance(string fbInstance);
     }
+
+    public interface IFdtChannel
+    {
+        string GetChannelParameters(string parameterPath, string protocolId);
+        bool SetChannelParameters(string parameterPath, string protocolId, string xmlDocument);
+    }
 }
 
 namespace Jigfdt.COMInterop

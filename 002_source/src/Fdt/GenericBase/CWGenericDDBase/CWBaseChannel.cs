@@ -10,7 +10,7 @@ namespace CyleNor
 	/// <summary>
 	/// Base of a channel of a DTM: its name and tag and the modules of the DTM it belongs to.
 	/// </summary>
-	public abstract class CWBaseChannel : IDisposable
+	public abstract class CWBaseChannel : IDisposable, IFdtChannel
 	{
 		private CWBaseDTM				_DTMModule;
 		private CWBaseComm				_CommModule;
@@ -52,6 +52,36 @@ namespace CyleNor
 		protected virtual void Dispose(bool Disposing)
 		{
 			Disposed = true;
+		}
+
+		/// <summary>IFdtChannel: the channel's parameter document for the frame.</summary>
+		public string GetChannelParameters(string parameterPath, string protocolId)
+		{
+			string strParams = "";
+			try
+			{
+				HandleIFdtChannel_GetChannelParameters(parameterPath, protocolId, ref strParams);
+			}
+			catch (Exception e)
+			{
+				Tracer.Exception(TRACE_MODULE.TM_CHANNEL, e);
+			}
+			return strParams;
+		}
+
+		/// <summary>IFdtChannel: takes the channel parameters the frame sets.</summary>
+		public bool SetChannelParameters(string parameterPath, string protocolId, string xmlDocument)
+		{
+			bool bResult = false;
+			try
+			{
+				bResult = HandleIFdtChannel_SetChannelParameters(parameterPath, protocolId, xmlDocument);
+			}
+			catch (Exception e)
+			{
+				Tracer.Exception(TRACE_MODULE.TM_CHANNEL, e);
+			}
+			return bResult;
 		}
 
 		/// <summary>Returns the FDT channel parameters (IFdtChannel.GetChannelParameters).</summary>
