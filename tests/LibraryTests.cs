@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
@@ -166,6 +167,35 @@ namespace DDFDTFrameWork.Tests
                 Assert.Equal(11, db.DeviceData(0x11, 0x11A0).StartupVoltage); // no values: the minimum device's
                 File.WriteAllText(file, body.Replace("24", "25") + md5 + "\r\n");
                 Assert.False(new CIniFileDataBase(file).ContainsId(0x11));
+            }
+            finally { File.Delete(file); }
+        }
+
+        [Fact]
+        public void TextExportWritesTheMenuTreeTheBusinessObjectBrowses()
+        {
+            var dtm = new DDFDTFrameWorkMain();
+            dtm.InitNew();
+            Assert.True(dtm.Environment("CA80xx", new Frame()));
+            dtm.GetInformation();
+            Assert.True(dtm.InitNew(DeviceType(DeviceName)));
+            Assert.True(dtm.Config("<FDT xmlns=\"x-schema:FDTUserInformationSchema.xml\"><FDTUserInformation userLevel=\"maintenance\" userName=\"test\"/></FDT>"));
+            // the driver as the SDK manager starts it, with a device tag set offline
+            var driver = dtm.DeviceDriver;
+            ((SDKTYPELIBLib.ISDKModule)driver).Initialize("DeviceDriver", 0, "", new SdkManagerDouble());
+            ((IDriverManagement)driver).StartDeviceDriver();
+            var set = new System.Threading.ManualResetEventSlim();
+            driver.ValueMenuItemSetValue(driver.GetTLOAttributeId(driver.GetTLOId("var_short_tag"), (short)Types.eVarAttributeTypes.eValue),
+                Types.eOnOfflineIdx.eOffline, "TIC-101", (v, f, id, i) => set.Set());
+            Assert.True(set.Wait(5000));
+            string file = Path.GetTempFileName();
+            try
+            {
+                var export = new TextExport(file, dtm);
+                dtm.BOModule.BrowseModule("__DDC__ROOT_MENU", DATASET.NORMAL, export);
+                export.Release();
+                Assert.Equal(new[] { "--- #__DDC__ROOT_MENU#---", "--- Configuration---", "  Long Tag: Liquiline CA80xx ", "  Device Tag: TIC-101 ",
+                    "  Polling Address: 0 " }, File.ReadAllLines(file).Take(5));
             }
             finally { File.Delete(file); }
         }
