@@ -10,7 +10,7 @@ using STATSTG = System.Runtime.InteropServices.STATSTG;
 
 namespace DDFDTFrameWork.Tests
 {
-    class Frame : IFdtContainer, IDtmEvents, IFdtTopology
+    class FdtFrame : IFdtContainer, IDtmEvents, IFdtTopology
     {
         public const string ParentTag = "CommDtm";
         public readonly List<string> Errors = new List<string>(), Events = new List<string>();

@@ -17,6 +17,7 @@ using ZenbeFen.Communication.Hart;
 namespace DDFDTFrameWork.Tests
 {
     /// <summary>The library parts no class of the product derives from or calls: DTM templates, channel, converters, licences, INI database.</summary>
+    [Collection("Library")]
     public class LibraryTests
     {
         internal const string DeviceName = "Liquiline CA80xx";
@@ -40,7 +41,7 @@ namespace DDFDTFrameWork.Tests
         {
             var dtm = (CWBaseDTM)Activator.CreateInstance(template);
             dtm.InitNew();
-            Assert.True(dtm.Environment("DTM", new Frame()));
+            Assert.True(dtm.Environment("DTM", new FdtFrame()));
             var info = new XmlSeeker(dtm.GetInformation());
             var type = (System.Xml.XmlElement)info.SelectSingleNode("//fdt:DtmDeviceType[fdt:VersionInformation/@name='" + DeviceName + "']");
             Assert.Equal("17", type.GetAttribute("manufacturerId"));
@@ -61,7 +62,7 @@ namespace DDFDTFrameWork.Tests
         {
             var gateway = new GatewayTemplate();
             gateway.InitNew();
-            Assert.True(gateway.Environment("GW", new Frame()));
+            Assert.True(gateway.Environment("GW", new FdtFrame()));
             gateway.GetInformation();
             Assert.True(gateway.InitNew(DeviceType(DeviceName)));
             var channels = (CWChannelCollection)gateway.GetChannels();
@@ -124,7 +125,7 @@ namespace DDFDTFrameWork.Tests
         [Fact]
         public void LicenceProviderClientIsRefusedByTheServerAndAllowsNothing()
         {
-            var frame = new Frame();
+            var frame = new FdtFrame();
             var dtm = new CommTemplate();
             dtm.InitNew();
             dtm.Environment("DTM", frame);
@@ -176,7 +177,7 @@ namespace DDFDTFrameWork.Tests
         {
             var dtm = new DDFDTFrameWorkMain();
             dtm.InitNew();
-            Assert.True(dtm.Environment("CA80xx", new Frame()));
+            Assert.True(dtm.Environment("CA80xx", new FdtFrame()));
             dtm.GetInformation();
             Assert.True(dtm.InitNew(DeviceType(DeviceName)));
             Assert.True(dtm.Config("<FDT xmlns=\"x-schema:FDTUserInformationSchema.xml\"><FDTUserInformation userLevel=\"maintenance\" userName=\"test\"/></FDT>"));
@@ -200,6 +201,10 @@ namespace DDFDTFrameWork.Tests
             finally { File.Delete(file); }
         }
     }
+
+    /// <summary>Run alone: loading DT* assemblies (with GC.Collect) would slow the timed tests of other areas.</summary>
+    [CollectionDefinition("Library", DisableParallelization = true)]
+    public class LibraryCollection { }
 
     class Child : IFdtCommunicationEvents
     {
