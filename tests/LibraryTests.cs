@@ -200,6 +200,24 @@ namespace DDFDTFrameWork.Tests
             }
             finally { File.Delete(file); }
         }
+
+        [Fact(Skip = "005 DebuggerLayer.cs:23 names DDrv_DebugCfg.xml with a backslash, so on Linux it is never found (dtm helper's file)")]
+        public void DebuggerLayerTracesTheTextCollectedUnderItsLockAsOneLine()
+        {
+            string dir = Path.GetDirectoryName(typeof(CDebuggerLayer).Assembly.Location), cfg = Path.Combine(dir, "DDrv_DebugCfg.xml"), log = Path.Combine(dir, "DDrv.log");
+            File.WriteAllText(cfg, "<DebugCfg enabled=\"1\" file=\"DDrv.log\"/>");
+            try
+            {
+                var layer = new CDebuggerLayer();
+                Assert.True(layer.isEnabled(default(eTRACESEL)));
+                layer.LockTrace();
+                layer.Trace("cmd 20 ");
+                layer.Trace("rc 0");
+                layer.UnlockTrace();
+                Assert.EndsWith(" DDFDTFrameWork TRACE_IO/TRACE_INFO cmd 20 rc 0", File.ReadAllLines(log).Last());
+            }
+            finally { File.Delete(cfg); File.Delete(log); }
+        }
     }
 
     /// <summary>Run alone: loading DT* assemblies (with GC.Collect) would slow the timed tests of other areas.</summary>
