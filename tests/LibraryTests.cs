@@ -17,7 +17,6 @@ using ZenbeFen.Communication.Hart;
 namespace DDFDTFrameWork.Tests
 {
     /// <summary>The library parts no class of the product derives from or calls: DTM templates, channel, converters, licences, INI database.</summary>
-    [Collection("Library")]
     public class LibraryTests
     {
         internal const string DeviceName = "Liquiline CA80xx";
@@ -181,10 +180,8 @@ namespace DDFDTFrameWork.Tests
             dtm.GetInformation();
             Assert.True(dtm.InitNew(DeviceType(DeviceName)));
             Assert.True(dtm.Config("<FDT xmlns=\"x-schema:FDTUserInformationSchema.xml\"><FDTUserInformation userLevel=\"maintenance\" userName=\"test\"/></FDT>"));
-            // the driver as the SDK manager starts it, with a device tag set offline
+            // a device tag set offline
             var driver = dtm.DeviceDriver;
-            ((SDKTYPELIBLib.ISDKModule)driver).Initialize("DeviceDriver", 0, "", new SdkManagerDouble());
-            ((IDriverManagement)driver).StartDeviceDriver();
             var set = new System.Threading.ManualResetEventSlim();
             driver.ValueMenuItemSetValue(driver.GetTLOAttributeId(driver.GetTLOId("var_short_tag"), (short)Types.eVarAttributeTypes.eValue),
                 Types.eOnOfflineIdx.eOffline, "TIC-101", (v, f, id, i) => set.Set());
@@ -219,10 +216,6 @@ namespace DDFDTFrameWork.Tests
             finally { File.Delete(cfg); File.Delete(log); }
         }
     }
-
-    /// <summary>Run alone: loading DT* assemblies (with GC.Collect) would slow the timed tests of other areas.</summary>
-    [CollectionDefinition("Library", DisableParallelization = true)]
-    public class LibraryCollection { }
 
     class Child : IFdtCommunicationEvents
     {
