@@ -198,7 +198,7 @@ namespace DDFDTFrameWork.Tests
             finally { File.Delete(file); }
         }
 
-        [Fact(Skip = "005 DebuggerLayer.cs:23 names DDrv_DebugCfg.xml with a backslash, so on Linux it is never found (dtm helper's file)")]
+        [Fact]
         public void DebuggerLayerTracesTheTextCollectedUnderItsLockAsOneLine()
         {
             string dir = Path.GetDirectoryName(typeof(CDebuggerLayer).Assembly.Location), cfg = Path.Combine(dir, "DDrv_DebugCfg.xml"), log = Path.Combine(dir, "DDrv.log");

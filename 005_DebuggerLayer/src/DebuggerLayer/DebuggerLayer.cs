@@ -20,7 +20,7 @@ public class CDebuggerLayer : IDebuggerLayer
         ModuleName = ModuleName.Substring(0, ModuleName.IndexOf(','));
         string DllFileName = this.GetType().Assembly.Location;
         DllFileName = Path.GetDirectoryName(DllFileName);
-        m_CWTracer.Initialize(ModuleName, DllFileName + "\\DDrv_DebugCfg.xml");
+        m_CWTracer.Initialize(ModuleName, Path.Combine(DllFileName, "DDrv_DebugCfg.xml"));
     }
 
     public bool isEnabled(eTRACESEL select)
