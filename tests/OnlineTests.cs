@@ -62,6 +62,24 @@ namespace DDFDTFrameWork.Tests
         }
 
         [Fact]
+        public void GoingOnlineAgainReadsTheDeviceConfigurationEachTime()
+        {
+            using (var rig = new OnlineRig())
+            {
+                Func<string, int> count = e => { lock (rig.Frame.Events) return rig.Frame.Events.Count(x => x == e); };
+                for (int i = 2; i <= 3; i++)
+                {
+                    Assert.True(rig.Dtm.PrepareToReleaseCommunication());
+                    Assert.True(OnlineRig.Wait(() => count("PreparedToReleaseCommunication") == i - 1), "offline");
+                    Assert.True(rig.Dtm.ReleaseCommunication());
+                    Assert.True(rig.Dtm.SetCommunication(new CommunicationDtm(new HartDevice(), "127.0.0.1", rig.Web.Port) { SupportedProtocols = new[] { CommunicationDtm.CdiProtocolId } }));
+                    Assert.True(OnlineRig.Wait(() => rig.Web.Requests.Count(r => r == "GET configuration.xml") == i && count("Online True") == i), "online " + i);
+                }
+                Assert.Empty(rig.Frame.Errors);
+            }
+        }
+
+        [Fact]
         public void DeviceWithoutConfigurationIsReportedAndKeepsTheDtmsOwnFunctions()
         {
             using (var rig = new OnlineRig(null))

@@ -457,6 +457,7 @@ namespace DDFDTFrameWork
                     Stream stream = response.GetResponseStream();
                     StreamReader sr = new StreamReader(stream);
                     getData = sr.ReadToEnd();
+                    response.Close();
                 }
                 else
                 {
