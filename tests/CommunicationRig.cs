@@ -20,7 +20,7 @@ namespace DDFDTFrameWork.Tests
     {
         public readonly HartDevice Device = new HartDevice { LongTag = "CA80 TAG" };
         public readonly CommunicationDtm Parent;
-        public readonly Frame Frame = new Frame();
+        public readonly FdtFrame Frame = new FdtFrame();
         public readonly TestComm Comm = new TestComm();
         public readonly TestDtm Dtm;
 
@@ -124,33 +124,5 @@ namespace DDFDTFrameWork.Tests
             if (UploadResponse != null)
                 UploadResponse(TInfo);
         }
-    }
-
-    /// <summary>The frame: container of the DTM, receives its events.</summary>
-    internal sealed class Frame : IFdtContainer, IDtmEvents
-    {
-        public readonly List<string> Events = new List<string>();
-
-        public bool Has(string evt) { lock (Events) return Events.Contains(evt); }
-        private void Add(string evt) { lock (Events) Events.Add(evt); }
-
-        public string GetXmlSchemaPath() { return ""; }
-        public bool LockDataSet(string systemTag) { return true; }
-        public bool UnlockDataSet(string systemTag) { return true; }
-        public bool SaveRequest(string systemTag) { return true; }
-
-        public void OnOnlineStateChanged(string systemTag, bool online) { Add("online:" + online); }
-        public void OnErrorMessage(string systemTag, string errorMessage) { Add("error:" + errorMessage); }
-        public void OnUploadFinished(string invokeId, bool success) { Add("uploaded:" + invokeId + ":" + success); }
-        public void OnDownloadFinished(string invokeId, bool success) { Add("downloaded:" + invokeId + ":" + success); }
-        public void OnApplicationClosed(string invokeId) { }
-        public void OnFunctionChanged(string systemTag) { }
-        public void OnScanResponse(string invokeId, string response) { }
-        public void OnProgress(string systemTag, string title, short percent, bool show) { }
-        public void OnPrint(string systemTag, string functionCall) { }
-        public void OnInvokedFunctionFinished(string invokeId, bool success) { }
-        public void OnParameterChanged(string systemTag, string parameters) { }
-        public void OnPreparedToRelease(string systemTag) { }
-        public void OnPreparedToReleaseCommunication(string systemTag) { }
     }
 }

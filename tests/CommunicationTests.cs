@@ -16,7 +16,7 @@ namespace DDFDTFrameWork.Tests
             {
                 rig.GoOnline();
                 Assert.Equal(rig.Parent.CommunicationReference, rig.Comm.CommunicationReference);
-                Assert.True(rig.Frame.Has("online:True"));
+                Assert.Contains("Online True", rig.Frame.Events);
 
                 var response = (HARTTransactionInfo)rig.Transaction(20);
                 Assert.Equal(COMMUNICATION_ERROR.NONE, response.CommError);
@@ -24,8 +24,8 @@ namespace DDFDTFrameWork.Tests
                 Assert.Equal("CA80 TAG", Encoding.ASCII.GetString(response.DataResponse).TrimEnd('\0'));
 
                 Assert.True(rig.Comm.DisconnectRequest());
-                // SetState sets the state before it raises online:False
-                CommRig.WaitFor(() => rig.Frame.Has("online:False"), "offline");
+                // SetState sets the state before it raises Online False
+                Assert.True(rig.Frame.WaitFor("Online False"), "offline");
                 Assert.Equal(FDT_STATE.COMMUNICATIONSET, rig.State);
                 Assert.Equal("", rig.Comm.CommunicationReference);
             }
@@ -40,7 +40,7 @@ namespace DDFDTFrameWork.Tests
                 for (int i = 0; i < 3; i++)
                     Assert.Equal(COMMUNICATION_ERROR.NONE, rig.Transaction(7).CommError);
                 Assert.Equal(FDT_STATE.ONLINE, rig.State);
-                Assert.DoesNotContain(rig.Frame.Events, e => e.StartsWith("error:"));
+                Assert.Empty(rig.Frame.Errors);
             }
         }
 
@@ -57,7 +57,7 @@ namespace DDFDTFrameWork.Tests
                 rig.Parent.FailNextTransaction("timeout");
                 Assert.Equal(COMMUNICATION_ERROR.TIMEOUT, rig.Transaction(0).CommError);
                 CommRig.WaitFor(() => rig.State == FDT_STATE.COMMUNICATIONSET, "offline");
-                Assert.Contains(rig.Frame.Events, e => e.StartsWith("error:Communication error"));
+                Assert.Contains(rig.Frame.Errors, e => e.StartsWith("Communication error"));
             }
         }
 
@@ -68,10 +68,10 @@ namespace DDFDTFrameWork.Tests
             {
                 rig.GoOnline();
                 rig.Parent.SendAbort();
-                // OnAbort sets the state, raises online:False, then drops the reference
+                // OnAbort sets the state, raises Online False, then drops the reference
                 CommRig.WaitFor(() => rig.Comm.CommunicationReference == "", "reference dropped");
                 Assert.Equal(FDT_STATE.COMMUNICATIONSET, rig.State);
-                Assert.True(rig.Frame.Has("online:False"));
+                Assert.Contains("Online False", rig.Frame.Events);
             }
         }
 
@@ -95,7 +95,7 @@ namespace DDFDTFrameWork.Tests
             {
                 rig.GoOnline();
                 Assert.True(rig.Dtm.UploadRequest("up1", ""));
-                CommRig.WaitFor(() => rig.Frame.Has("uploaded:up1:True"), "upload finished");
+                Assert.True(rig.Frame.WaitFor("UploadFinished up1 True"), "upload finished");
                 Assert.Equal(2, rig.Device.TransactionCount);
             }
         }
@@ -112,7 +112,7 @@ namespace DDFDTFrameWork.Tests
                 rig.Transaction(0);
                 rig.Comm.DisconnectRequest();
                 CommRig.WaitFor(() => rig.State == FDT_STATE.COMMUNICATIONSET, "offline");
-                Assert.DoesNotContain(rig.Frame.Events, e => e.StartsWith("uploaded:up2"));
+                Assert.DoesNotContain(rig.Frame.Events, e => e.StartsWith("UploadFinished up2"));
             }
         }
     }

@@ -38,8 +38,8 @@ namespace DDFDTFrameWork.Tests
         public void OnProgress(string systemTag, string title, short percent, bool show) { }
         public void OnPrint(string systemTag, string functionCall) { }
         public void OnInvokedFunctionFinished(string invokeId, bool success) { }
-        public void OnUploadFinished(string invokeId, bool success) => Log("UploadFinished " + success);
-        public void OnDownloadFinished(string invokeId, bool success) => Log("DownloadFinished " + success);
+        public void OnUploadFinished(string invokeId, bool success) => Log("UploadFinished " + invokeId + " " + success);
+        public void OnDownloadFinished(string invokeId, bool success) => Log("DownloadFinished " + invokeId + " " + success);
         public void OnParameterChanged(string systemTag, string parameters) => Log("ParameterChanged");
         public void OnPreparedToRelease(string systemTag) => Log("PreparedToRelease");
         public void OnPreparedToReleaseCommunication(string systemTag) => Log("PreparedToReleaseCommunication");

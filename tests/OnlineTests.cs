@@ -98,7 +98,7 @@ namespace DDFDTFrameWork.Tests
             {
                 Assert.True(rig.Dtm.UploadRequest("up", ""));
                 Assert.True(rig.Frame.WaitFor("UploadFinished"));
-                Assert.Contains("UploadFinished True", rig.Frame.Events);
+                Assert.Contains("UploadFinished up True", rig.Frame.Events);
                 Assert.Contains("GET upload.dat", rig.Web.Requests);
             }
         }
@@ -114,7 +114,7 @@ namespace DDFDTFrameWork.Tests
                 rig.Web.Data = new byte[0];
                 Assert.True(rig.Dtm.DownloadRequest("down", ""));
                 Assert.True(rig.Frame.WaitFor("DownloadFinished"));
-                Assert.Contains("DownloadFinished True", rig.Frame.Events);
+                Assert.Contains("DownloadFinished down True", rig.Frame.Events);
                 Assert.Equal(1, rig.Web.DownloadCount);
                 Assert.Equal(data, rig.Web.Data);
             }
