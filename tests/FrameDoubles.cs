@@ -10,7 +10,7 @@ using STATSTG = System.Runtime.InteropServices.STATSTG;
 
 namespace DDFDTFrameWork.Tests
 {
-    class FdtFrame : IFdtContainer, IDtmEvents, IFdtTopology
+    class FdtFrame : IFdtContainer, IDtmEvents, IFdtTopology, IDtmAuditTrailEvents
     {
         public const string ParentTag = "CommDtm";
         public readonly List<string> Errors = new List<string>(), Events = new List<string>();
@@ -43,6 +43,9 @@ namespace DDFDTFrameWork.Tests
         public void OnParameterChanged(string systemTag, string parameters) => Log("ParameterChanged");
         public void OnPreparedToRelease(string systemTag) => Log("PreparedToRelease");
         public void OnPreparedToReleaseCommunication(string systemTag) => Log("PreparedToReleaseCommunication");
+        public void OnAuditTrailEvent(string systemTag, string xmlDocument) => Log("AuditTrailEvent " + xmlDocument);
+        public bool OnStartTransaction(string systemTag) { Log("AuditTrail Start"); return true; }
+        public bool OnEndTransaction(string systemTag) { Log("AuditTrail End"); return true; }
 
         public string CreateChild(string deviceInfo, string channelPath) => null;
         public bool DeleteChild(string systemTag, string channelPath) => false;

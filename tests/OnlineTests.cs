@@ -121,6 +121,20 @@ namespace DDFDTFrameWork.Tests
         }
 
         [Fact]
+        public void UpAndDownloadFailWhenTheFirmwareHasNoDataExchange()
+        {
+            string configuration = DeviceWebServer.DefaultConfiguration.Remove(DeviceWebServer.DefaultConfiguration.IndexOf("<DataExchange"))
+                + "</Configuration>";
+            using (var rig = new OnlineRig(configuration))
+            {
+                Assert.True(rig.Dtm.UploadRequest("up8", "") && rig.Frame.WaitFor("UploadFinished"));
+                Assert.True(rig.Dtm.DownloadRequest("down8", "") && rig.Frame.WaitFor("DownloadFinished"));
+                Assert.Contains("UploadFinished up8 False", rig.Frame.Events);
+                Assert.Contains("DownloadFinished down8 False", rig.Frame.Events);
+            }
+        }
+
+        [Fact]
         public void DocumentationOfTheOnlineFunctionIsTheDevicesPrintPageConverted()
         {
             using (var rig = new OnlineRig())

@@ -5,6 +5,7 @@ using CyleNor;
 using Jigfdt.Fdt100;
 using SDKTYPELIBLib;
 using Stubs;
+using SydaTec.DDSDK1Manager;
 using Xunit;
 using ZenbeFen.BaseDefinitions;
 using ZenbeFen.Communication;
@@ -81,6 +82,38 @@ namespace DDFDTFrameWork.Tests
                     sdk.GetObjectID(enumSDKAccessType.SDK_ACCESS_ONLINE, "var_long_tag"), "TIC-42", status);
                 Assert.Equal(enumSDKAsyncStatus.SDK_ASYNC_OK, status.WaitDone(Timeout));
                 Assert.Equal("TIC-42", device.LongTag.TrimEnd());
+            }
+        }
+
+        [Fact]
+        public void OnlineWriteOfAnAuditedModuleGivesTheFrameItsAuditTrail()
+        {
+            var frame = new FdtFrame();
+            CommunicationDtm comm;
+            DeviceWebServer web;
+            var dtm = MainDtm.Online(new HartDevice { LongTag = "LIT-1301 OLD" }, out comm, out web, frame);
+            using (web)
+            {
+                var module = new SDKModuleData(false, -1, "AuditModule", null, "Audit.Module", "", null, false, false, false, false, false, true);
+                ISDKManager sdk = new SDKManagerProxy4Modules(dtm.Sdk(), dtm.DeviceDriver, new SDKModuleInstanceData("AuditModule_1", "audit13", null, module));
+                // the module shows the device's value before its user changes it
+                var observer = sdk.GetObjectObserver(sdk.GetObjectID(enumSDKAccessType.SDK_ACCESS_ONLINE, "var_long_tag"))
+                    .GetStdAttributeObserver(enumSDKStdAttributeObserver.SDK_DATA_VALUE);
+                var shown = new ObserverCallback();
+                observer.Enable(observer.Attach(13, shown));
+                Assert.True(OnlineRig.Wait(() => "LIT-1301 OLD".Equals(shown.Value)), "shown: " + shown.Value);
+                var status = new AsyncStatus();
+                sdk.DDProcessing.ExecuteMenuObject(sdk.GetObjectID(enumSDKAccessType.SDK_ACCESS_ONLINE, "menu_param_configuration"),
+                    sdk.GetObjectID(enumSDKAccessType.SDK_ACCESS_ONLINE, "var_long_tag"), "LIT-1301 NEW", status);
+                Assert.Equal(enumSDKAsyncStatus.SDK_ASYNC_OK, status.WaitDone(Timeout));
+                Assert.True(frame.WaitFor("AuditTrail End"));
+                string[] trail = frame.Events.FindAll(e => e.StartsWith("AuditTrail")).ToArray();
+                Assert.Equal(3, trail.Length);
+                Assert.Equal("AuditTrail Start", trail[0]);
+                Assert.Contains("fdt:name=\"AuditModule_1\\menu_param_configuration\\var_long_tag (var_long_tag) \"><ChangedFrom><AuditTrailVariable fdt:display=\"LIT-1301 OLD\"/>"
+                    + "</ChangedFrom><ChangedTo><AuditTrailVariable fdt:display=\"LIT-1301 NEW\"/>", trail[1]);
+                Assert.True(dtm.PrepareToReleaseCommunication() && frame.WaitFor("PreparedToReleaseCommunication") && dtm.ReleaseCommunication());
+                Assert.True(dtm.PrepareToRelease() && OnlineRig.Wait(() => { lock (frame.Events) return frame.Events.Contains("PreparedToRelease"); }));
             }
         }
 
@@ -215,9 +248,9 @@ namespace DDFDTFrameWork.Tests
         }
 
         /// <summary>Configured, then given a CDI communication DTM with the device (and its web server) behind it: Main connects at once.</summary>
-        public static DDFDTFrameWorkMain Online(HartDevice device, out CommunicationDtm comm, out DeviceWebServer web)
+        public static DDFDTFrameWorkMain Online(HartDevice device, out CommunicationDtm comm, out DeviceWebServer web, FdtFrame frame = null)
         {
-            var dtm = Configured(new FdtFrame());
+            var dtm = Configured(frame ?? new FdtFrame());
             web = new DeviceWebServer();
             web.Start();
             comm = new CommunicationDtm(device, "127.0.0.1", web.Port) { SupportedProtocols = new[] { CommunicationDtm.CdiProtocolId } };

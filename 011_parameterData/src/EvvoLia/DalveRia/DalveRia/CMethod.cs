@@ -853,6 +853,8 @@ namespace DeviceDriver
             string strDeviceMessage;
             Match match;
             string errorMessage = null;
+            if (uri == null)
+                return false;
             if (HttpGet(uri, out statusData, out errorMessage))
             {
                 strDeviceMessage = Encoding.ASCII.GetString(statusData);
@@ -912,6 +914,8 @@ namespace DeviceDriver
         string AbsoluteUri(string resourceName)
         {
             string uri = ((CAttrVarValueAsciiString)_db.GetAttrVarValue(Types.eOnOfflineIdx.Offline, _db.GetTLOId(enumTLO.var_upload_uri))).GetValueString();
+            if (string.IsNullOrEmpty(uri))
+                return null;
             Uri baseUri = new Uri(uri);
             Uri absoluteUri = new Uri(baseUri, resourceName);
             return absoluteUri.AbsoluteUri;           

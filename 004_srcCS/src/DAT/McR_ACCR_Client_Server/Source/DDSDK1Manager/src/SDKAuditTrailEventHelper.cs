@@ -415,9 +415,9 @@ namespace SydaTec.DDSDK1Manager
           enumSDKAccessType.perspOnline, _strKey);
         ISDKObjectObserver objectObserver;
         objectObserver = _SDKManager.GetObjectObserver(objectID);
-        if (objectObserver != null)
+        _Observer = objectObserver?.GetStdAttributeObserver(_eObserverType);
+        if (_Observer != null)
         {
-          _Observer = objectObserver.GetStdAttributeObserver(_eObserverType);
           _iObserverHandle = _Observer.Attach((int)_enUpdateType, this);
           _Observer.Enable(_iObserverHandle);
         }
@@ -427,7 +427,8 @@ namespace SydaTec.DDSDK1Manager
           {
             case UpdateType.MainLabel:
             case UpdateType.MenuLabel:
-              Update((int)_enUpdateType, _pData.Key);
+              _uiUpdateCounter++; // no observer whose first update to skip
+              Update((int)_enUpdateType, _strKey);
               break;
             case UpdateType.VariableType:
               Update((int)UpdateType.ToValue, _pData.ToValue);
@@ -445,8 +446,8 @@ namespace SydaTec.DDSDK1Manager
 
       internal override void Release()
       {
-        _Observer.Disable(_iObserverHandle);
-        _Observer.Detach(_iObserverHandle);
+        _Observer?.Disable(_iObserverHandle);
+        _Observer?.Detach(_iObserverHandle);
         _pData = null;
         _pParent = null;
       }
