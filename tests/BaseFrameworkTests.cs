@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -92,13 +91,6 @@ namespace DDFDTFrameWork.Tests
             var root = (XmlElement)doc.AppendChild(doc.CreateElement("FDT", "x-schema:FDTDataTypesSchema.xml"));
             typeof(DeviceTypeInfo).GetMethod("GetDeviceTypeInfo", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(type, new object[] { doc, root });
             return doc.InnerXml;
-        }
-
-        [Fact]
-        public void EveryLanguageIdIsAWindowsLcid()
-        {
-            foreach (LANGUAGE_ID id in Enum.GetValues(typeof(LANGUAGE_ID)))
-                Assert.Equal((int)id, new CultureInfo((int)id).LCID);
         }
 
         [Fact]

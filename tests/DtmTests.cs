@@ -96,6 +96,8 @@ namespace DDFDTFrameWork.Tests
                 rig.Web.Data = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 };
                 rig.Web.Location = "Basin 3 \u03a9";
                 var doc = new XmlSeeker(rig.Dtm.GetDocumentation(Call(2)));
+                Assert.Contains("GET print.xml", rig.Web.Requests);
+                Assert.Equal("CA80 TAG", Attr(doc, "/x:FDT/@title"));
                 Assert.Equal("CSPxx", Attr(doc, "/x:FDT/fdt:VersionInformation/@name"));
                 string menu = "/x:FDT/x:DocumentVariables[@fdt:name='CA80 TAG']/";
                 Assert.Equal("9", Attr(doc, menu + "x:DocumentVariable[@fdt:name='Parameter data size']/@fdt:display"));
@@ -105,6 +107,7 @@ namespace DDFDTFrameWork.Tests
                 Assert.Equal("09", Attr(doc, menu + "x:DocumentVariables[@fdt:name='Parameter data']/x:DocumentVariable[@fdt:name='Value 9']/@fdt:display"));
                 Assert.Equal("09", Attr(doc, menu + "x:DocumentVariables[@fdt:name='Parameter data, 8 per row']/x:DocumentVariable[@fdt:name='Value 2.1']/@fdt:display"));
                 Assert.Equal(3 + 9 + 9, doc.SelectNodes("//x:DocumentVariable").Count);
+                Assert.Equal("", rig.Dtm.GetDocumentation(Call(256)));
             }
         }
 
@@ -151,7 +154,7 @@ namespace DDFDTFrameWork.Tests
             Assert.Equal("CWGC7SIMPLE.CWGC7SimpleCtrl.1", dtm.GetActiveXProgId(Call(20002)));
             using (var container = new GuiContainer(((ICWGUIConnProvider)dtm).GetGuiConnector(), "about", Call(20002)))
             {
-                string text = ((PrisaLio.GenericAboutBox)container.InnerControl).AboutText;
+                string text = ((PrisaLio.GenericAboutBox)container.InnerControl).Controls[0].Text;
                 Assert.Equal(new[] { "DDFDTFrameWork", "Version 1.0.22.0", "Copyright © ZenbeFen GmbH 2003", "", "This DTM was developed by ZenbeFen (c) 2017" },
                     text.Split(new[] { Environment.NewLine }, StringSplitOptions.None));
             }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using System.Xml;
 using DDFDTFrameWork;
 using Stubs;
 using Xunit;
@@ -92,18 +91,6 @@ namespace DDFDTFrameWork.Tests
         }
 
         [Fact]
-        public void UploadFetchesThePreparedDeviceData()
-        {
-            using (var rig = new OnlineRig())
-            {
-                Assert.True(rig.Dtm.UploadRequest("up", ""));
-                Assert.True(rig.Frame.WaitFor("UploadFinished"));
-                Assert.Contains("UploadFinished up True", rig.Frame.Events);
-                Assert.Contains("GET upload.dat", rig.Web.Requests);
-            }
-        }
-
-        [Fact]
         public void DownloadSendsTheUploadedDataBack()
         {
             using (var rig = new OnlineRig())
@@ -111,6 +98,8 @@ namespace DDFDTFrameWork.Tests
                 byte[] data = Encoding.ASCII.GetBytes("CA80 parameter set 2");
                 rig.Web.Data = data;
                 Assert.True(rig.Dtm.UploadRequest("up", "") && rig.Frame.WaitFor("UploadFinished"));
+                Assert.Contains("UploadFinished up True", rig.Frame.Events);
+                Assert.Contains("GET upload.dat", rig.Web.Requests);
                 rig.Web.Data = new byte[0];
                 Assert.True(rig.Dtm.DownloadRequest("down", ""));
                 Assert.True(rig.Frame.WaitFor("DownloadFinished"));
@@ -131,20 +120,6 @@ namespace DDFDTFrameWork.Tests
                 Assert.True(rig.Dtm.DownloadRequest("down8", "") && rig.Frame.WaitFor("DownloadFinished"));
                 Assert.Contains("UploadFinished up8 False", rig.Frame.Events);
                 Assert.Contains("DownloadFinished down8 False", rig.Frame.Events);
-            }
-        }
-
-        [Fact]
-        public void DocumentationOfTheOnlineFunctionIsTheDevicesPrintPageConverted()
-        {
-            using (var rig = new OnlineRig())
-            {
-                var doc = new XmlDocument();
-                doc.LoadXml(rig.Dtm.GetDocumentation(OnlineRig.FunctionCall(2)));
-                Assert.Equal("x-schema:DTMDocumentationSchema.xml", doc.DocumentElement.NamespaceURI);
-                Assert.Equal("CA80 TAG", doc.DocumentElement.GetAttribute("title"));
-                Assert.Contains("GET print.xml", rig.Web.Requests);
-                Assert.Equal("", rig.Dtm.GetDocumentation(OnlineRig.FunctionCall(256)));
             }
         }
     }

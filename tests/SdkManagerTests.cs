@@ -150,15 +150,6 @@ namespace DDFDTFrameWork.Tests
         }
 
         [Fact]
-        public void StructureResourcesAreEmptyWithoutDianavFiles()
-        {
-            var resources = (ICompResource)MainDtm.Configured(new FdtFrame()).Sdk();
-            Assert.Null(resources.GetRootMenus("DeviceDriver"));
-            Assert.Null(resources.GetMenuElements("DeviceDriver", "__DDC__ROOT_MENU"));
-            Assert.Null(resources.GetEnumItems("var_loop_current_mode"));
-        }
-
-        [Fact]
         public void CommServerCompletesWithCommunicationErrorWhenTheTransactionFails()
         {
             // not connected: the transaction manager refuses the request

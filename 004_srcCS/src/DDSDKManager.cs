@@ -214,7 +214,7 @@ namespace SydaTec.DDSDK1Manager
 
 				if ( InstanceData != null )
 				{
-					InstanceData.UpdateConnectionStatus( DTMModule.CommModule.XMLConverter?.SDKProtocolName, _enConnectionState );
+					InstanceData.UpdateConnectionStatus( DTMModule.CommModule.XMLConverter.SDKProtocolName, _enConnectionState );
 					DeviceDriverModule.OnLanguageIDChange( DTMModule.GetCurrentLangIdString() );
 
 					string strInitString = "";

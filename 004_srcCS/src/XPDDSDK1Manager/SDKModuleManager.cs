@@ -179,7 +179,7 @@ namespace SydaTec.DDSDK1Manager
 			if (newState == ZenbeFen.BaseDefinitions.FDT_STATE.SLAVE_BUS_ACCESS)
 			{
 				SDKModuleInstanceData instanceData = this.GetInstanceData("DeviceDriver");
-				instanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter?.SDKProtocolName, SDKTYPELIBLib.enumSDKConnectionState.EnumSDKOnline);
+				instanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter.SDKProtocolName, SDKTYPELIBLib.enumSDKConnectionState.EnumSDKOnline);
 			}
 			else if (oldState == ZenbeFen.BaseDefinitions.FDT_STATE.SLAVE_BUS_ACCESS && newState == ZenbeFen.BaseDefinitions.FDT_STATE.IDLE_BUT_NOTIFY_OF_PRIMARY_LINE_ON)
 			{
@@ -192,7 +192,7 @@ namespace SydaTec.DDSDK1Manager
 					SDKModuleInstanceData instance = (SDKModuleInstanceData)dictEntry.Value;
 					if (instance.ModuleData.ModuleName != "DeviceDriver")
 					{
-						instance.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter?.SDKProtocolName, enumSDKConnectionState.EnumSDKConnectionPending);
+						instance.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter.SDKProtocolName, enumSDKConnectionState.EnumSDKConnectionPending);
 					}
 					else
 					{
@@ -202,7 +202,7 @@ namespace SydaTec.DDSDK1Manager
 
 				if (deviceDriverInstanceData != null)
 				{
-					deviceDriverInstanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter?.SDKProtocolName, enumSDKConnectionState.EnumSDKConnectionPending);
+					deviceDriverInstanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter.SDKProtocolName, enumSDKConnectionState.EnumSDKConnectionPending);
 				}
 			}
 			else if (newState == ZenbeFen.BaseDefinitions.FDT_STATE.WAITING_FOR_ONLINE)
@@ -216,7 +216,7 @@ namespace SydaTec.DDSDK1Manager
 						moduleInstanceData = (SDKModuleInstanceData)dictEntry2.Value;
 						if (moduleInstanceData.ModuleData.ModuleName != "DeviceDriver")
 						{
-							moduleInstanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter?.SDKProtocolName, enumSDKConnectionState.EnumSDKOffline);
+							moduleInstanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter.SDKProtocolName, enumSDKConnectionState.EnumSDKOffline);
 						}
 						else
 						{
@@ -226,7 +226,7 @@ namespace SydaTec.DDSDK1Manager
 
 					if (deviceDriverInstanceData != null)
 					{
-						deviceDriverInstanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter?.SDKProtocolName, enumSDKConnectionState.EnumSDKOffline);
+						deviceDriverInstanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter.SDKProtocolName, enumSDKConnectionState.EnumSDKOffline);
 					}
 				}
 
@@ -284,7 +284,7 @@ namespace SydaTec.DDSDK1Manager
 						SDKModuleInstanceData instanceData = (SDKModuleInstanceData) dictEntry.Value;
 						if (instanceData.ModuleData.ModuleName != "DeviceDriver")
 						{
-							instanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter?.SDKProtocolName, enumSDKConnectionState.EnumSDKOnline);
+							instanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter.SDKProtocolName, enumSDKConnectionState.EnumSDKOnline);
 						}
 					}
 				}
@@ -1353,11 +1353,11 @@ namespace SydaTec.DDSDK1Manager
 				{
 					if (_DTMModule.CurrentState == ZenbeFen.BaseDefinitions.FDT_STATE.SLAVE_BUS_ACCESS)
 					{
-						initJob.ModuleInstanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter?.SDKProtocolName, enumSDKConnectionState.EnumSDKOnline);
+						initJob.ModuleInstanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter.SDKProtocolName, enumSDKConnectionState.EnumSDKOnline);
 					}
 					else
 					{
-						initJob.ModuleInstanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter?.SDKProtocolName, enumSDKConnectionState.EnumSDKOffline);
+						initJob.ModuleInstanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter.SDKProtocolName, enumSDKConnectionState.EnumSDKOffline);
 					}
 
 					initJob.ModuleInstanceData.Module.OnLanguageIDChange(_DTMModule.GetCurrentLangIdString());

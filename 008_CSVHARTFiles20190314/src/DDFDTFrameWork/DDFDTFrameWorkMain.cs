@@ -1083,7 +1083,7 @@ namespace DDFDTFrameWork
         protected override bool HandleIDtmParameter_SetParameters(string parameterPath, string FdtXmlDocument)
         {
             bool bRet = false;
-            bool bBase = false; // the document's variables first: the TCP/IP address of the bus information wins over its exported copy
+            bool bBase = true; // the document's variables first: the TCP/IP address of the bus information wins over its exported copy
 			try 
 			{
                 bBase = base.HandleIDtmParameter_SetParameters(parameterPath, FdtXmlDocument);

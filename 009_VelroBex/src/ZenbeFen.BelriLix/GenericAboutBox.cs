@@ -50,11 +50,6 @@ namespace PrisaLio
 			return false;
 		}
 
-		/// <summary>
-		/// The text the box shows.
-		/// </summary>
-		public string AboutText { get { return _lblText.Text; } }
-
 		#region ISDKModule Members
 		public void Initialize(string moduleID, int lFunctionId, string bstrInitialization, ISDKManager pSDKManager) { }
 		public void OnConnectionStatusChange(string BusID, enumSDKConnectionState iStatus) { }

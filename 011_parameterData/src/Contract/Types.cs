@@ -13,6 +13,7 @@ namespace Types
 	public delegate void tChangeScopeCallback(eChangeScopeStatus status);
 
 	/// <summary>Data set an attribute lives in: 0 the offline (plant) set, 1 the online (device) set.</summary>
+	// lowercase online/offline stand the other way round: the CommonLibrary code handles its default set (0) as `online` and counts active device reads/writes in `offline` (1)
 	public enum eOnOfflineIdx
 	{
 		eOffline = 0, OFFLINE = 0, Offline = 0, OffLine = 0, variableOffline = 0, online = 0,

@@ -110,7 +110,7 @@ namespace SydaTec.DDSDK1Manager
 
 			Int32[] iResult = null;
 
-			if( _DefaultEnumItemList != null && _DefaultEnumItemList.Contains( strObject ) )
+			if( _DefaultEnumItemList.Contains( strObject ) )
 			{
 				iResult = (Int32[])_DefaultEnumItemList[ strObject ];
 			}
@@ -329,8 +329,6 @@ namespace SydaTec.DDSDK1Manager
 					strScope = "GLOBAL";
 				// first try to find a description in current language for given scope
 				string	strXPath = "//dn:DIANAVLOC/LANG[@ID=\"" + _CurrentLanguage + "\"]/SCOPE[@ID=\"" + strScope + "\"]/ID[@NAME=\"" + strObjectName + "\"]/LABEL";
-				if( _DianavLoc == null )
-					return strResult;
 				XmlNode xmlNodeTranslation = _DianavLoc.SelectSingleNode( strXPath, _NameSpaceMgrDianavLoc );
 				if (xmlNodeTranslation == null && strScope != "GLOBAL")
 				{ // if not found: try to find an entry for "GLOBAL" scope in "en"
@@ -380,7 +378,6 @@ namespace SydaTec.DDSDK1Manager
 
 			// select the one node at xpath
 			XmlNodeList xmlNodeArray = null;
-			if( _Dianav != null )
 			xmlNodeArray = _Dianav.SelectNodes( strXPath, _NameSpaceMgrDianav );
 
 			if(xmlNodeArray!=null)
@@ -471,7 +468,6 @@ namespace SydaTec.DDSDK1Manager
 
 			// select the one node at xpath
 			XmlNodeList xmlNodeArray = null;
-			if( _Dianav != null )
 			xmlNodeArray = _Dianav.SelectNodes( strXPath, _NameSpaceMgrDianav );
 
 			if(xmlNodeArray!=null)
