@@ -107,7 +107,8 @@ namespace DDFDTFrameWork.Tests
                     sdk.GetObjectID(enumSDKAccessType.SDK_ACCESS_ONLINE, "var_long_tag"), "LIT-1301 NEW", status);
                 Assert.Equal(enumSDKAsyncStatus.SDK_ASYNC_OK, status.WaitDone(Timeout));
                 Assert.True(frame.WaitFor("AuditTrail End"));
-                string[] trail = frame.Events.FindAll(e => e.StartsWith("AuditTrail")).ToArray();
+                string[] trail;
+                lock (frame.Events) trail = frame.Events.FindAll(e => e.StartsWith("AuditTrail")).ToArray();
                 Assert.Equal(3, trail.Length);
                 Assert.Equal("AuditTrail Start", trail[0]);
                 Assert.Contains("fdt:name=\"AuditModule_1\\menu_param_configuration\\var_long_tag (var_long_tag) \"><ChangedFrom><AuditTrailVariable fdt:display=\"LIT-1301 OLD\"/>"
