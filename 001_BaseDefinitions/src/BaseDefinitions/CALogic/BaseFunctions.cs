@@ -409,7 +409,7 @@ namespace ZenbeFen.BaseDefinitions
 			// calculate the number of chunks (composites of four characters) out of the number of bytes that should be represented
 			// the first term handles count of bytes that can be embedded to one complete chunk (4bytes <-> 3 chunks)
 			// the second term handles the number of bytes that makes chunks, which are not fully embedded
-			int nChunks = (bPackedASCII.Length * 4 / 3) + ((bPackedASCII.Length % 3) * 2);
+			int nChunks = ((bPackedASCII.Length / 3) * 4) + (bPackedASCII.Length % 3);
 
 			for (int i = 0; i < nChunks; i++, strASCII += pckASCII_tab[nChar])
 			{
