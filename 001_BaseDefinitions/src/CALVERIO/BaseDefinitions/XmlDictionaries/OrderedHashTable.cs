@@ -28,6 +28,23 @@ namespace ZenbeFen.BaseDefinitions
 		}
 
 		/// <summary>
+		/// Gets or sets the value associated with the specified key.
+		/// </summary>
+		/// <param name="key">key of the item</param>
+		public override object this[object key]
+		{
+			get { return base[key]; }
+			set
+			{
+				if (!base.ContainsKey(key))
+				{
+					_alSortedItems.Add(key);
+				}
+				base[key] = value;
+			}
+		}
+
+		/// <summary>
 		/// Removes the element with the specified key from the ordered hashtable.
 		/// </summary>
 		/// <param name="key">key of the item to remove</param>
@@ -83,7 +100,12 @@ namespace ZenbeFen.BaseDefinitions
 		/// </summary>
 		public bool MoveNext()
 		{
-			return _Enumerator.MoveNext();
+			bool moved = _Enumerator.MoveNext();
+			if (moved)
+			{
+				_objCurrent = _Enumerator.Current;
+			}
+			return moved;
 		}
 
 		/// <summary>
