@@ -690,6 +690,8 @@ namespace CyleNor
 				if (_PerformNextJobRecursionLevel <= nLevel)
 				{
 					_PerformNextJobRecursionLevel++;
+					try
+					{
 					lock(_PendingTransactions.SyncRoot)
 					{
 						fRecursionLimit = _PendingTransactions.Count >= CommModule.Configuration.MaxPendingJobs;
@@ -954,7 +956,11 @@ namespace CyleNor
 						}
 					}
 					Tracer.TraceOut();
-					_PerformNextJobRecursionLevel--;
+					}
+					finally
+					{
+						_PerformNextJobRecursionLevel--;
+					}
 				}
 				else
 				{
@@ -1040,6 +1046,8 @@ namespace CyleNor
 				if (_CurrentTransactionBlock != null &&
 					_CurrentTransactionBlock.InvokeId == invokeId)
 				{
+					if (_strExclusiveKey != null && _CurrentTransactionBlock.ExclusiveKey == _strExclusiveKey)
+						_strExclusiveKey = null;
 					foreach(System.Collections.DictionaryEntry DE in _PendingTransactions)
 					{
 						BaseTransactionInfo ABaseInfo = (BaseTransactionInfo)DE.Value;
@@ -1146,6 +1154,8 @@ namespace CyleNor
 					{
 						TransactionBlocksRemove.Add((string)DE.Key);
 						TransactionBlock TLocBlock = (TransactionBlock)DE.Value;
+						if (_strExclusiveKey != null && TLocBlock.ExclusiveKey == _strExclusiveKey)
+							_strExclusiveKey = null;
 						while (((System.Collections.Queue)TLocBlock.Transactions).Count > 0)
 						{
 							BaseTransactionInfo TLocBaseInfo = (BaseTransactionInfo)((System.Collections.Queue)TLocBlock.Transactions).Dequeue();
@@ -1187,9 +1197,12 @@ namespace CyleNor
 				{
 					_htWaitingTransactionBlocks.Remove(X);
 				}
-				if (_strExclusiveKey != null && TransactionBlocksRemove.Contains(_strExclusiveKey))
+				for (int i = 0; _strExclusiveKey == null && i < (int)TRANSACTION_PRIORITY.TPRIO_UNDEFINED; i++)
 				{
-					_strExclusiveKey = null;
+					while (_queueWaitingTransactionBlocks[i].Count > 0)
+						_queueSuspendedTransactionBlocks[i].Enqueue(_queueWaitingTransactionBlocks[i].Dequeue());
+					_queueWaitingTransactionBlocks[i] = _queueSuspendedTransactionBlocks[i];
+					_queueSuspendedTransactionBlocks[i] = new System.Collections.Queue();
 				}
 			}
 		}
