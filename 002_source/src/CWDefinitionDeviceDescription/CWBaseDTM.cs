@@ -704,7 +704,7 @@ namespace CyleNor
 
 		protected virtual bool ReleaseComponents()
 		{
-			bool	bResult	= false;
+			bool	bResult	= (_PacComponents == null);
 
 			Tracer.Trace (TRACE_MODULE.TRC_FDT_BASE, TRACE_LEVEL.TRCLVL_COMPLETE, "*** Releasing components ... ***");
 
@@ -1927,7 +1927,7 @@ namespace CyleNor
 					_CurrentState == FDT_STATE.STATE_ENVIRONMENT
 					)
 				{
-					if (Parameter.IsSuppLanguage(languageId) )
+					if (Parameter == null || Parameter.IsSuppLanguage(languageId) )
 					{
 						bResult		= true;
 						if (_LanguageId != languageId)
