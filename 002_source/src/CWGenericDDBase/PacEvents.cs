@@ -489,7 +489,9 @@ namespace CyleNor
 
 				if(_DtmEvents != null)
 				{
-					if (_UpDownloads.Contains(clsConcreteJob.InvokeId))
+					bool bKnown;
+					lock(this) { bKnown = _UpDownloads.Contains(clsConcreteJob.InvokeId); }
+					if (bKnown)
 					{
 						if (_DTMModule.Tracer.IsEnabled)
 							_DTMModule.Tracer.Trace(TRACE_MODULE.TRACE_MODULE_DTM_1, TRACE_LEVEL.TRACE_LEVEL_1,
@@ -501,7 +503,7 @@ namespace CyleNor
 								_DTMModule.Parameter.SetDataSetState = DATASET_STATE.DATASET_STATE_ACTIVE;
 
 							_DtmEvents.OnUploadFinished(clsConcreteJob.InvokeId, clsConcreteJob.Result);
-							_UpDownloads.Remove(clsConcreteJob.InvokeId);
+							lock(this) { _UpDownloads.Remove(clsConcreteJob.InvokeId); }
 							_DTMModule.UnlockDataset();
 						}
 						catch(Exception e)
@@ -524,7 +526,9 @@ namespace CyleNor
 
 				if(_DtmEvents != null)
 				{
-					if (_UpDownloads.Contains(clsConcreteJob.InvokeId))
+					bool bKnown;
+					lock(this) { bKnown = _UpDownloads.Contains(clsConcreteJob.InvokeId); }
+					if (bKnown)
 					{
 						if (_DTMModule.Tracer.IsEnabled)
 							_DTMModule.Tracer.Trace(TRACE_MODULE.TRACE_MODULE_DTM_1, TRACE_LEVEL.TRACE_LEVEL_1,
@@ -535,7 +539,7 @@ namespace CyleNor
 								_DTMModule.Parameter.SetDataSetState = DATASET_STATE.DATASET_STATE_ACTIVE;
 
 							_DtmEvents.OnDownloadFinished(clsConcreteJob.InvokeId, clsConcreteJob.Result);
-							_UpDownloads.Remove(clsConcreteJob.InvokeId);
+							lock(this) { _UpDownloads.Remove(clsConcreteJob.InvokeId); }
 							_DTMModule.UnlockDataset();
 						}catch(Exception e)
 						{
