@@ -711,7 +711,7 @@ namespace CyleNor
             {
                 BaseDisconnectInfo DInfo = null;
                 //Check if an entry of the invokeId exist
-                if (_PendingDisconnectRequests.Contains(strInvokeId))
+                if (strInvokeId != null && _PendingDisconnectRequests.Contains(strInvokeId))
                 {
                     //Get the disconnect info for current invokeId
                     DInfo = (BaseDisconnectInfo)_PendingDisconnectRequests[strInvokeId];
