@@ -237,6 +237,19 @@ namespace CyleNor
                             PrimaryParent = xmlParent.Value;
                         }
                     }
+
+                    // Get list of parents
+                    if (Seeker.DocumentElement != null)
+                    {
+                        XmlNodeList xnl = Seeker.SelectNodes("//x:FDT/x:DtmParentList/x:DtmSystemTagList/x:DtmSystemTag");
+                        SystemTagList = new string[xnl.Count];
+                        int j = 0;
+                        foreach (XmlElement xe in xnl)
+                        {
+                            SystemTagList[j] = xe.GetAttribute("systemTag");
+                            j++;
+                        }
+                    }
                 }
             }
             return fSucceeded;
