@@ -194,7 +194,7 @@ namespace CyleNor
 				{
 					if (BaseStatusContext != null)
 					{
-						BaseStatusContext.ChangeStatus(enumStatus.SUCCEEDED);
+						BaseStatusContext.ChangeStatus(ResponseTInfo.TransactionSuccessful ? enumStatus.SUCCEEDED : enumStatus.ERROR);
 					}
 					ResponseTInfo.TBlock.Callback.OnTransactionResponse(ResponseTInfo);
 
