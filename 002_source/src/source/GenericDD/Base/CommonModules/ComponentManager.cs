@@ -381,7 +381,10 @@ namespace CyleNor
                     ICompModuleProvider pModule = null;
                     InvocationInfo pInfo = (InvocationInfo)_Invocations[invokeId];
                     pModule = pInfo.ModuleProvider;
-                    pModule.CloseActiveXModule(pInfo.Functionid, pInfo.InvokeId);
+                    if (pModule != null)
+                    {
+                        pModule.CloseActiveXModule(pInfo.Functionid, pInfo.InvokeId);
+                    }
 			        _Invocations.Remove(invokeId);
                 }
 
