@@ -288,7 +288,7 @@ namespace CyleNor
 						break;
 				}
 				strMessageXsdToSend += "\" ";
-				strMessageXsdToSend += "title=\"" + strCaption + "\">";
+				strMessageXsdToSend += "title=\"" + System.Security.SecurityElement.Escape(strCaption) + "\">";
 
 			    strMessageXsdToSend += "<TextLine fdt:string=\""+ strText +"\"/>";
 
@@ -297,7 +297,7 @@ namespace CyleNor
 					strMessageXsdToSend += "<fdt:DtmVariable name=\"strUser\"" +
 						   ">   <fdt:Value>     <fdt:Variant dataType=\"ascii\"" +
 						   ">        <fdt:StringData string=\"Value\"/>     </fdt:Variant>   </fdt:Value>" +
-						   "   <TextLine fdt:string=\"" + defaultEditValue + "\"/></fdt:DtmVariable>";
+						   "   <TextLine fdt:string=\"" + System.Security.SecurityElement.Escape(defaultEditValue.ToString()) + "\"/></fdt:DtmVariable>";
 				}
                 strMessageXsdToSend += "</FDTUserMessage> </FDT>";
 
