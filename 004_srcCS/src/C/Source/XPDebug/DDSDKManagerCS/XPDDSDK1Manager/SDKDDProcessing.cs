@@ -134,10 +134,16 @@ namespace SydaTec.DDSDK1Manager
             //Not nice, but how it is
             Types.eOnOfflineIdx enAccessType = (pWriteAsOneID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
                 Types.eOnOfflineIdx.onlineId:Types.eOnOfflineIdx.offlineId;
+            Types.tChangeScopeCallback fCallback = null;
+            if(pAsyncStatus != null)
+            {
+                ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(pAsyncStatus);
+                fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
+            }
             Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemEnterScope(
                 System.Convert.ToInt16(pWriteAsOneID.ID),
                 enAccessType,
-                null);
+                fCallback);
         }
 
         /// <summary>
@@ -154,10 +160,16 @@ namespace SydaTec.DDSDK1Manager
             //Not nice, but how it is
             Types.eOnOfflineIdx enAccessType = (pElementID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
                 Types.eOnOfflineIdx.onlineId:Types.eOnOfflineIdx.offlineId;
+            Types.tChangeScopeCallback fCallback = null;
+            if(pAsyncStatus != null)
+            {
+                ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(pAsyncStatus);
+                fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
+            }
             Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemEnterScope(
                 System.Convert.ToInt16(pElementID.ID),
                 enAccessType,
-                null);
+                fCallback);
         }
 
         /// <summary>
@@ -178,20 +190,32 @@ namespace SydaTec.DDSDK1Manager
                 Types.eOnOfflineIdx.onlineId:Types.eOnOfflineIdx.offlineId;
             if(NewValue != null)
             {
+                Types.tSetValueCallBack fCallback = null;
+                if(pAsyncStatus != null)
+                {
+                    ProcessingObjectValue CallbackCtrl = new ProcessingObjectValue(pAsyncStatus);
+                    fCallback = new Types.tSetValueCallBack(CallbackCtrl.ValueCallback);
+                }
                 int nAttrId = _DDCDeviceDriver.GetTLOAttributeId(Convert.ToInt16(pElementID.ID),(short)Types.attrDefs.ValueAttr);
                 _DDCDeviceDriver.ValueMenuItemSetValue(
                     nAttrId,
                     enAccessType,
                     NewValue,
-                    null);
+                    fCallback);
             }
             else
             {
+                Types.tMethodExecCallBack fCallback = null;
+                if(pAsyncStatus != null)
+                {
+                    ProcessingObjectMethod CallbackCtrl = new ProcessingObjectMethod(pAsyncStatus,_SDKManager.ModuleManager);
+                    fCallback = new Types.tMethodExecCallBack(CallbackCtrl.MethodCallback);
+                }
                 int nAttrId = _DDCDeviceDriver.GetTLOAttributeId(Convert.ToInt16(pElementID.ID),(short)Types.attrDefs.MethodExec);
                 _DDCDeviceDriver.MethodMenuItemExecute(
                     nAttrId,
                     enAccessType,
-                    null);
+                    fCallback);
             }
         }
         /// <summary>
@@ -208,10 +232,16 @@ namespace SydaTec.DDSDK1Manager
             //Not nice, but how it is
             Types.eOnOfflineIdx enAccessType = (pElementID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
                 Types.eOnOfflineIdx.onlineId:Types.eOnOfflineIdx.offlineId;
+            Types.tChangeScopeCallback fCallback = null;
+            if(pAsyncStatus != null)
+            {
+                ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(pAsyncStatus);
+                fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
+            }
             Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemExitScope(
                 System.Convert.ToInt16(pElementID.ID),
                 enAccessType,
-                null);
+                fCallback);
         }
 
         /// <summary>
@@ -226,10 +256,16 @@ namespace SydaTec.DDSDK1Manager
             //Not nice, but how it is
             Types.eOnOfflineIdx enAccessType = (pWriteAsOneID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
                 Types.eOnOfflineIdx.onlineId:Types.eOnOfflineIdx.offlineId;
+            Types.tChangeScopeCallback fCallback = null;
+            if(pAsyncStatus != null)
+            {
+                ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(pAsyncStatus);
+                fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
+            }
             Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemExitScope(
                 System.Convert.ToInt16(pWriteAsOneID.ID),
                 enAccessType,
-                null);
+                fCallback);
         }
 
         /// <summary>
