@@ -65,7 +65,14 @@ namespace SydaTec.DDSDK1Manager
 
     internal SDKAuditTrailEventHelper Parent
     {
-      set { _pParent = value; }
+      set
+      {
+        _pParent = value;
+        if (_enState == CompleteStates.Complete)
+        {
+          QueueCompleteJob();
+        }
+      }
     }
 
 
@@ -118,6 +125,15 @@ namespace SydaTec.DDSDK1Manager
     private void Handle_SetComplete()
     {
       base.SetComplete();
+      QueueCompleteJob();
+    }
+
+    private void QueueCompleteJob()
+    {
+      if (_pParent == null)
+      {
+        return;
+      }
       _pParent.DTMModule.JobManager.QueueJob(
         new SDKJobAuditTrailComplete(0,
         new ZenbeFen.JobManager.delAsyncJobExecute(
