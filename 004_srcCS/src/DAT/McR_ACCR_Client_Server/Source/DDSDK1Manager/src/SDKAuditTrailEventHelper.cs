@@ -62,7 +62,7 @@ namespace SydaTec.DDSDK1Manager
 
     internal void Release()
     {
-      lock (_alCallbackDatas.SyncRoot)
+      lock (_alCallbackDatas?.SyncRoot ?? _oSyncLabelModuleResponse)
       {
         if (_alCallbackDatas != null)
         {
@@ -77,7 +77,7 @@ namespace SydaTec.DDSDK1Manager
           _alCallbackDatas = null;
         }
       }
-      lock (_alAuditTrailDatas.SyncRoot)
+      lock (_alAuditTrailDatas?.SyncRoot ?? _oSyncLabelModuleResponse)
       {
         if (_alAuditTrailDatas != null)
         {
@@ -92,7 +92,7 @@ namespace SydaTec.DDSDK1Manager
     {
       lock (_oSyncLabelModuleResponse)
       {
-        lock (_alAuditTrailDatas.SyncRoot)
+        lock (_alAuditTrailDatas?.SyncRoot ?? _oSyncLabelModuleResponse)
         {
           if (_alAuditTrailDatas != null)
           {
@@ -112,7 +112,7 @@ namespace SydaTec.DDSDK1Manager
     private bool IsFirstComplete()
     {
       bool bIsComplete = false;
-      lock (_alAuditTrailDatas.SyncRoot)
+      lock (_alAuditTrailDatas?.SyncRoot ?? _oSyncLabelModuleResponse)
       {
         if (_alAuditTrailDatas != null && _alAuditTrailDatas.Count > 0)
         {
@@ -124,7 +124,7 @@ namespace SydaTec.DDSDK1Manager
 
     private SDKAuditTrailData DequeueData()
     {
-      lock (_alAuditTrailDatas.SyncRoot)
+      lock (_alAuditTrailDatas?.SyncRoot ?? _oSyncLabelModuleResponse)
       {
         SDKAuditTrailData data = null;
         if (_alAuditTrailDatas != null && _alAuditTrailDatas.Count > 0)
@@ -216,9 +216,9 @@ namespace SydaTec.DDSDK1Manager
 
     private void StopObservation(Object pCBData)
     {
-      lock (_alCallbackDatas.SyncRoot)
+      lock (_alCallbackDatas?.SyncRoot ?? _oSyncLabelModuleResponse)
       {
-        _alCallbackDatas.Remove(pCBData);
+        _alCallbackDatas?.Remove(pCBData);
       }
       if (pCBData is CallbackData)
       {
@@ -432,7 +432,7 @@ namespace SydaTec.DDSDK1Manager
               break;
             case UpdateType.VariableType:
               Update((int)UpdateType.ToValue, _pData.ToValue);
-              Update((int)UpdateType.FromValue, _pData.FromValue);
+              Update((int)UpdateType.FromValue, _pData?.FromValue);
               break;
             case UpdateType.ToValue:
               Update((int)UpdateType.ToValue, _pData.ToValue);
