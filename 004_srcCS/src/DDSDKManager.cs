@@ -257,7 +257,6 @@ namespace SydaTec.DDSDK1Manager
 					catch ( Exception exc )
 					{
 						Tracer.Exception( TRACE_MODULE.TRC_MOD_DEVICE_DRIVER, "[StartDeviceDriver failed]", exc );
-						_DDCDeviceDriver = null;
 					}
 				}
 			}
@@ -424,6 +423,10 @@ namespace SydaTec.DDSDK1Manager
 		*/
 		public byte[] GetPersistentData()
 		{
+			if ( _ModuleManager == null )
+			{
+				return _baPersistentData;
+			}
 			return _ModuleManager.GetPersistentData();
 		}
 
