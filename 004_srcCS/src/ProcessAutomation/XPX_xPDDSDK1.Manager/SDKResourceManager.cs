@@ -110,7 +110,7 @@ namespace SydaTec.DDSDK1Manager
 
 			Int32[] iResult = null;
 
-			if( _DefaultEnumItemList.Contains( strObject ) )
+			if( _DefaultEnumItemList != null && _DefaultEnumItemList.Contains( strObject ) )
 			{
 				iResult = (Int32[])_DefaultEnumItemList[ strObject ];
 			}
@@ -323,7 +323,7 @@ namespace SydaTec.DDSDK1Manager
 			{
 				strResult = (string)_Labels[ strObjectName ];
 			}
-			else
+			else if( _bDianavLocActivated )
 			{
 				if( strScope == "" )
 					strScope = "GLOBAL";
@@ -378,7 +378,8 @@ namespace SydaTec.DDSDK1Manager
 
 			// select the one node at xpath
 			XmlNodeList xmlNodeArray = null;
-			xmlNodeArray = _Dianav.SelectNodes( strXPath, _NameSpaceMgrDianav );
+			if( _bDianavActivated )
+				xmlNodeArray = _Dianav.SelectNodes( strXPath, _NameSpaceMgrDianav );
 
 			if(xmlNodeArray!=null)
 			{
@@ -468,7 +469,8 @@ namespace SydaTec.DDSDK1Manager
 
 			// select the one node at xpath
 			XmlNodeList xmlNodeArray = null;
-			xmlNodeArray = _Dianav.SelectNodes( strXPath, _NameSpaceMgrDianav );
+			if( _bDianavActivated )
+				xmlNodeArray = _Dianav.SelectNodes( strXPath, _NameSpaceMgrDianav );
 
 			if(xmlNodeArray!=null)
 			{
