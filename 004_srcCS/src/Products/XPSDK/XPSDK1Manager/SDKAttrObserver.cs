@@ -310,25 +310,22 @@ namespace SydaTec.DDSDK1Manager
 		public void Disable( int hCallback ) 
 		{
             // remove the callback and stop the attribute observe if no one is left
-            if ((_Modules != null) && _Modules.Contains(hCallback))
+            if (_Modules != null)
             {
-                ModuleInfoType moduleItem = (ModuleInfoType) _Modules[hCallback];
-                ModuleInfoType moduleItemLocked;
-
-                lock(moduleItemLocked = moduleItem)
-                {
-                    if (moduleItem.bEnabled)
-                    {
-                        moduleItem.bEnabled = false;
-                        // just stop the DTM updates, but keep the observe alive
-                        ((clsInvokeManager)DTMModule.JobManager).QueueJob(new SDKJobObserverDisable(hCallback, 0, "ObserverDisable", _JobExecuter));
-                    }
-                } // lock
+                // just stop the DTM updates, but keep the observe alive
+                ((clsInvokeManager)DTMModule.JobManager).QueueJob(new SDKJobObserverDisable(hCallback, 0, "ObserverDisable", _JobExecuter));
             }
 		}
 
         private void PerformDisable( int hCallback )
         {
+            ModuleInfoType moduleItem = (ModuleInfoType) _Modules[hCallback];
+            if (moduleItem == null || !moduleItem.bEnabled)
+            {
+                return;
+            }
+            moduleItem.bEnabled = false;
+
             if (--_lEnabledCounter == 0)
             {
                 try
