@@ -71,7 +71,7 @@ namespace SydaTec.DDSDK1Manager
 					tListItemFlags flags;
 					flags = pMenuItems.GetItem_Flags(i, this.DDCDeviceDriver, bOnline);
 		 
-					if (((int)flags & (int)tListItemFlags.eListFlagActive) > 0)
+					if ((((int)flags & (int)tListItemFlags.eListFlagActive) > 0) && (pMenuItems.GetItemAttribute_Kind(i) != eTLOKind.eTLOKindMenu))
 					{
 						++nDepVarCnt;
 					}
