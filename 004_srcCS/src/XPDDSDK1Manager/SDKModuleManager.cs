@@ -396,11 +396,11 @@ namespace SydaTec.DDSDK1Manager
 
 			if (bFound)
 			{
-				this.RequestStopSDKModule(instanceData);
+				bFound = this.RequestStopSDKModule(instanceData);
 			}
 			else
 			{
-				bFound = true;
+				bFound = false;
 
 				foreach (DictionaryEntry dictEntry in _ModuleInstances)
 				{
@@ -409,7 +409,7 @@ namespace SydaTec.DDSDK1Manager
 					{
 						if (instanceData.ModuleData.ModuleName == strModuleId)
 						{
-							bFound &= this.RequestStopSDKModule(instanceData);
+							bFound = this.RequestStopSDKModule(instanceData);
 							break;
 						}
 					}
@@ -589,6 +589,12 @@ namespace SydaTec.DDSDK1Manager
 					if (!_DTMModule.ActiveX.OpenActiveXRequest(sdkModuleData.FunctionId, ref invokeId))
 					{
 						_WaitingOpenXRequests.Remove(sdkModuleData.FunctionId);
+
+						if (pAsyncStatus != null)
+						{
+							pAsyncStatus.ErrorInformation	= "Module couldn't be created";
+							pAsyncStatus.Status				= ZenbeFen.BaseDefinitions.CWSTATUS.CW_E_INVALIDARG;
+						}
 					}
 				}
 				else if (sdkModuleData.ProgID != null)
@@ -678,7 +684,7 @@ namespace SydaTec.DDSDK1Manager
 						_DTMModule.Tracer.Exception(ZenbeFen.Tracer.TRACE_MODULE.MODULE_CYCLIC, "An error occured while initializing SDKModule " + sdkModuleData.ModuleName + " [ProgId:" + sdkModuleData.ProgID + "]", e);
 					}
 				}
-				else
+				else if (!sdkModuleData.IsGUIModule)
 				{
 					if (pAsyncStatus != null)
 					{
