@@ -387,7 +387,7 @@ namespace OnlineUI
 					strKey = strKey.ToUpper();
 
 					// add to list
-					htInitStringItems.Add (strKey, strValue);
+					htInitStringItems[strKey] = strValue;
 
 					// return parameter list to caller
 					if (arItems != null)
