@@ -21,7 +21,7 @@ namespace DeviceDriver
         {
             string sValueString = "";
 
-            UInt64 ui64TimeValueDiv32 = (UInt64)(((decimal)Convert.ToUInt32(_value) / 32) * 10000m);
+            UInt64 ui64TimeValueDiv32 = (UInt64)(((decimal)Convert.ToUInt32(_value) / 32) * 10m);
 
             UInt32 ui32ValuePart = 0;
             ui32ValuePart = (UInt32)(ui64TimeValueDiv32 % 10000);
