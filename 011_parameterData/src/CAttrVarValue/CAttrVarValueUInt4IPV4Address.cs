@@ -121,13 +121,13 @@ namespace DeviceDriver
             if (bRetVal == true && lowerRange != null)
             {
                 UInt32 ui32TmpLowerRange = Convert.ToUInt32(lowerRange.GetValueAnyType());
-                bRetVal = ui32TmpLowerRange <= ui32Value.ToString().Length;
+                bRetVal = ui32TmpLowerRange <= new IPAddress(ui32Value).ToString().Length;
             }
 
             if (bRetVal == true && upperRange != null)
             {
                 UInt32 ui32TmpUpperRange = Convert.ToUInt32(upperRange.GetValueAnyType());
-                bRetVal = ui32TmpUpperRange >= ui32Value.ToString().Length;
+                bRetVal = ui32TmpUpperRange >= new IPAddress(ui32Value).ToString().Length;
             }
 
             return bRetVal;
