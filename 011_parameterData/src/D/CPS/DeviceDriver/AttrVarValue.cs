@@ -524,11 +524,15 @@ namespace DeviceDriver
                 if (_quWrite.Count > 0)
                 {
                     SVI = (StrucSetValueItem)_quWrite.Peek();
-                    bStart = true;
+                    if (CmdHasAllRequiredWriteParameters(SVI._cmd, false))
+                    {
+                        _quWrite.Dequeue();
+                        bStart = true;
+                    }
                 }
             }		
 
-            if (bStart && CmdHasAllRequiredWriteParameters(SVI._cmd, false))
+            if (bStart)
             {	
                 // set all write values to active
                 for (int i = 0; i < SVI._cmd.WriteVarIds.Length; i++)
@@ -557,9 +561,8 @@ namespace DeviceDriver
                 lock (_quWrite.SyncRoot)
                 {
                     // requested attribute will be given away to transfer-queue or discarded completely,
-                    // anyway: removed here from _quWrite
+                    // anyway: already removed from _quWrite above
 
-                    _quWrite.Dequeue();
                     if (_quWrite.Count > 0)
                     {
                         // more value sets pending: rekursion:
@@ -585,7 +588,7 @@ namespace DeviceDriver
                     CAttrVarRange enumeration = DataBase.GetAttr(iRangeAttrId, this.OnOffline) as CAttrVarRange;
                     if (enumeration != null)
                     {
-                        for (ushort i = 0; retVal && i < enumeration.GetItemCount(); i++)
+                        for (ushort i = 0; !(bRangeChecked && retVal) && i < enumeration.GetItemCount(); i++)
                         {
                             CAttrVarValue lowRange = null;
                             CAttrVarValue upRange = null;
