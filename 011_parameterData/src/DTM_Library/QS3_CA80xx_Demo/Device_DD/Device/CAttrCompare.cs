@@ -256,9 +256,9 @@ namespace DeviceDriver
 			switch (_enCpLogic)
 			{
 				case enumLogicComparison.enAnd: return (va && vb);
-				case enumLogicComparison.enNand: return !(va || vb);
+				case enumLogicComparison.enNand: return !(va && vb);
 				case enumLogicComparison.enOr:  return (va || vb);
-				case enumLogicComparison.enNor: return !(va && vb);
+				case enumLogicComparison.enNor: return !(va || vb);
 				case enumLogicComparison.enXor: return (va != vb);
 				case enumLogicComparison.enNot: return !va;
 			}
