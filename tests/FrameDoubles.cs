@@ -10,9 +10,11 @@ using STATSTG = System.Runtime.InteropServices.STATSTG;
 
 namespace DDFDTFrameWork.Tests
 {
-    class FdtFrame : IFdtContainer, IDtmEvents, IFdtTopology, IDtmAuditTrailEvents
+    class FdtFrame : IFdtContainer, IDtmEvents, IFdtTopology, IDtmAuditTrailEvents, IFdtDialog
     {
         public const string ParentTag = "CommDtm";
+        /// <summary>The button the frame's user presses in every message box.</summary>
+        public string Answer = "buttonOk";
         public readonly List<string> Errors = new List<string>(), Events = new List<string>();
         public IDtm Parent;
 
@@ -46,6 +48,9 @@ namespace DDFDTFrameWork.Tests
         public void OnAuditTrailEvent(string systemTag, string xmlDocument) => Log("AuditTrailEvent " + xmlDocument);
         public bool OnStartTransaction(string systemTag) { Log("AuditTrail Start"); return true; }
         public bool OnEndTransaction(string systemTag) { Log("AuditTrail End"); return true; }
+
+        public string UserDialog(string systemTag, string xmlDocument)
+            => "<FDT xmlns=\"x-schema:FDTUserMessageSchema.xml\"><FDTUserMessage resultStatus=\"ok\" resultMessage=\"" + Answer + "\"/></FDT>";
 
         public string CreateChild(string deviceInfo, string channelPath) => null;
         public bool DeleteChild(string systemTag, string channelPath) => false;

@@ -106,6 +106,10 @@ namespace DDFDTFrameWork.Tests
                 Assert.Contains("DownloadFinished down True", rig.Frame.Events);
                 Assert.Equal(1, rig.Web.DownloadCount);
                 Assert.Equal(data, rig.Web.Data);
+                rig.Frame.Answer = "buttonCancel";
+                Assert.True(rig.Dtm.DownloadRequest("down2", "") && rig.Frame.WaitFor("DownloadFinished down2"));
+                Assert.Contains("DownloadFinished down2 False", rig.Frame.Events);
+                Assert.Equal(1, rig.Web.DownloadCount);
             }
         }
 

@@ -268,7 +268,11 @@ namespace DeviceDriver
                 case MethodState.DownloadStart:
                     {
 
-                        UserConfirm("After download of the parameters the device will restart. Continue?|de|Nach dem Herunterladen der Parameter wird das Gerät einen Neustart durchführen. Fortführen?");
+                        if (!UserMessage("After download of the parameters the device will restart. Continue?|de|Nach dem Herunterladen der Parameter wird das Gerät einen Neustart durchführen. Fortführen?"))
+                        {
+                            FinishUpDownLoad(enumTLO.en_up_down_load_status_down_load_failed, null);
+                            break;
+                        }
                         SetUpDownloadStatus(enumTLO.en_up_down_load_status_down_load_started);
                         string uri = ((CAttrVarValueAsciiString)_db.GetAttrVarValue(Types.eOnOfflineIdx.Offline, _db.GetTLOId(enumTLO.var_download_uri))).GetValueString();
                         string refuri = ((CAttrVarValueAsciiString)_db.GetAttrVarValue(Types.eOnOfflineIdx.Offline, _db.GetTLOId(enumTLO.var_upload_uri))).GetValueString();
@@ -494,7 +498,7 @@ namespace DeviceDriver
         }
         private bool UserMessage(string sMsg)
         {
-            return MessageBox(sMsg, enumSDKMessageBoxTypes.INFORMATION, enumSDKMessageBoxButtonGroup.OKCANCEL, enumSDKMessageBoxButton.CANCEL) == enumSDKMessageBoxButton.OK;
+            return MessageBox(sMsg, enumSDKMessageBoxTypes.INFORMATION, enumSDKMessageBoxButtonGroup.OKCANCEL, enumSDKMessageBoxButton.OK) == enumSDKMessageBoxButton.OK;
         }
         private void UserConfirm(string sMsg)
         {
