@@ -240,16 +240,22 @@ namespace DeviceDriver
 			if (bRet && lowerRange != null)
 			{
 				UInt32			uiT2 = Convert.ToUInt32(lowerRange.GetValueAnyType());
-				bRet = (uiT2 <= uiT1);
+				bRet = (ToSortable(uiT2) <= ToSortable(uiT1));
 			} 
 
 			if (bRet && upperRange != null)
 			{
 				UInt32			uiT3 = Convert.ToUInt32(upperRange.GetValueAnyType());
-				bRet = (uiT3 >= uiT1);
+				bRet = (ToSortable(uiT3) >= ToSortable(uiT1));
 			} 
 
 			return bRet;
+		}
+
+		// Reorders a packed date value so that year is most significant, then month, then day
+		private static UInt32 ToSortable(UInt32 uiValue)
+		{
+			return ((uiValue & _ciItemMask) << _ciDayShift) | (uiValue & ((UInt32)_ciItemMask << _ciMonthShift)) | ((uiValue >> _ciDayShift) & _ciItemMask);
 		}
 	}
 }
