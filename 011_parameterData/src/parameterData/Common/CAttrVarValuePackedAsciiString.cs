@@ -74,7 +74,7 @@ namespace DeviceDriver
 			{
 				// Check if the value actually changes
 				string strOld = GetValueString();
-				_value = PackString(value as string, ByteSize);
+				_value = PackString((value is byte[]) ? UnpackString((byte[])value) : value as string, ByteSize);
 				if (strOld != GetValueString())
 					_bValueChanged = true;
 			}
