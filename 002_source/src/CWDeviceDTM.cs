@@ -179,7 +179,14 @@ namespace CyleNor
                             //Inform start of the upload to Frame
                             Events.OnUploadStarted(invokeId);
 
-                            retVal = CommModule.UploadRequest(invokeId, parameterPath); //deligate to comm module
+                            try
+                            {
+                                retVal = CommModule.UploadRequest(invokeId, parameterPath); //deligate to comm module
+                            }
+                            catch (Exception ex)
+                            {
+                                Tracer.Exception(TRACE_MODULE.COMM, ex);
+                            }
 
                             if (!retVal)
                             {
@@ -235,7 +242,14 @@ namespace CyleNor
 
                             Events.OnDownloadStarted(invokeId);
 
-                            retVal = CommModule.DownloadRequest(invokeId, parameterPath);//deligate to comm module
+                            try
+                            {
+                                retVal = CommModule.DownloadRequest(invokeId, parameterPath);//deligate to comm module
+                            }
+                            catch (Exception ex)
+                            {
+                                Tracer.Exception(TRACE_MODULE.COMM, ex);
+                            }
 
                             if (!retVal)
                             {
