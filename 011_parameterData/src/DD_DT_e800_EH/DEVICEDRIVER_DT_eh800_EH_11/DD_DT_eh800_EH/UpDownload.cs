@@ -354,7 +354,7 @@ namespace DeviceDriver
                                     try
                                     {
                                         ((ISDKUserInteraction)_db.SDKManager).MessageBox(_db.ModuleID,
-                                            "Download not started because of an out of bounds value in parameter:" + sLabel,
+                                            System.Security.SecurityElement.Escape("Download not started because of an out of bounds value in parameter:" + sLabel),
                                             enumSDKMessageBoxTypes.enSMBTInfo,
                                             enumSDKMessageBoxButtonGroup.enSMBBGOKOnly,
                                             enumSDKMessageBoxButton.enSMBBNone);
