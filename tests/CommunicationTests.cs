@@ -28,6 +28,11 @@ namespace DDFDTFrameWork.Tests
                 Assert.True(rig.Frame.WaitFor("Online False"), "offline");
                 Assert.Equal(FDT_STATE.COMMUNICATIONSET, rig.State);
                 Assert.Equal("", rig.Comm.CommunicationReference);
+
+                // the parent disconnects by itself, without an invoke id
+                rig.GoOnline();
+                rig.Comm.OnDisconnectResponse(null, "<FDT xmlns=\"x-schema:FDTCDIWebProxyCommunicationSchema.xml\"><DisconnectResponse/></FDT>");
+                CommRig.WaitFor(() => rig.State == FDT_STATE.COMMUNICATIONSET, "offline");
             }
         }
 

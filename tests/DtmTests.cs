@@ -149,7 +149,8 @@ namespace DDFDTFrameWork.Tests
         [Fact]
         public void AboutBoxShowsTheDtmsNameVersionAndMaker()
         {
-            var dtm = MainDtm.Configured(new FdtFrame());
+            var frame = new FdtFrame();
+            var dtm = MainDtm.Configured(frame);
             dtm.GetFunctions(Engineering);
             Assert.Equal("CWGC7SIMPLE.CWGC7SimpleCtrl.1", dtm.GetActiveXProgId(Call(20002)));
             using (var container = new GuiContainer(((ICWGUIConnProvider)dtm).GetGuiConnector(), "about", Call(20002)))
@@ -158,6 +159,11 @@ namespace DDFDTFrameWork.Tests
                 Assert.Equal(new[] { "DDFDTFrameWork", "Version 1.0.22.0", "Copyright © ZenbeFen GmbH 2003", "", "This DTM was developed by ZenbeFen (c) 2017" },
                     text.Split(new[] { Environment.NewLine }, StringSplitOptions.None));
             }
+            // a container closed before its inner control was created
+            var gui = ((ICWGUIConnProvider)dtm).GetGuiConnector();
+            Assert.True(gui.OnInit("about2", Call(20002)));
+            gui.OnPrepareToRelease("about2");
+            Assert.True(frame.WaitFor("ApplicationClosed about2"));
         }
 
         [Fact]

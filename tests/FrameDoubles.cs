@@ -32,7 +32,7 @@ namespace DDFDTFrameWork.Tests
         public bool UnlockDataSet(string systemTag) => true;
         public bool SaveRequest(string systemTag) { Log("SaveRequest"); return true; }
 
-        public void OnApplicationClosed(string invokeId) { }
+        public void OnApplicationClosed(string invokeId) => Log("ApplicationClosed " + invokeId);
         public void OnFunctionChanged(string systemTag) => Log("FunctionChanged");
         public void OnOnlineStateChanged(string systemTag, bool online) => Log("Online " + online);
         public void OnScanResponse(string invokeId, string response) { }

@@ -9,6 +9,7 @@ using SydaTec.DDSDK1Manager;
 using Xunit;
 using ZenbeFen.BaseDefinitions;
 using ZenbeFen.Communication;
+using ZenbeFen.JobManager;
 
 namespace DDFDTFrameWork.Tests
 {
@@ -44,7 +45,8 @@ namespace DDFDTFrameWork.Tests
         [Fact]
         public void ValueObserverAttachedThroughTheSdkManagerReceivesTheDDsValue()
         {
-            var sdk = MainDtm.Configured(new FdtFrame()).Sdk();
+            var dtm = MainDtm.Configured(new FdtFrame());
+            var sdk = dtm.Sdk();
             var observer = sdk.GetObjectObserver(sdk.GetObjectID(enumSDKAccessType.SDKAT_VALUE, "var_long_tag"))
                 .GetStdAttributeObserver(enumSDKStdAttributeObserver.SDK_DATA_VALUE);
             var callback = new ObserverCallback();
@@ -52,6 +54,16 @@ namespace DDFDTFrameWork.Tests
             Assert.True(callback.Updated.Wait(Timeout));
             Assert.Equal(11, callback.Handle);
             Assert.Equal("Liquiline CA80xx", callback.Value);
+
+            // a module that disables before the busy job thread got to its enable gets no updates
+            var busy = new ManualResetEventSlim();
+            dtm.JobManager.QueueJob(new clsAsyncJob(0, "busy", (job, sync) => busy.Wait(Timeout)));
+            var closed = new ObserverCallback();
+            int handle = observer.Attach(13, closed);
+            observer.Enable(handle);
+            observer.Disable(handle);
+            busy.Set();
+            Assert.False(closed.Updated.Wait(1000));
         }
 
         [Fact]
@@ -228,6 +240,7 @@ namespace DDFDTFrameWork.Tests
             dtm = dtm ?? new DDFDTFrameWorkMain();
             dtm.InitNew();
             Assert.True(dtm.Environment("TIC1", frame));
+            Assert.True(dtm.SetLanguage(1033));
             var doc = new XmlDocument();
             doc.LoadXml(dtm.GetInformation());
             var ns = new XmlNamespaceManager(doc.NameTable);
