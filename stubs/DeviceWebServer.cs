@@ -1,5 +1,5 @@
-// Stand-in for the CSPxx device's own web server, which the DTM (008 DDFDTFrameWorkComm/Main) and the
-// device driver (011 CMethod) reach over HTTP: its configuration.xml, the online GUI page, the print
+// Stand-in for the CSPxx device's own web server, which the DTM (DDFDTFrameWorkComm/Main) and the
+// device driver (CMethod) reach over HTTP: its configuration.xml, the online GUI page, the print
 // (packed documentation) page, and the up/download of the device's parameter data with its status pages.
 // An HttpListener on http://127.0.0.1:<port>/; the parameter data is the server's state.
 using System;

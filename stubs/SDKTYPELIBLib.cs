@@ -1,6 +1,6 @@
 // Stand-in for the DD-SDK COM type library (SDKTYPELIBLib) and its GUID attribute (SDKTypeLibGuid):
-// plain managed declarations of the interfaces and enums that the SDK manager (004), the device
-// driver (011) and the online GUI (007) implement or call. Names that the code spells in several
+// plain managed declarations of the interfaces and enums that the SDK manager, the device
+// driver and the online GUI (OnlineUI) implement or call. Names that the code spells in several
 // ways are aliases of one value.
 namespace SDKTYPELIBLib
 {

@@ -12,7 +12,7 @@ using Xunit;
 namespace DDFDTFrameWork.Tests
 {
 	/// <summary>
-	/// The device driver DTCA80xx (011): HART value types, the DD data set saved with the DTM, reading and writing
+	/// The device driver DTCA80xx: HART value types, the DD data set saved with the DTM, reading and writing
 	/// device variables and up/download, driven through CDeviceDriver as the SDK manager does.
 	/// </summary>
 	public class DeviceDriverTests

@@ -10,7 +10,7 @@ using ZenbeFen.BaseDefinitions;
 
 namespace DDFDTFrameWork.Tests
 {
-    /// <summary>DDFDTFrameWorkMain as an FDT frame drives it, and the rules of 008 its jobs rest on.</summary>
+    /// <summary>DDFDTFrameWorkMain as an FDT frame drives it, and the rules of its own code that its jobs rest on.</summary>
     public class DtmTests
     {
         const string Engineering = "<FDT xmlns=\"x-schema:FDTOperationPhaseSchema.xml\" operationPhase=\"engineering\"/>";

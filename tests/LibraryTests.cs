@@ -101,7 +101,7 @@ namespace DDFDTFrameWork.Tests
             Assert.Equal(connect.CommRef, connected.CommRef);
             Assert.False(child.ConvertConnectResponse(channel.ConvertConnectResponse(connect, false), ref connected));
 
-            // the gateway's converter (008) takes the DataExchangeRequest and answers with the device's reply or an error
+            // the gateway's converter (CWCommunicationHARTGW) takes the DataExchangeRequest and answers with the device's reply or an error
             var gateway = (BaseChannelXMLConverter)Activator.CreateInstance(typeof(DDFDTFrameWorkMain).Assembly.GetType("DDFDTFrameWork.CWHartGWChannelXmlConverter"), true);
             var sent = new HARTTransactionInfo("t1", connected.CommRef, 20, new byte[] { 0x10, 0x20 });
             Assert.True(child.ConvertTransactionRequest(connected.CommRef, sent));
