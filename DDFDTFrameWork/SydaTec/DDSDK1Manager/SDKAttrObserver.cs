@@ -661,7 +661,7 @@ namespace SydaTec.DDSDK1Manager
         //---------------------------
         // job executer for the attribute observer
 
-        private delAsyncJobExecute _JobRangeExecuter;
+        private delAsyncJobExecute _JobExecuter;
 
         //-----------------------
 
@@ -682,7 +682,7 @@ namespace SydaTec.DDSDK1Manager
         public CSDKAttrObserverCurrentEnumItemLabel()
             : base()
         {
-            _JobRangeExecuter = new delAsyncJobExecute(this.ExecuteCall);
+            _JobExecuter = new delAsyncJobExecute(this.ExecuteCall);
         }
 
         //------------------------
@@ -690,12 +690,12 @@ namespace SydaTec.DDSDK1Manager
 
         protected override void OnInitialUpdate(ModuleInfoType ModuleData, Types.IAttributeValueBase newValue, Types.tAttributeFlags byFlags, Types.tParamFlags enFlags, int iAttributeId, Types.eOnOfflineIdx bOnline)
         {
-            ((clsInvokeManager)DTMModule.JobManager).QueueJob(new SDKJobObserverCalculateUpdate(ModuleData, newValue, 0, "ObserverCalculateUpdate", _JobRangeExecuter, true));
+            ((clsInvokeManager)DTMModule.JobManager).QueueJob(new SDKJobObserverCalculateUpdate(ModuleData, newValue, 0, "ObserverCalculateUpdate", _JobExecuter, true));
         }
 
         public override void OnUpdate(Types.IAttributeValueBase newValue, Types.tAttributeFlags byFlags, Types.tParamFlags enFlags, int iAttributeId, Types.eOnOfflineIdx bOnline)
         {
-            ((clsInvokeManager)DTMModule.JobManager).QueueJob(new SDKJobObserverCalculateUpdate(null, newValue, 0, "ObserverCalculateUpdate", _JobRangeExecuter));
+            ((clsInvokeManager)DTMModule.JobManager).QueueJob(new SDKJobObserverCalculateUpdate(null, newValue, 0, "ObserverCalculateUpdate", _JobExecuter));
 
         }
 
@@ -704,7 +704,7 @@ namespace SydaTec.DDSDK1Manager
 
         private void OnDeviceDriverValueUpdate(Types.IAttributeValueBase newValue, Types.tAttributeFlags byFlags, Types.tParamFlags enFlags, int iAttributeId, Types.eOnOfflineIdx byOnline)
         {
-            ((clsInvokeManager)DTMModule.JobManager).QueueJob(new SDKJobObserverCalculateSingleUpdate(newValue, byFlags, iAttributeId, 0, "ObserverCalculateSingleUpdate", _JobRangeExecuter));
+            ((clsInvokeManager)DTMModule.JobManager).QueueJob(new SDKJobObserverCalculateSingleUpdate(newValue, byFlags, iAttributeId, 0, "ObserverCalculateSingleUpdate", _JobExecuter));
         }
 
         //-------------
@@ -712,14 +712,14 @@ namespace SydaTec.DDSDK1Manager
 
         protected override void OnEnabling()
         {
-            ((clsInvokeManager)DTMModule.JobManager).QueueJob(new CSDKJobOnEnableCommonAttribute(true, 0, "OnEnableCommonAttribute", _JobRangeExecuter));
+            ((clsInvokeManager)DTMModule.JobManager).QueueJob(new CSDKJobOnEnableCommonAttribute(true, 0, "OnEnableCommonAttribute", _JobExecuter));
         }
 
         //-------------
 
         protected override void OnDisabling()
         {
-            ((clsInvokeManager)DTMModule.JobManager).QueueJob(new CSDKJobOnEnableCommonAttribute(false, 0, "OnEnableCommonAttribute", _JobRangeExecuter));
+            ((clsInvokeManager)DTMModule.JobManager).QueueJob(new CSDKJobOnEnableCommonAttribute(false, 0, "OnEnableCommonAttribute", _JobExecuter));
         }
 
         private void CalculateUpdateValue(Types.IAttributeValueBase newValue, Boolean bInitial)

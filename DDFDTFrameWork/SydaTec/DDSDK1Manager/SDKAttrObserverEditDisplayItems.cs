@@ -14,7 +14,7 @@ namespace SydaTec.DDSDK1Manager
 	[GuidAttr("0EC66BA0-036A-4e86-9271-57B0E4625EA9")]
 	public class CSDKAttrObserverEditDisplayItems : SDKAttrObserver
 	{
-		ZenbeFen.JobManager.delAsyncJobExecute _JobRangeExecuter;
+		ZenbeFen.JobManager.delAsyncJobExecute _JobExecuter;
 		bool _bObserverEnabled = false;
 		int _iAttrIdDisplayItems = 0;
 		IAttrValueReferenceList _EditableItems = null;
@@ -22,7 +22,7 @@ namespace SydaTec.DDSDK1Manager
 
 		public CSDKAttrObserverEditDisplayItems()
 		{
-			_JobRangeExecuter = new delAsyncJobExecute(this.ExecuteCall);
+			_JobExecuter = new delAsyncJobExecute(this.ExecuteCall);
 		}
 		
 		/// <summary>
@@ -30,7 +30,7 @@ namespace SydaTec.DDSDK1Manager
 		/// </summary>
 		protected override void OnInitialUpdate(ModuleInfoType ModuleData, IAttributeValueBase newValue, tAttributeFlags byFlags, tParamFlags enFlags, int iAttributeId, eOnOfflineIdx bOnline)
 		{
-			((ZenbeFen.JobManager.clsInvokeManager)base.DTMModule.JobManager).QueueJob(new SDKJobObserverCalculateUpdate(ModuleData, newValue, 0, "ObserverCalculateUpdate", _JobRangeExecuter));
+			((ZenbeFen.JobManager.clsInvokeManager)base.DTMModule.JobManager).QueueJob(new SDKJobObserverCalculateUpdate(ModuleData, newValue, 0, "ObserverCalculateUpdate", _JobExecuter));
 		}
 		/// <summary>
 		/// Event function, which is called, whenever the value of the observed attribute is changing.
@@ -41,22 +41,22 @@ namespace SydaTec.DDSDK1Manager
 		///				changing parameters.</param>
 		public override void OnUpdate(IAttributeValueBase newValue, tAttributeFlags byFlags, tParamFlags enFlags, int iAttributeId, eOnOfflineIdx bOnline)
 		{
-			((ZenbeFen.JobManager.clsInvokeManager)DTMModule.JobManager).QueueJob(new SDKJobObserverCalculateUpdate(null, newValue, 0, "ObserverCalculateUpdate", this._JobRangeExecuter));
+			((ZenbeFen.JobManager.clsInvokeManager)DTMModule.JobManager).QueueJob(new SDKJobObserverCalculateUpdate(null, newValue, 0, "ObserverCalculateUpdate", this._JobExecuter));
 		}
 
 		protected override void OnEnabling()
 		{
-			((ZenbeFen.JobManager.clsInvokeManager)DTMModule.JobManager).QueueJob(new CSDKJobOnEnableCommonAttribute(true, 0, "OnEnableCommonAttribute", this._JobRangeExecuter));	
+			((ZenbeFen.JobManager.clsInvokeManager)DTMModule.JobManager).QueueJob(new CSDKJobOnEnableCommonAttribute(true, 0, "OnEnableCommonAttribute", this._JobExecuter));	
 		}
 
 		protected override void OnDisabling()
 		{
-			((ZenbeFen.JobManager.clsInvokeManager)DTMModule.JobManager).QueueJob(new CSDKJobOnEnableCommonAttribute(false, 0, "OnEnableCommonAttribute", this._JobRangeExecuter));	
+			((ZenbeFen.JobManager.clsInvokeManager)DTMModule.JobManager).QueueJob(new CSDKJobOnEnableCommonAttribute(false, 0, "OnEnableCommonAttribute", this._JobExecuter));	
 		}
 
 		public void OnDisplayItemUpdate(IAttributeValueBase newValue, tAttributeFlags byFlags, tParamFlags enFlags, int iAttributeId, eOnOfflineIdx bOnline)
 		{
-			((ZenbeFen.JobManager.clsInvokeManager)DTMModule.JobManager).QueueJob(new SDKJobObserverCalculateSingleUpdate(newValue, byFlags, iAttributeId,0, "ObserverCalculateSingleUpdate", this._JobRangeExecuter));
+			((ZenbeFen.JobManager.clsInvokeManager)DTMModule.JobManager).QueueJob(new SDKJobObserverCalculateSingleUpdate(newValue, byFlags, iAttributeId,0, "ObserverCalculateSingleUpdate", this._JobExecuter));
 
 		}
 

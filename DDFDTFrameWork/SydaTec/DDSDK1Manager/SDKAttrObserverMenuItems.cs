@@ -114,8 +114,8 @@ namespace SydaTec.DDSDK1Manager
 								}
 								pValues.SetValue(access, (int)nDepVarCnt, (int)1);
 								
-								short button = GetItemKind(kind);
-								pValues.SetValue(button, (int)nDepVarCnt, (int)2);
+								short itemKind = GetItemKind(kind);
+								pValues.SetValue(itemKind, (int)nDepVarCnt, (int)2);
 
 								++nDepVarCnt;
 							}

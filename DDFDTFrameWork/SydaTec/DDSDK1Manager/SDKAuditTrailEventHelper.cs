@@ -628,7 +628,7 @@ namespace SydaTec.DDSDK1Manager
       {
         Hashtable htEnumValues;
         ParseInitString(strToParse, out htEnumValues);
-        string strP = string.Empty;
+        string strLabels = string.Empty;
 
         int iTo = ((data.ToValue != string.Empty) ? Convert.ToInt32(data.ToValue) : 0);
         for (int i = 1; i <= iTo && i != 0; i <<= 1)
@@ -636,23 +636,23 @@ namespace SydaTec.DDSDK1Manager
           if ((i & iTo) != 0 &&
             htEnumValues.Contains(i.ToString()) == true)
           {
-            if (strP != string.Empty)
+            if (strLabels != string.Empty)
             {
-              strP += "|";
+              strLabels += "|";
             }
-            strP += (string)htEnumValues[i.ToString()];
+            strLabels += (string)htEnumValues[i.ToString()];
           }
         }
-        if (strP != string.Empty)
+        if (strLabels != string.Empty)
         {
-          data.SetToValue = strP;
+          data.SetToValue = strLabels;
         }
         else
         {
           data.SetToValue = data.ToValue;
         }
 
-        strP = string.Empty;
+        strLabels = string.Empty;
         int iFrom = (data.FromValue != string.Empty) ? 
           Convert.ToInt32(data.FromValue) : 0;
         for (int i = 1; i <= iFrom && i != 0; i <<= 1)
@@ -660,16 +660,16 @@ namespace SydaTec.DDSDK1Manager
           if ((i & iFrom) != 0 &&
             htEnumValues.Contains(i.ToString()) == true)
           {
-            if (strP != string.Empty)
+            if (strLabels != string.Empty)
             {
-              strP += "|";
+              strLabels += "|";
             }
-            strP += (string)htEnumValues[i.ToString()];
+            strLabels += (string)htEnumValues[i.ToString()];
           }
         }
-        if (strP != string.Empty)
+        if (strLabels != string.Empty)
         {
-          data.SetFromValue = strP;
+          data.SetFromValue = strLabels;
         }
         else
         {
@@ -702,13 +702,13 @@ namespace SydaTec.DDSDK1Manager
       public string GetInitParameter(string strParameter, string strParseString)
       {
         string strReturn = null;
-        Hashtable alValues = new Hashtable();
-        ParseInitString(strParseString, out alValues);
+        Hashtable htValues = new Hashtable();
+        ParseInitString(strParseString, out htValues);
 
         strParameter = strParameter.ToUpper();
-        if (alValues.Contains(strParameter))
+        if (htValues.Contains(strParameter))
         {
-          strReturn = (string)alValues[strParameter];
+          strReturn = (string)htValues[strParameter];
         }
         return strReturn;
       }

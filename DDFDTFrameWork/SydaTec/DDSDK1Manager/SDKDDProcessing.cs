@@ -433,65 +433,65 @@ namespace SydaTec.DDSDK1Manager
         {
             if(Job is SDKJobProcessStartMenu)
             {
-                SDKJobProcessStartMenu Stuff = (SDKJobProcessStartMenu)Job;
-                Types.eOnOfflineIdx enAccessType = (Stuff.MenuObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
+                SDKJobProcessStartMenu ProcessJob = (SDKJobProcessStartMenu)Job;
+                Types.eOnOfflineIdx enAccessType = (ProcessJob.MenuObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
                     Types.eOnOfflineIdx.onlineId:Types.eOnOfflineIdx.offlineId;
                 Types.tChangeScopeCallback fCallback = null;
-                if(Stuff.AsyncStatus != null)
+                if(ProcessJob.AsyncStatus != null)
                 {
-                    ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(Stuff.AsyncStatus);
+                    ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(ProcessJob.AsyncStatus);
                     fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
                 }
                 Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemEnterScope(
-                    System.Convert.ToInt16(Stuff.MenuObjectID.ID),
+                    System.Convert.ToInt16(ProcessJob.MenuObjectID.ID),
                     enAccessType,
                     fCallback);
             }
             else if(Job is SDKJobProcessEnterMenuObject)
             {
-                SDKJobProcessEnterMenuObject Stuff = (SDKJobProcessEnterMenuObject)Job;
-                Types.eOnOfflineIdx enAccessType = (Stuff.ParamObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
+                SDKJobProcessEnterMenuObject ProcessJob = (SDKJobProcessEnterMenuObject)Job;
+                Types.eOnOfflineIdx enAccessType = (ProcessJob.ParamObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
                     Types.eOnOfflineIdx.onlineId:Types.eOnOfflineIdx.offlineId;
                 Types.tChangeScopeCallback fCallback = null;
-                if(Stuff.AsyncStatus != null)
+                if(ProcessJob.AsyncStatus != null)
                 {
-                    ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(Stuff.AsyncStatus);
+                    ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(ProcessJob.AsyncStatus);
                     fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
                 }
                 Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemEnterScope(
-                    System.Convert.ToInt16(Stuff.ParamObjectID.ID),
+                    System.Convert.ToInt16(ProcessJob.ParamObjectID.ID),
                     enAccessType,
                     fCallback);
             }
             else if(Job is SDKJobProcessExecuteMenuObject)
             {
-                SDKJobProcessExecuteMenuObject Stuff = (SDKJobProcessExecuteMenuObject)Job;
-                Types.eOnOfflineIdx enAccessType = (Stuff.ParamObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
+                SDKJobProcessExecuteMenuObject ProcessJob = (SDKJobProcessExecuteMenuObject)Job;
+                Types.eOnOfflineIdx enAccessType = (ProcessJob.ParamObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
                     Types.eOnOfflineIdx.onlineId:Types.eOnOfflineIdx.offlineId;
-                if(Stuff.Value != null)
+                if(ProcessJob.Value != null)
                 {
                     Types.tSetValueCallBack fCallback = null;
-                    if(Stuff.AsyncStatus != null)
+                    if(ProcessJob.AsyncStatus != null)
                     {
-                        ProcessingObjectValue CallbackCtrl = new ProcessingObjectValue(Stuff.AsyncStatus);
+                        ProcessingObjectValue CallbackCtrl = new ProcessingObjectValue(ProcessJob.AsyncStatus);
                         fCallback = new Types.tSetValueCallBack(CallbackCtrl.ValueCallback);
                     }
-                    int nAttrId = _DDCDeviceDriver.GetTLOAttributeId(Convert.ToInt16(Stuff.ParamObjectID.ID),(short)Types.attrDefs.ValueAttr);
+                    int nAttrId = _DDCDeviceDriver.GetTLOAttributeId(Convert.ToInt16(ProcessJob.ParamObjectID.ID),(short)Types.attrDefs.ValueAttr);
                     _DDCDeviceDriver.ValueMenuItemSetValue(
                         nAttrId,
                         enAccessType,
-                        Stuff.Value,
+                        ProcessJob.Value,
                         fCallback);
                 }
                 else
                 {
                     Types.tMethodExecCallBack fCallback = null;
-                    if(Stuff.AsyncStatus != null)
+                    if(ProcessJob.AsyncStatus != null)
                     {
-                        ProcessingObjectMethod CallbackCtrl = new ProcessingObjectMethod(Stuff.AsyncStatus,_SDKManager.ModuleManager);
+                        ProcessingObjectMethod CallbackCtrl = new ProcessingObjectMethod(ProcessJob.AsyncStatus,_SDKManager.ModuleManager);
                         fCallback = new Types.tMethodExecCallBack(CallbackCtrl.MethodCallback);
                     }
-                    int nAttrId = _DDCDeviceDriver.GetTLOAttributeId(Convert.ToInt16(Stuff.ParamObjectID.ID),(short)Types.attrDefs.MethodExec);
+                    int nAttrId = _DDCDeviceDriver.GetTLOAttributeId(Convert.ToInt16(ProcessJob.ParamObjectID.ID),(short)Types.attrDefs.MethodExec);
                     _DDCDeviceDriver.MethodMenuItemExecute(
                         nAttrId,
                         enAccessType,
@@ -500,33 +500,33 @@ namespace SydaTec.DDSDK1Manager
             }
             else if(Job is SDKJobProcessExitMenuObject)
             {
-                SDKJobProcessExitMenuObject Stuff = (SDKJobProcessExitMenuObject)Job;
-                Types.eOnOfflineIdx enAccessType = (Stuff.ParamObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
+                SDKJobProcessExitMenuObject ProcessJob = (SDKJobProcessExitMenuObject)Job;
+                Types.eOnOfflineIdx enAccessType = (ProcessJob.ParamObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
                     Types.eOnOfflineIdx.onlineId:Types.eOnOfflineIdx.offlineId;
                 Types.tChangeScopeCallback fCallback = null;
-                if(Stuff.AsyncStatus != null)
+                if(ProcessJob.AsyncStatus != null)
                 {
-                    ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(Stuff.AsyncStatus);
+                    ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(ProcessJob.AsyncStatus);
                     fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
                 }
                 Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemExitScope(
-                    System.Convert.ToInt16(Stuff.ParamObjectID.ID),
+                    System.Convert.ToInt16(ProcessJob.ParamObjectID.ID),
                     enAccessType,
                     fCallback);
             }
             else if(Job is SDKJobProcessExitMenu)
             {
-                SDKJobProcessExitMenu Stuff = (SDKJobProcessExitMenu)Job;
-                Types.eOnOfflineIdx enAccessType = (Stuff.MenuObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
+                SDKJobProcessExitMenu ProcessJob = (SDKJobProcessExitMenu)Job;
+                Types.eOnOfflineIdx enAccessType = (ProcessJob.MenuObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
                     Types.eOnOfflineIdx.onlineId:Types.eOnOfflineIdx.offlineId;
                 Types.tChangeScopeCallback fCallback = null;
-                if(Stuff.AsyncStatus != null)
+                if(ProcessJob.AsyncStatus != null)
                 {
-                    ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(Stuff.AsyncStatus);
+                    ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(ProcessJob.AsyncStatus);
                     fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
                 }
                 Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemExitScope(
-                    System.Convert.ToInt16(Stuff.MenuObjectID.ID),
+                    System.Convert.ToInt16(ProcessJob.MenuObjectID.ID),
                     enAccessType,
                     fCallback);
             }
@@ -541,65 +541,65 @@ namespace SydaTec.DDSDK1Manager
             if(Job is SDKJobProcessStartEditDisplay)
             {
                 _SDKManager.ModuleManager.LockAllModules();
-                SDKJobProcessStartEditDisplay Stuff = (SDKJobProcessStartEditDisplay)Job;
-                Types.eOnOfflineIdx enAccessType = (Stuff.MenuObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
+                SDKJobProcessStartEditDisplay ProcessJob = (SDKJobProcessStartEditDisplay)Job;
+                Types.eOnOfflineIdx enAccessType = (ProcessJob.MenuObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
                     Types.eOnOfflineIdx.onlineId:Types.eOnOfflineIdx.offlineId;
                 Types.tChangeScopeCallback fCallback = null;
-                if(Stuff.AsyncStatus != null)
+                if(ProcessJob.AsyncStatus != null)
                 {
-                    ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(Stuff.AsyncStatus);
+                    ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(ProcessJob.AsyncStatus);
                     fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
                 }
                 Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemEnterScope(
-                    System.Convert.ToInt16(Stuff.MenuObjectID.ID),
+                    System.Convert.ToInt16(ProcessJob.MenuObjectID.ID),
                     enAccessType,
                     fCallback);
             }
             else if(Job is SDKJobProcessEnterEditDisplayObject)
             {
-                SDKJobProcessEnterEditDisplayObject Stuff = (SDKJobProcessEnterEditDisplayObject)Job;
-                Types.eOnOfflineIdx enAccessType = (Stuff.ParamObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
+                SDKJobProcessEnterEditDisplayObject ProcessJob = (SDKJobProcessEnterEditDisplayObject)Job;
+                Types.eOnOfflineIdx enAccessType = (ProcessJob.ParamObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
                     Types.eOnOfflineIdx.onlineId:Types.eOnOfflineIdx.offlineId;
                 Types.tChangeScopeCallback fCallback = null;
-                if(Stuff.AsyncStatus != null)
+                if(ProcessJob.AsyncStatus != null)
                 {
-                    ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(Stuff.AsyncStatus);
+                    ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(ProcessJob.AsyncStatus);
                     fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
                 }
                 Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemEnterScope(
-                    System.Convert.ToInt16(Stuff.ParamObjectID.ID),
+                    System.Convert.ToInt16(ProcessJob.ParamObjectID.ID),
                     enAccessType,
                     fCallback);
             }
             else if(Job is SDKJobProcessExecuteEditDisplayObject)
             {
-                SDKJobProcessExecuteEditDisplayObject Stuff = (SDKJobProcessExecuteEditDisplayObject)Job;
-                Types.eOnOfflineIdx enAccessType = (Stuff.ParamObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
+                SDKJobProcessExecuteEditDisplayObject ProcessJob = (SDKJobProcessExecuteEditDisplayObject)Job;
+                Types.eOnOfflineIdx enAccessType = (ProcessJob.ParamObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
                     Types.eOnOfflineIdx.onlineId:Types.eOnOfflineIdx.offlineId;
-                if(Stuff.Value != null)
+                if(ProcessJob.Value != null)
                 {
                     Types.tSetValueCallBack fCallback = null;
-                    if(Stuff.AsyncStatus != null)
+                    if(ProcessJob.AsyncStatus != null)
                     {
-                        ProcessingObjectValue CallbackCtrl = new ProcessingObjectValue(Stuff.AsyncStatus);
+                        ProcessingObjectValue CallbackCtrl = new ProcessingObjectValue(ProcessJob.AsyncStatus);
                         fCallback = new Types.tSetValueCallBack(CallbackCtrl.ValueCallback);
                     }
-                    int nAttrId = _DDCDeviceDriver.GetTLOAttributeId(Convert.ToInt16(Stuff.ParamObjectID.ID),(short)Types.attrDefs.ValueAttr);
+                    int nAttrId = _DDCDeviceDriver.GetTLOAttributeId(Convert.ToInt16(ProcessJob.ParamObjectID.ID),(short)Types.attrDefs.ValueAttr);
                     _DDCDeviceDriver.ValueMenuItemSetValue(
                         nAttrId,
                         enAccessType,
-                        Stuff.Value,
+                        ProcessJob.Value,
                         fCallback);
                 }
                 else
                 {
                     Types.tMethodExecCallBack fCallback = null;
-                    if(Stuff.AsyncStatus != null)
+                    if(ProcessJob.AsyncStatus != null)
                     {
-                        ProcessingObjectMethod CallbackCtrl = new ProcessingObjectMethod(Stuff.AsyncStatus,_SDKManager.ModuleManager);
+                        ProcessingObjectMethod CallbackCtrl = new ProcessingObjectMethod(ProcessJob.AsyncStatus,_SDKManager.ModuleManager);
                         fCallback = new Types.tMethodExecCallBack(CallbackCtrl.MethodCallback);
                     }
-                    int nAttrId = _DDCDeviceDriver.GetTLOAttributeId(Convert.ToInt16(Stuff.ParamObjectID.ID),(short)Types.attrDefs.MethodExec);
+                    int nAttrId = _DDCDeviceDriver.GetTLOAttributeId(Convert.ToInt16(ProcessJob.ParamObjectID.ID),(short)Types.attrDefs.MethodExec);
                     _DDCDeviceDriver.MethodMenuItemExecute(
                         nAttrId,
                         enAccessType,
@@ -608,33 +608,33 @@ namespace SydaTec.DDSDK1Manager
             }
             else if(Job is SDKJobProcessExitEditDisplayObject)
             {
-                SDKJobProcessExitEditDisplayObject Stuff = (SDKJobProcessExitEditDisplayObject)Job;
-                Types.eOnOfflineIdx enAccessType = (Stuff.ParamObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
+                SDKJobProcessExitEditDisplayObject ProcessJob = (SDKJobProcessExitEditDisplayObject)Job;
+                Types.eOnOfflineIdx enAccessType = (ProcessJob.ParamObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
                     Types.eOnOfflineIdx.onlineId:Types.eOnOfflineIdx.offlineId;
                 Types.tChangeScopeCallback fCallback = null;
-                if(Stuff.AsyncStatus != null)
+                if(ProcessJob.AsyncStatus != null)
                 {
-                    ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(Stuff.AsyncStatus);
+                    ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(ProcessJob.AsyncStatus);
                     fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
                 }
                 Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemExitScope(
-                    System.Convert.ToInt16(Stuff.ParamObjectID.ID),
+                    System.Convert.ToInt16(ProcessJob.ParamObjectID.ID),
                     enAccessType,
                     fCallback);
             }
             else if(Job is SDKJobProcessExitEditDisplay)
             {
-                SDKJobProcessExitEditDisplay Stuff = (SDKJobProcessExitEditDisplay)Job;
-                Types.eOnOfflineIdx enAccessType = (Stuff.MenuObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
+                SDKJobProcessExitEditDisplay ProcessJob = (SDKJobProcessExitEditDisplay)Job;
+                Types.eOnOfflineIdx enAccessType = (ProcessJob.MenuObjectID.AccessMode==enumSDKAccessType.SDK_ACCESS_ONLINE)?
                     Types.eOnOfflineIdx.onlineId:Types.eOnOfflineIdx.offlineId;
                 Types.tChangeScopeCallback fCallback = null;
-                if(Stuff.AsyncStatus != null)
+                if(ProcessJob.AsyncStatus != null)
                 {
-                    ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(Stuff.AsyncStatus);
+                    ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(ProcessJob.AsyncStatus);
                     fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
                 }
                 Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemExitScope(
-                    System.Convert.ToInt16(Stuff.MenuObjectID.ID),
+                    System.Convert.ToInt16(ProcessJob.MenuObjectID.ID),
                     enAccessType,
                     fCallback);
                 _SDKManager.ModuleManager.UnlockAllModules();

@@ -716,19 +716,19 @@ namespace SydaTec.DDSDK1Manager
 		}
 
 		// maintain accecss to .NET module dlls
-		private object CreateAssemblyInstance(string strAssemblyRelPath, string strAssemblyClassName, object[] objArray)
+		private object CreateAssemblyInstance(string strAssemblyPath, string strAssemblyClassName, object[] objArray)
 		{
 			object instance							= null;
 
-			if(File.Exists(strAssemblyRelPath))
+			if(File.Exists(strAssemblyPath))
 			{ 
-				_DTMModule.Tracer.Trace(ZenbeFen.Tracer.TRACE_MODULE.MODULE_STATECHANGE, ZenbeFen.Tracer.TRACE_LEVEL.LEVEL_ALL, "Checking dll '" + strAssemblyRelPath + "'");
+				_DTMModule.Tracer.Trace(ZenbeFen.Tracer.TRACE_MODULE.MODULE_STATECHANGE, ZenbeFen.Tracer.TRACE_LEVEL.LEVEL_ALL, "Checking dll '" + strAssemblyPath + "'");
 
 				// Create an instance of an assembly.
 				Assembly assembly				= null;
 				try
 				{
-					assembly					= Assembly.LoadFrom(strAssemblyRelPath);
+					assembly					= Assembly.LoadFrom(strAssemblyPath);
 				}
 				catch(Exception e)
 				{
@@ -737,7 +737,7 @@ namespace SydaTec.DDSDK1Manager
       
 				if (assembly != null)
 				{
-					_DTMModule.Tracer.Trace(ZenbeFen.Tracer.TRACE_MODULE.MODULE_STATECHANGE, ZenbeFen.Tracer.TRACE_LEVEL.LEVEL_ALL,strAssemblyRelPath + " successfully loaded");
+					_DTMModule.Tracer.Trace(ZenbeFen.Tracer.TRACE_MODULE.MODULE_STATECHANGE, ZenbeFen.Tracer.TRACE_LEVEL.LEVEL_ALL,strAssemblyPath + " successfully loaded");
       
 					try
 					{
@@ -757,10 +757,10 @@ namespace SydaTec.DDSDK1Manager
 						if (instanceHandler != null)
 						{
 							instance				= instanceHandler.Unwrap();
-							_DTMModule.Tracer.Trace(ZenbeFen.Tracer.TRACE_MODULE.MODULE_STATECHANGE, ZenbeFen.Tracer.TRACE_LEVEL.LEVEL_ALL, "Activation successful " + strAssemblyRelPath);
+							_DTMModule.Tracer.Trace(ZenbeFen.Tracer.TRACE_MODULE.MODULE_STATECHANGE, ZenbeFen.Tracer.TRACE_LEVEL.LEVEL_ALL, "Activation successful " + strAssemblyPath);
 						}
 						else
-							_DTMModule.Tracer.Trace(ZenbeFen.Tracer.TRACE_MODULE.MODULE_STATECHANGE, ZenbeFen.Tracer.TRACE_LEVEL.LEVEL_ALL, "Activation failed " + strAssemblyRelPath);
+							_DTMModule.Tracer.Trace(ZenbeFen.Tracer.TRACE_MODULE.MODULE_STATECHANGE, ZenbeFen.Tracer.TRACE_LEVEL.LEVEL_ALL, "Activation failed " + strAssemblyPath);
 					}
 					catch (Exception e)
 					{
@@ -1444,7 +1444,7 @@ namespace SydaTec.DDSDK1Manager
 			allPersistentData[0]		= 1;
 			allPersistentData[1]		= 0;
 			allPersistentData[2]		= 0;
-			int iInsertSourceId = 3;
+			int iInsertOffset = 3;
 			foreach (DictionaryEntry dictEntry in _ModuleTemplates)
 			{
 				SDKModuleData moduleData			= (SDKModuleData) dictEntry.Value;
@@ -1471,16 +1471,16 @@ namespace SydaTec.DDSDK1Manager
 						moduleId[i]					= Convert.ToByte(moduleData.ModuleName[i]);
 					}
 				
-					Buffer.BlockCopy(header,	0, allPersistentData, iInsertSourceId, c_lPersistentHeaderSize);
-					iInsertSourceId						+= c_lPersistentHeaderSize;
+					Buffer.BlockCopy(header,	0, allPersistentData, iInsertOffset, c_lPersistentHeaderSize);
+					iInsertOffset						+= c_lPersistentHeaderSize;
 				
-					Buffer.BlockCopy(moduleId, 0, allPersistentData, iInsertSourceId, moduleId.Length);
-					iInsertSourceId						+= moduleId.Length;
+					Buffer.BlockCopy(moduleId, 0, allPersistentData, iInsertOffset, moduleId.Length);
+					iInsertOffset						+= moduleId.Length;
 
 					if (moduleData.PersistentData != null)
 					{
-						Buffer.BlockCopy(moduleData.PersistentData,	0, allPersistentData, iInsertSourceId, moduleData.PersistentData.GetLength(0));
-						iInsertSourceId					+= moduleData.PersistentData.GetLength(0);
+						Buffer.BlockCopy(moduleData.PersistentData,	0, allPersistentData, iInsertOffset, moduleData.PersistentData.GetLength(0));
+						iInsertOffset					+= moduleData.PersistentData.GetLength(0);
 					}
 				}
 			}

@@ -225,12 +225,12 @@ namespace SydaTec.DDSDK1Manager
 		{
 			if( strEnumItems.Length > 0 )
 				strEnumItems = strEnumItems + "|";
-			int iNoOfSeperators = 0;
+			int iSearchStart = 0;
 			int iLoc;
-			while( (iLoc=strValue.IndexOf( '|', iNoOfSeperators )) >= 0 )
+			while( (iLoc=strValue.IndexOf( '|', iSearchStart )) >= 0 )
 			{
 				strValue = strValue.Insert( iLoc, "|" );
-				iNoOfSeperators = iLoc+2;
+				iSearchStart = iLoc+2;
 			}
 			strEnumItems = strEnumItems + strKey + "=" + strValue;
 		}
