@@ -243,14 +243,14 @@ namespace SydaTec.DDSDK1Manager
 						}
 
 						// pass the host locale to the device driver
-						short sLocaleTLOId = ((IAttributeIDTable) GetDeviceDriver()).GetTLOId( c_strLocaleVarName );
+						short sLocaleTLOId = GetDeviceDriver().GetTLOId( c_strLocaleVarName );
 						if ( sLocaleTLOId != 0 )
 						{
-							int lLocaleAttributeId = ((IAttributeIDTable) GetDeviceDriver()).GetTLOAttributeId( sLocaleTLOId, 7 );
+							int lLocaleAttributeId = GetDeviceDriver().GetTLOAttributeId( sLocaleTLOId, (short)Types.attrDefs.ValueAttr );
 							if ( lLocaleAttributeId != 0 )
 							{
 								int lLCID = System.Threading.Thread.CurrentThread.CurrentCulture.LCID;
-								((IControlManagement) GetDeviceDriver()).ValueMenuItemSetValue( lLocaleAttributeId, Types.eOnOfflineIdx.eOffline, lLCID, null );
+								GetDeviceDriver().ValueMenuItemSetValue( lLocaleAttributeId, Types.eOnOfflineIdx.eOffline, lLCID, null );
 							}
 						}
 					}
@@ -286,9 +286,9 @@ namespace SydaTec.DDSDK1Manager
 					break;
 			}
 
-			short sUserLevelTLOId = ((IAttributeIDTable) _DDCDeviceDriver).GetTLOId( c_strUserLevelVarName );
-			int lUserLevelAttributeId = ((IAttributeIDTable) _DDCDeviceDriver).GetTLOAttributeId( sUserLevelTLOId, 7 );
-			((IControlManagement) _DDCDeviceDriver).ValueMenuItemSetValue( lUserLevelAttributeId, Types.eOnOfflineIdx.eOffline, bUserLevel, null );
+			short sUserLevelTLOId = _DDCDeviceDriver.GetTLOId( c_strUserLevelVarName );
+			int lUserLevelAttributeId = _DDCDeviceDriver.GetTLOAttributeId( sUserLevelTLOId, (short)Types.attrDefs.ValueAttr );
+			_DDCDeviceDriver.ValueMenuItemSetValue( lUserLevelAttributeId, Types.eOnOfflineIdx.eOffline, bUserLevel, null );
 		}
 
 		private void OnStateChange( FDT_STATE oldState, FDT_STATE newState )
@@ -545,7 +545,7 @@ namespace SydaTec.DDSDK1Manager
 
 			try
 			{
-				sTLOId = ((IAttributeIDTable) _DDCDeviceDriver).GetTLOId( bstrVarName );
+				sTLOId = _DDCDeviceDriver.GetTLOId( bstrVarName );
 			}
 			catch ( Exception exc )
 			{

@@ -249,7 +249,7 @@ namespace SydaTec.DDSDK1Manager
                         try
                         {
                             _pLastAttr = this._DDCDeviceDriver.StartObserve(_iDDAttributeId, 
-                                            (enumSDKAccessType)this._enAccessType == enumSDKAccessType.SDKAT_VALUE ? Types.eOnOfflineIdx.PARAM_CACHE_IDX : Types.eOnOfflineIdx.PARAM_SWVALUE_IDX,
+                                            this._enAccessType == enumSDKAccessType.SDKAT_VALUE ? Types.eOnOfflineIdx.PARAM_CACHE_IDX : Types.eOnOfflineIdx.PARAM_SWVALUE_IDX,
                                             new Types.tObserverCallBack( this.OnDeviceDriverUpdate ),
                                             out _byAttrFlags, out _enParamFlags);
 
@@ -295,7 +295,7 @@ namespace SydaTec.DDSDK1Manager
 
                             OnInitialUpdate(moduleItem, _pLastAttr, _byAttrFlags,
                                             _enParamFlags, _iDDAttributeId,
-                                            (enumSDKAccessType)this._enAccessType == enumSDKAccessType.SDKAT_DD_VALUE ? Types.eOnOfflineIdx.PARAM_SWVALUE_IDX : Types.eOnOfflineIdx.PARAM_CACHE_IDX);
+                                            this._enAccessType == enumSDKAccessType.SDKAT_DD_VALUE ? Types.eOnOfflineIdx.PARAM_SWVALUE_IDX : Types.eOnOfflineIdx.PARAM_CACHE_IDX);
                         }
                         catch (Exception e)
                         {
@@ -341,7 +341,7 @@ namespace SydaTec.DDSDK1Manager
                 }
 
                 this._DDCDeviceDriver.StopObserve(_iDDAttributeId,
-                        (enumSDKAccessType)this._enAccessType == enumSDKAccessType.SDKAT_VALUE ? Types.eOnOfflineIdx.PARAM_CACHE_IDX : Types.eOnOfflineIdx.PARAM_SWVALUE_IDX,
+                        this._enAccessType == enumSDKAccessType.SDKAT_VALUE ? Types.eOnOfflineIdx.PARAM_CACHE_IDX : Types.eOnOfflineIdx.PARAM_SWVALUE_IDX,
                         new Types.tObserverCallBack(this.OnDeviceDriverUpdate));
 
                 _ObjectObserver.Disable(_hObserver);
@@ -386,7 +386,7 @@ namespace SydaTec.DDSDK1Manager
                         }
 
                         this._DDCDeviceDriver.StopObserve(_iDDAttributeId,
-                                (enumSDKAccessType)this._enAccessType == enumSDKAccessType.SDKAT_VALUE ? Types.eOnOfflineIdx.PARAM_CACHE_IDX : Types.eOnOfflineIdx.PARAM_SWVALUE_IDX,
+                                this._enAccessType == enumSDKAccessType.SDKAT_VALUE ? Types.eOnOfflineIdx.PARAM_CACHE_IDX : Types.eOnOfflineIdx.PARAM_SWVALUE_IDX,
                                 new Types.tObserverCallBack(this.OnDeviceDriverUpdate));
 
                         _ObjectObserver.Disable(_hObserver);
@@ -430,7 +430,7 @@ namespace SydaTec.DDSDK1Manager
 
                     foreach (DictionaryEntry Module in tempModules )
                     {
-                        ModuleInfoType moduleItemP = (ModuleInfoType)((DictionaryEntry)Module).Value;
+                        ModuleInfoType moduleItemP = (ModuleInfoType)Module.Value;
 
                         this.OnInitialUpdate(moduleItemP, newValue, byFlags, enFlags, iAttributeId, byOnline);
                     } // foreach
@@ -474,7 +474,7 @@ namespace SydaTec.DDSDK1Manager
 
             foreach (DictionaryEntry Module in tempModules )
             {
-                moduleItem = (ModuleInfoType)((DictionaryEntry)Module).Value;
+                moduleItem = (ModuleInfoType)Module.Value;
 
                 if (moduleItem.bEnabled && !moduleItem.bToRemove)
                 {
@@ -532,7 +532,7 @@ namespace SydaTec.DDSDK1Manager
                 ModuleInfoType moduleItem;
                 foreach ( DictionaryEntry Module  in tempModules )
                 {
-                    moduleItem = (ModuleInfoType)((DictionaryEntry)Module).Value;
+                    moduleItem = (ModuleInfoType)Module.Value;
                     if ( moduleItem.bToRemove )
                     {
                         _Modules.Remove( Module.Key );
@@ -736,17 +736,17 @@ namespace SydaTec.DDSDK1Manager
                     if (_CurrentEnumList != null)
                     {
                         DDCDeviceDriver.StopObserve(_iAttrIdValue,
-                                ((enumSDKAccessType)AccessType == enumSDKAccessType.SDKAT_VALUE) ? Types.eOnOfflineIdx.PARAM_CACHE_IDX : Types.eOnOfflineIdx.PARAM_SWVALUE_IDX,
+                                (AccessType == enumSDKAccessType.SDKAT_VALUE) ? Types.eOnOfflineIdx.PARAM_CACHE_IDX : Types.eOnOfflineIdx.PARAM_SWVALUE_IDX,
                                 new Types.tObserverCallBack(OnDeviceDriverValueUpdate));
                     }
 
 
                     _CurrentEnumList = pNewEnumList;
-                    _iAttrIdValue = DDCDeviceDriver.GetTLOAttributeId(ObjectObserver.TLOId, 7);
+                    _iAttrIdValue = DDCDeviceDriver.GetTLOAttributeId(ObjectObserver.TLOId, (short)Types.attrDefs.ValueAttr);
                     Types.tAttributeFlags byFlags = 0;
                     Types.tParamFlags enFlags = 0;
                     DDCDeviceDriver.StartObserve(_iAttrIdValue,
-                            (enumSDKAccessType)AccessType == enumSDKAccessType.SDKAT_VALUE ? Types.eOnOfflineIdx.PARAM_CACHE_IDX : Types.eOnOfflineIdx.PARAM_SWVALUE_IDX,
+                            AccessType == enumSDKAccessType.SDKAT_VALUE ? Types.eOnOfflineIdx.PARAM_CACHE_IDX : Types.eOnOfflineIdx.PARAM_SWVALUE_IDX,
                             new Types.tObserverCallBack(OnDeviceDriverValueUpdate),
                             out byFlags, out enFlags);
                 }
@@ -760,7 +760,7 @@ namespace SydaTec.DDSDK1Manager
 
             if (((int)byFlags & (int)Types.tAttributeFlags.ATTRIBUTE_EX_NOT_EVAL) == 0)
             {
-                Update((object)_aoCurrentValue);
+                Update(_aoCurrentValue);
             }
 
         }

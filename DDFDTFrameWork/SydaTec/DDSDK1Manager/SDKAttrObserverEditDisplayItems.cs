@@ -67,7 +67,7 @@ namespace SydaTec.DDSDK1Manager
 				_iAttrIdDisplayItems = DDCDeviceDriver.GetTLOAttributeId(ObjectObserver.TLOId, (short)eTLOTags.eTLOTag_DisplayItems);
 				tAttributeFlags byFlags;
 				tParamFlags enFlags;
-				_DisplayItems = (IAttrValueReferenceList)((ISimpleObserve) DDCDeviceDriver).StartObserve(_iAttrIdDisplayItems, (AccessType == enumSDKAccessType.SDK_ACCESS_INIT) ? eOnOfflineIdx.eOnline : eOnOfflineIdx.eOffline, new tObserverCallBack(this.OnDisplayItemUpdate), out byFlags, out enFlags);
+				_DisplayItems = (IAttrValueReferenceList)DDCDeviceDriver.StartObserve(_iAttrIdDisplayItems, (AccessType == enumSDKAccessType.SDK_ACCESS_INIT) ? eOnOfflineIdx.eOnline : eOnOfflineIdx.eOffline, new tObserverCallBack(this.OnDisplayItemUpdate), out byFlags, out enFlags);
 			}
 		}
 
@@ -85,7 +85,7 @@ namespace SydaTec.DDSDK1Manager
 				for (ushort index = 0; index < c; index++)
 				{
 					enumSDKAccessType ast = AccessType;
-					eOnOfflineIdx bOnline = (eOnOfflineIdx)((int)((ast == enumSDKAccessType.SDK_ACCESS_INIT) ? 1 : 0));
+					eOnOfflineIdx bOnline = (ast == enumSDKAccessType.SDK_ACCESS_INIT) ? eOnOfflineIdx.eOnline : eOnOfflineIdx.eOffline;
 					tListItemFlags flags =  _EditableItems.GetItem_Flags(index, DDCDeviceDriver, bOnline);
 		 
 					if ((flags & tListItemFlags.eListFlagActive) > 0)
@@ -98,7 +98,7 @@ namespace SydaTec.DDSDK1Manager
 				for (ushort iDisp = 0; iDisp < c; iDisp++)
 				{
 					enumSDKAccessType ast = AccessType;
-					eOnOfflineIdx bOnline = (eOnOfflineIdx)((int)((ast == enumSDKAccessType.SDK_ACCESS_INIT) ? 1 : 0));
+					eOnOfflineIdx bOnline = (ast == enumSDKAccessType.SDK_ACCESS_INIT) ? eOnOfflineIdx.eOnline : eOnOfflineIdx.eOffline;
 					tListItemFlags flags =  _DisplayItems.GetItem_Flags(iDisp, DDCDeviceDriver, bOnline);
 		 
 					if ((flags & tListItemFlags.eListFlagActive) > 0)
@@ -114,7 +114,7 @@ namespace SydaTec.DDSDK1Manager
 				for (ushort index = 0; index < c; index++)
 				{
 					enumSDKAccessType ast = AccessType;
-					eOnOfflineIdx bOnline = (eOnOfflineIdx)(((ast == enumSDKAccessType.SDK_ACCESS_INIT) ? 1 : 0));
+					eOnOfflineIdx bOnline = (ast == enumSDKAccessType.SDK_ACCESS_INIT) ? eOnOfflineIdx.eOnline : eOnOfflineIdx.eOffline;
 					tListItemFlags flags =  _EditableItems.GetItem_Flags(index, DDCDeviceDriver, bOnline);
 		 
 					if ((flags & tListItemFlags.eListFlagActive) > 0)
@@ -131,7 +131,7 @@ namespace SydaTec.DDSDK1Manager
 				for (ushort iDisp = 0; iDisp < c; iDisp++)
 				{
 					enumSDKAccessType ast = AccessType;
-					eOnOfflineIdx bOnline = (eOnOfflineIdx)((int)((ast == enumSDKAccessType.SDK_ACCESS_INIT) ? 1 : 0));
+					eOnOfflineIdx bOnline = (ast == enumSDKAccessType.SDK_ACCESS_INIT) ? eOnOfflineIdx.eOnline : eOnOfflineIdx.eOffline;
 					tListItemFlags flags =  _DisplayItems.GetItem_Flags(iDisp, DDCDeviceDriver, bOnline);
 		 
 					if ((flags & tListItemFlags.eListFlagActive) > 0)
@@ -160,7 +160,7 @@ namespace SydaTec.DDSDK1Manager
 			{
                 if (_bObserverEnabled)
 				{
-					SDKJobObserverCalculateUpdate item = ((SDKJobObserverCalculateUpdate)Job) as SDKJobObserverCalculateUpdate;
+					SDKJobObserverCalculateUpdate item = Job as SDKJobObserverCalculateUpdate;
 					if (item.UpdateValue is IAttrValueReferenceList)
 					{
 						_EditableItems = (IAttrValueReferenceList)item.UpdateValue;
@@ -187,7 +187,7 @@ namespace SydaTec.DDSDK1Manager
 			{
 				if (_bObserverEnabled)
 				{
-					SDKJobObserverCalculateSingleUpdate item = ((SDKJobObserverCalculateSingleUpdate)Job) as SDKJobObserverCalculateSingleUpdate;
+					SDKJobObserverCalculateSingleUpdate item = Job as SDKJobObserverCalculateSingleUpdate;
 					if (item.UpdateValue is IAttrValueReferenceList)
 					{
 						_DisplayItems = (IAttrValueReferenceList)item.UpdateValue;
@@ -203,7 +203,7 @@ namespace SydaTec.DDSDK1Manager
 			}
 			else if (Job is CSDKJobOnEnableCommonAttribute)
 			{
-				CSDKJobOnEnableCommonAttribute targetJob = ((CSDKJobOnEnableCommonAttribute)Job) as CSDKJobOnEnableCommonAttribute;
+				CSDKJobOnEnableCommonAttribute targetJob = Job as CSDKJobOnEnableCommonAttribute;
 
 				if (targetJob.RequestToEnableObserver)
 				{
@@ -215,7 +215,7 @@ namespace SydaTec.DDSDK1Manager
 					_bObserverEnabled = false;
 					if (_iAttrIdDisplayItems != 0)
 					{
-						((ISimpleObserve) DDCDeviceDriver).StopObserve(_iAttrIdDisplayItems, (AccessType == enumSDKAccessType.SDK_ACCESS_INIT) ? eOnOfflineIdx.eOnline : eOnOfflineIdx.eOffline, new tObserverCallBack(this.OnDisplayItemUpdate));
+						DDCDeviceDriver.StopObserve(_iAttrIdDisplayItems, (AccessType == enumSDKAccessType.SDK_ACCESS_INIT) ? eOnOfflineIdx.eOnline : eOnOfflineIdx.eOffline, new tObserverCallBack(this.OnDisplayItemUpdate));
 						_iAttrIdDisplayItems = 0;
 					}
 					base.OnDisabling();

@@ -61,7 +61,7 @@ namespace SydaTec.DDSDK1Manager
 				int strLabelId = enumList.GetItem_Label(index);
 
 				IAttrValueStringId strObserved = null;
-				strObserved = (IAttrValueStringId)((ISimpleObserve)DDCDeviceDriver).TriggerObserve(strLabelId, AccessType == enumSDKAccessType.SDK_ACCESS_INIT ? eOnOfflineIdx.eOnline : eOnOfflineIdx.eOffline, out tAttributeFlags byFlags, out tParamFlags enFlags);
+				strObserved = (IAttrValueStringId)DDCDeviceDriver.TriggerObserve(strLabelId, AccessType == enumSDKAccessType.SDK_ACCESS_INIT ? eOnOfflineIdx.eOnline : eOnOfflineIdx.eOffline, out tAttributeFlags byFlags, out tParamFlags enFlags);
 
 				retVal[index,0] = enumValue;
 				retVal[index,1] = (strObserved!=null) ? strObserved.GetValue() : string.Empty;

@@ -59,7 +59,7 @@ namespace SydaTec.DDSDK1Manager
 			for (ushort index = 0; index < cnt; index++)
 			{
 				enumSDKAccessType ast = AccessType;
-				eOnOfflineIdx bOnline = (eOnOfflineIdx)((int)((ast == enumSDKAccessType.SDK_ACCESS_INIT) ? 1 : 0));
+				eOnOfflineIdx bOnline = (ast == enumSDKAccessType.SDK_ACCESS_INIT) ? eOnOfflineIdx.eOnline : eOnOfflineIdx.eOffline;
 
 				tListItemFlags flags = enumList.GetItem_Flags(index, DDCDeviceDriver, bOnline);
 				if ((flags & tListItemFlags.eListFlagActive) > 0)
@@ -74,7 +74,7 @@ namespace SydaTec.DDSDK1Manager
 			for (ushort index = 0; index < cnt; index++)
 			{
 				enumSDKAccessType ast = AccessType;
-				eOnOfflineIdx bOnline = (eOnOfflineIdx)((int)((ast == enumSDKAccessType.SDK_ACCESS_INIT) ? 1 : 0));
+				eOnOfflineIdx bOnline = (ast == enumSDKAccessType.SDK_ACCESS_INIT) ? eOnOfflineIdx.eOnline : eOnOfflineIdx.eOffline;
 				tListItemFlags flags = enumList.GetItem_Flags(index, DDCDeviceDriver, bOnline);
 
 				if ((flags & tListItemFlags.eListFlagActive) > 0)
@@ -83,7 +83,7 @@ namespace SydaTec.DDSDK1Manager
 					int strLabelId = enumList.GetItem_Label(index);
 
 					IAttrValueStringId strObserved = null;
-					strObserved = (IAttrValueStringId)((ISimpleObserve)DDCDeviceDriver).TriggerObserve(strLabelId, AccessType == enumSDKAccessType.SDK_ACCESS_INIT ? eOnOfflineIdx.eOnline : eOnOfflineIdx.eOffline, out tAttributeFlags byFlags, out tParamFlags enFlags);
+					strObserved = (IAttrValueStringId)DDCDeviceDriver.TriggerObserve(strLabelId, AccessType == enumSDKAccessType.SDK_ACCESS_INIT ? eOnOfflineIdx.eOnline : eOnOfflineIdx.eOffline, out tAttributeFlags byFlags, out tParamFlags enFlags);
 
 					retVal[max] = enumValue.ToString() + ":" + ((strObserved != null) ? strObserved.GetValue() : string.Empty);
 					max++;

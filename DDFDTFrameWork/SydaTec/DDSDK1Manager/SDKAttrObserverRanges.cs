@@ -48,7 +48,7 @@ namespace SydaTec.DDSDK1Manager
         private bool calculateUpdateValue(IAttributeValueBase newValue)
         {
             IAttrValueRange pcAttributeRange = newValue as IAttrValueRange;
-            tAttributeFlags attrFlags = (tAttributeFlags)0;
+            tAttributeFlags attrFlags = 0;
             bool bAttributesValid = false;
 
             if (pcAttributeRange != null)

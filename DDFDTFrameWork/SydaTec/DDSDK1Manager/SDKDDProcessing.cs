@@ -140,7 +140,7 @@ namespace SydaTec.DDSDK1Manager
                 ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(pAsyncStatus);
                 fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
             }
-            Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemEnterScope(
+            _DDCDeviceDriver.AnyMenuItemEnterScope(
                 System.Convert.ToInt16(pWriteAsOneID.ID),
                 enAccessType,
                 fCallback);
@@ -166,7 +166,7 @@ namespace SydaTec.DDSDK1Manager
                 ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(pAsyncStatus);
                 fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
             }
-            Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemEnterScope(
+            _DDCDeviceDriver.AnyMenuItemEnterScope(
                 System.Convert.ToInt16(pElementID.ID),
                 enAccessType,
                 fCallback);
@@ -238,7 +238,7 @@ namespace SydaTec.DDSDK1Manager
                 ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(pAsyncStatus);
                 fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
             }
-            Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemExitScope(
+            _DDCDeviceDriver.AnyMenuItemExitScope(
                 System.Convert.ToInt16(pElementID.ID),
                 enAccessType,
                 fCallback);
@@ -262,7 +262,7 @@ namespace SydaTec.DDSDK1Manager
                 ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(pAsyncStatus);
                 fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
             }
-            Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemExitScope(
+            _DDCDeviceDriver.AnyMenuItemExitScope(
                 System.Convert.ToInt16(pWriteAsOneID.ID),
                 enAccessType,
                 fCallback);
@@ -442,7 +442,7 @@ namespace SydaTec.DDSDK1Manager
                     ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(ProcessJob.AsyncStatus);
                     fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
                 }
-                Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemEnterScope(
+                _DDCDeviceDriver.AnyMenuItemEnterScope(
                     System.Convert.ToInt16(ProcessJob.MenuObjectID.ID),
                     enAccessType,
                     fCallback);
@@ -458,7 +458,7 @@ namespace SydaTec.DDSDK1Manager
                     ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(ProcessJob.AsyncStatus);
                     fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
                 }
-                Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemEnterScope(
+                _DDCDeviceDriver.AnyMenuItemEnterScope(
                     System.Convert.ToInt16(ProcessJob.ParamObjectID.ID),
                     enAccessType,
                     fCallback);
@@ -509,7 +509,7 @@ namespace SydaTec.DDSDK1Manager
                     ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(ProcessJob.AsyncStatus);
                     fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
                 }
-                Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemExitScope(
+                _DDCDeviceDriver.AnyMenuItemExitScope(
                     System.Convert.ToInt16(ProcessJob.ParamObjectID.ID),
                     enAccessType,
                     fCallback);
@@ -525,7 +525,7 @@ namespace SydaTec.DDSDK1Manager
                     ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(ProcessJob.AsyncStatus);
                     fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
                 }
-                Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemExitScope(
+                _DDCDeviceDriver.AnyMenuItemExitScope(
                     System.Convert.ToInt16(ProcessJob.MenuObjectID.ID),
                     enAccessType,
                     fCallback);
@@ -550,7 +550,7 @@ namespace SydaTec.DDSDK1Manager
                     ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(ProcessJob.AsyncStatus);
                     fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
                 }
-                Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemEnterScope(
+                _DDCDeviceDriver.AnyMenuItemEnterScope(
                     System.Convert.ToInt16(ProcessJob.MenuObjectID.ID),
                     enAccessType,
                     fCallback);
@@ -566,7 +566,7 @@ namespace SydaTec.DDSDK1Manager
                     ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(ProcessJob.AsyncStatus);
                     fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
                 }
-                Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemEnterScope(
+                _DDCDeviceDriver.AnyMenuItemEnterScope(
                     System.Convert.ToInt16(ProcessJob.ParamObjectID.ID),
                     enAccessType,
                     fCallback);
@@ -617,7 +617,7 @@ namespace SydaTec.DDSDK1Manager
                     ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(ProcessJob.AsyncStatus);
                     fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
                 }
-                Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemExitScope(
+                _DDCDeviceDriver.AnyMenuItemExitScope(
                     System.Convert.ToInt16(ProcessJob.ParamObjectID.ID),
                     enAccessType,
                     fCallback);
@@ -633,7 +633,7 @@ namespace SydaTec.DDSDK1Manager
                     ProcessingObjectScope CallbackCtrl = new ProcessingObjectScope(ProcessJob.AsyncStatus);
                     fCallback = new Types.tChangeScopeCallback(CallbackCtrl.ChangeScopeCallback);
                 }
-                Types.IMenuItem MenuItem = _DDCDeviceDriver.AnyMenuItemExitScope(
+                _DDCDeviceDriver.AnyMenuItemExitScope(
                     System.Convert.ToInt16(ProcessJob.MenuObjectID.ID),
                     enAccessType,
                     fCallback);

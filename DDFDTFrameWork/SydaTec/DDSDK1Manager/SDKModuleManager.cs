@@ -24,7 +24,7 @@ namespace SydaTec.DDSDK1Manager
 		const double c_dblDisconnectIntervalStart	= 1000 * 25;   // 25s
 		const double c_dblReconnectIntervalStart	= 1000 * 3;	   // 3s
 		const double c_dblReconnectRetardationFactor = 1.5;
-		const double c_dblReconnectMaximumInterval	= (double)(1000 * 60);	 // 60s
+		const double c_dblReconnectMaximumInterval	= 1000 * 60;	 // 60s
 		#endregion // constants
 
 		#region state
@@ -138,7 +138,7 @@ namespace SydaTec.DDSDK1Manager
 			if (oldState == ZenbeFen.BaseDefinitions.FDT_STATE.GOING_ONLINE && newState == ZenbeFen.BaseDefinitions.FDT_STATE.ONLINE)
 			{
 				short sTLOIdx		= _DeviceDriver.GetTLOId("__DDC_ADDONS.0.__DDC__IDENTCHECKRESULT");
-				int sAttributeIdx	= _DeviceDriver.GetTLOAttributeId(sTLOIdx, 7); // enTLOAttrRequestData
+				int sAttributeIdx	= _DeviceDriver.GetTLOAttributeId(sTLOIdx, (short)Types.attrDefs.ValueAttr); // enTLOAttrRequestData
 
 				Types.tAttributeFlags byFlags;
 				Types.tParamFlags enFlags;
@@ -1367,7 +1367,7 @@ namespace SydaTec.DDSDK1Manager
 					}
 
 					initJob.ModuleInstanceData.Module.OnLanguageIDChange(_DTMModule.GetCurrentLangIdString());
-					initJob.ModuleInstanceData.Module.Initialize(initJob.ModuleInstanceData.InstanceModuleId, initJob.ModuleInstanceData.ModuleData.FunctionId, initJob.ModuleInstanceData.ModuleData.InitString, (SDKTYPELIBLib.ISDKManager) new SDKManagerProxy4Modules(_SDKManager, _DeviceDriver, initJob.ModuleInstanceData));
+					initJob.ModuleInstanceData.Module.Initialize(initJob.ModuleInstanceData.InstanceModuleId, initJob.ModuleInstanceData.ModuleData.FunctionId, initJob.ModuleInstanceData.ModuleData.InitString, new SDKManagerProxy4Modules(_SDKManager, _DeviceDriver, initJob.ModuleInstanceData));
 					if (initJob.ModuleInstanceData.ModuleData.IsInvolvedInImportExport)
 					{
 						initJob.ModuleInstanceData.Module.SetPersistentData(initJob.ModuleInstanceData.ModuleData.PersistentData);
@@ -1444,7 +1444,7 @@ namespace SydaTec.DDSDK1Manager
 			allPersistentData[0]		= 1;
 			allPersistentData[1]		= 0;
 			allPersistentData[2]		= 0;
-			int iInsertOffset = 3;
+			int iInsertOffset = c_lPersistentPrefixSize;
 			foreach (DictionaryEntry dictEntry in _ModuleTemplates)
 			{
 				SDKModuleData moduleData			= (SDKModuleData) dictEntry.Value;
