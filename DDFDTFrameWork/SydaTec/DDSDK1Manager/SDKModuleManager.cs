@@ -89,7 +89,7 @@ namespace SydaTec.DDSDK1Manager
 			foreach (DictionaryEntry dictEntry in ModuleInstances)
 			{
 				SDKModuleInstanceData instanceData = dictEntry.Value as SDKModuleInstanceData;
-				if (!instanceData.ModuleData.IsGUIModule && instanceData.ModuleData.ModuleName != "DeviceDriver")
+				if (!instanceData.ModuleData.IsGUIModule && instanceData.ModuleData.ModuleName != DDSDKManager.c_strDeviceDriverModuleName)
 				{
 					bSuccess &= this.StopSDKModule(instanceData);
 				}
@@ -137,7 +137,7 @@ namespace SydaTec.DDSDK1Manager
 			#region enter slave bus state 
 			if (oldState == ZenbeFen.BaseDefinitions.FDT_STATE.GOING_ONLINE && newState == ZenbeFen.BaseDefinitions.FDT_STATE.ONLINE)
 			{
-				short sTLOIdx		= _DeviceDriver.GetTLOId("__DDC_ADDONS.0.__DDC__IDENTCHECKRESULT");
+				short sTLOIdx		= _DeviceDriver.GetTLOId(DDSDKManager.c_strIdentCheckVarName);
 				int sAttributeIdx	= _DeviceDriver.GetTLOAttributeId(sTLOIdx, (short)Types.attrDefs.ValueAttr); // enTLOAttrRequestData
 
 				Types.tAttributeFlags byFlags;
@@ -178,7 +178,7 @@ namespace SydaTec.DDSDK1Manager
 			#region enter/leave offline state
 			if (newState == ZenbeFen.BaseDefinitions.FDT_STATE.SLAVE_BUS_ACCESS)
 			{
-				SDKModuleInstanceData instanceData = this.GetInstanceData("DeviceDriver");
+				SDKModuleInstanceData instanceData = this.GetInstanceData(DDSDKManager.c_strDeviceDriverModuleName);
 				instanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter.SDKProtocolName, SDKTYPELIBLib.enumSDKConnectionState.EnumSDKOnline);
 			}
 			else if (oldState == ZenbeFen.BaseDefinitions.FDT_STATE.SLAVE_BUS_ACCESS && newState == ZenbeFen.BaseDefinitions.FDT_STATE.IDLE_BUT_NOTIFY_OF_PRIMARY_LINE_ON)
@@ -190,7 +190,7 @@ namespace SydaTec.DDSDK1Manager
 				foreach (DictionaryEntry dictEntry in connInstances)
 				{
 					SDKModuleInstanceData instance = (SDKModuleInstanceData)dictEntry.Value;
-					if (instance.ModuleData.ModuleName != "DeviceDriver")
+					if (instance.ModuleData.ModuleName != DDSDKManager.c_strDeviceDriverModuleName)
 					{
 						instance.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter.SDKProtocolName, enumSDKConnectionState.EnumSDKConnectionPending);
 					}
@@ -214,7 +214,7 @@ namespace SydaTec.DDSDK1Manager
 					foreach (DictionaryEntry dictEntry2 in _ModuleInstances)
 					{
 						moduleInstanceData = (SDKModuleInstanceData)dictEntry2.Value;
-						if (moduleInstanceData.ModuleData.ModuleName != "DeviceDriver")
+						if (moduleInstanceData.ModuleData.ModuleName != DDSDKManager.c_strDeviceDriverModuleName)
 						{
 							moduleInstanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter.SDKProtocolName, enumSDKConnectionState.EnumSDKOffline);
 						}
@@ -282,7 +282,7 @@ namespace SydaTec.DDSDK1Manager
 					foreach (DictionaryEntry dictEntry in _ModuleInstances)
 					{
 						SDKModuleInstanceData instanceData = (SDKModuleInstanceData) dictEntry.Value;
-						if (instanceData.ModuleData.ModuleName != "DeviceDriver")
+						if (instanceData.ModuleData.ModuleName != DDSDKManager.c_strDeviceDriverModuleName)
 						{
 							instanceData.UpdateConnectionStatus(_DTMModule.CommModule.XMLConverter.SDKProtocolName, enumSDKConnectionState.EnumSDKOnline);
 						}
@@ -865,21 +865,21 @@ namespace SydaTec.DDSDK1Manager
 
 		private void AddStandardModuleTemplates()
 		{
-			if (!_ModuleTemplates.Contains("DeviceDriver"))
+			if (!_ModuleTemplates.Contains(DDSDKManager.c_strDeviceDriverModuleName))
 			{
-				SDKModuleData deviceDriverModule	= new SDKModuleData(false, -1, "DeviceDriver", null,
+				SDKModuleData deviceDriverModule	= new SDKModuleData(false, -1, DDSDKManager.c_strDeviceDriverModuleName, null,
 																		"", "", null, false,
 																		false, true, false,
 																		false, false);
-				_ModuleTemplates.Add("DeviceDriver", deviceDriverModule);
+				_ModuleTemplates.Add(DDSDKManager.c_strDeviceDriverModuleName, deviceDriverModule);
 			}
-			if (!_ModuleTemplates.Contains("SDKTestToolModule"))
+			if (!_ModuleTemplates.Contains(DDSDKManager.c_strTestToolModuleName))
 			{
-				SDKModuleData testToolModule		= new SDKModuleData(false, -1, "SDKTestToolModule", null,
-																		"CWTESTTOOL.MODULECP", "", null, false,
+				SDKModuleData testToolModule		= new SDKModuleData(false, -1, DDSDKManager.c_strTestToolModuleName, null,
+																		DDSDKManager.c_strTestToolProgId, "", null, false,
 																		false, false, false,
 																		false, false);
-				_ModuleTemplates.Add("SDKTestToolModule", testToolModule);
+				_ModuleTemplates.Add(DDSDKManager.c_strTestToolModuleName, testToolModule);
 			}
 		}
 
