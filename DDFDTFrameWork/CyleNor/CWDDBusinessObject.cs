@@ -26,7 +26,7 @@ namespace CyleNor
  		//----------------------------------------------------------------
 		// Private constants
 		//----------------------------------------------------------------
-        private const uint    c_uiOne = (uint)1;
+        private const uint    c_uiOne = 1;
 		private	const string _cstrExportModule		   = "CommunicationMenu";
 		private	const string _cstrExportMenu		      = "__DDC_ADDONS.0.DDC_MENU_TOP";
 		private	const string _cstrDataSetStateVariable = "__DDC_ADDONS.0.__DDC__DATASETMODIFIED";
@@ -286,7 +286,7 @@ namespace CyleNor
 			IDeviceDriver aDeviceDriver = GetDeviceDriver();
 			short   iTLOId = aDeviceDriver.GetTLOId(strVarName);
 			int    iAttrId = 0;
-			Types.IAttrValueBoolean myValueAValue = null;
+			Types.IAttrValueBoolean visibility = null;
         Types.IAttrValueSingleValueBase myValue = null;
 
 			iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etVisibility);
@@ -295,8 +295,8 @@ namespace CyleNor
 				Types.tAttributeFlags byAttrType = 0;
 				Types.tParamFlags paramFlags = 0;
 
-            myValueAValue = aDeviceDriver.TriggerObserve(iAttrId, Types.eOnOfflineIdx.eOffline, out byAttrType, out paramFlags) as Types.IAttrValueBoolean;
-            if ((myValueAValue != null) && (myValueAValue.GetValue() == true))
+            visibility = aDeviceDriver.TriggerObserve(iAttrId, Types.eOnOfflineIdx.eOffline, out byAttrType, out paramFlags) as Types.IAttrValueBoolean;
+            if ((visibility != null) && (visibility.GetValue() == true))
             {
 					iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etValue);
 					if (iAttrId != 0)
@@ -636,7 +636,7 @@ namespace CyleNor
 			if (iTLOId != 0 && objVarValue != null) // a variable the document does not hold is not written
 			{
 				int    iAttrId = 0;
-				Types.IAttrValueBoolean myValueAValue = null;
+				Types.IAttrValueBoolean visibility = null;
 
 				// Check if variable is visible, which is required for writing value
 				iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etVisibility);
@@ -645,8 +645,8 @@ namespace CyleNor
 					Types.tAttributeFlags byAttrType = 0;
 					Types.tParamFlags paramFlags = 0;
 
-					myValueAValue = aDeviceDriver.TriggerObserve(iAttrId, Types.eOnOfflineIdx.eOffline, out byAttrType, out paramFlags) as Types.IAttrValueBoolean;
-					if ((myValueAValue != null) && (myValueAValue.GetValue() == true))
+					visibility = aDeviceDriver.TriggerObserve(iAttrId, Types.eOnOfflineIdx.eOffline, out byAttrType, out paramFlags) as Types.IAttrValueBoolean;
+					if ((visibility != null) && (visibility.GetValue() == true))
 					{
 						// Write value
 						iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etValue);
@@ -681,7 +681,7 @@ namespace CyleNor
 			// Get device driver object
 			IDeviceDriver aDeviceDriver = GetDeviceDriver();
 
-			DTMModule.Events.OnProgress(_cstrPrintUserMessage, 0, (bool)true);
+			DTMModule.Events.OnProgress(_cstrPrintUserMessage, 0, true);
 			try
 			{
 				int iCounter = 0;
@@ -694,14 +694,14 @@ namespace CyleNor
 					// Update browsing progress
 					iCounter++;
 					shProgress = Convert.ToInt16((iCounter * 100) / strRootMenus.Length);
-					DTMModule.Events.OnProgress(_cstrPrintUserMessage, shProgress, (bool)true);
+					DTMModule.Events.OnProgress(_cstrPrintUserMessage, shProgress, true);
 
-					short iAttributeId = aDeviceDriver.GetTLOId(strRoot);
+					short iTLOId = aDeviceDriver.GetTLOId(strRoot);
 					int i = 0;
-					if (iAttributeId != 0)
+					if (iTLOId != 0)
 					{
 						// Now get members of the root menu
-						i = aDeviceDriver.GetTLOAttributeId(iAttributeId, (short)Types.eElementType.etMenuItems);
+						i = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etMenuItems);
 						Types.tAttributeFlags byAttrType = 0;
 						Types.tParamFlags paramFlags = 0;
 						Types.IAttrValueMenuItems oDirmOMenuList = aDeviceDriver.TriggerObserve(i, Types.eOnOfflineIdx.eOffline,
@@ -724,7 +724,7 @@ namespace CyleNor
 		   {
 				Tracer.Exception(Tracer.TRACE_LEVEL_FATAL, e);
 		   }
-			DTMModule.Events.OnProgress(_cstrPrintUserMessage, 100, (bool)false);
+			DTMModule.Events.OnProgress(_cstrPrintUserMessage, 100, false);
 
 			return strDocument;
 		}
@@ -736,7 +736,7 @@ namespace CyleNor
 		private void CreateXPMenuDocumentation(string strModule, string strMenu, DATASET dataSet,
 																ref string strDocument, ref short shProgress)
 		{
-			DTMModule.Events.OnProgress(_cstrPrintUserMessage, shProgress, (bool)true);
+			DTMModule.Events.OnProgress(_cstrPrintUserMessage, shProgress, true);
 
 			// Get device driver object
 			IDeviceDriver aDeviceDriver = GetDeviceDriver();
@@ -752,7 +752,7 @@ namespace CyleNor
 
 			for (int i = 0; i < strElements.GetLength(0); i++)
 			{
-				short iAttributeId;
+				short iTLOId;
 
 				switch (strElements[i, 1])
 				{
@@ -761,8 +761,8 @@ namespace CyleNor
 							ref strDocument, ref shProgress);
 						break;
 					case _cstrDianavVAR:
-						iAttributeId = aDeviceDriver.GetTLOId(strElements[i, 0]);
-						int i1 = 0;
+						iTLOId = aDeviceDriver.GetTLOId(strElements[i, 0]);
+						int iAttrId = 0;
 						Types.tAttributeFlags byAttrType = 0;
 						Types.tParamFlags paramFlags = 0;
 						Types.IAttrValueBoolean oDirmOBoolean = null;
@@ -776,17 +776,17 @@ namespace CyleNor
 							onofflineIdx = Types.eOnOfflineIdx.eOnline;
 						}
 
-						i1 = aDeviceDriver.GetTLOAttributeId(iAttributeId, (short)Types.eElementType.etVisibility);
-						if (i1 != 0)
+						iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etVisibility);
+						if (iAttrId != 0)
 						{
-							oDirmOBoolean = aDeviceDriver.TriggerObserve(i1, onofflineIdx,
+							oDirmOBoolean = aDeviceDriver.TriggerObserve(iAttrId, onofflineIdx,
 								out byAttrType, out paramFlags) as Types.IAttrValueBoolean;
 							if ((oDirmOBoolean != null) && oDirmOBoolean.GetValue())
 							{
-								i1 = aDeviceDriver.GetTLOAttributeId(iAttributeId, (short)Types.eElementType.etValue);
-								if (i1 != 0)
+								iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etValue);
+								if (iAttrId != 0)
 								{
-									oDirmOAny = aDeviceDriver.TriggerObserve(i1, onofflineIdx,
+									oDirmOAny = aDeviceDriver.TriggerObserve(iAttrId, onofflineIdx,
 										out byAttrType, out paramFlags) as Types.IAttrValueSingleValueBase;
 									if (oDirmOAny != null)
 									{
@@ -828,10 +828,10 @@ namespace CyleNor
 													(oDirmOAny is Types.IAttrValueEnum3) ||
                                        (oDirmOAny is Types.IAttrValueEnum4))
 										{
-											i1 = aDeviceDriver.GetTLOAttributeId(iAttributeId, (short)Types.eElementType.etValueList);
-											if (i1 != 0)
+											iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etValueList);
+											if (iAttrId != 0)
 											{
-												oDirmOEnumList = aDeviceDriver.TriggerObserve(i1, onofflineIdx,
+												oDirmOEnumList = aDeviceDriver.TriggerObserve(iAttrId, onofflineIdx,
 													out byAttrType, out paramFlags) as Types.IAttrValueEnumList;
 												if (IsEnumItemPresent(oDirmOEnumList, Convert.ToUInt32(oDirmOAny.GetValueAnyType()), onofflineIdx))
 												{
@@ -894,10 +894,10 @@ namespace CyleNor
 											BaseDefinitions.BaseFunctions.EscapeForXMLAttributeValue(DTMModule.Resource.GetResourceDescription(strElements[i, 0])) +
 											"\" >";
 
-										i1 = aDeviceDriver.GetTLOAttributeId(iAttributeId, (short)Types.eElementType.etUnit);
-										if (i1 != 0)
+										iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etUnit);
+										if (iAttrId != 0)
 										{
-											Types.IAttributeValueBase value = aDeviceDriver.TriggerObserve(i1, onofflineIdx,
+											Types.IAttributeValueBase value = aDeviceDriver.TriggerObserve(iAttrId, onofflineIdx,
 												out byAttrType, out paramFlags);
 											if (value != null)
 											{
@@ -1166,12 +1166,12 @@ namespace CyleNor
 					pEvents.FoundRootMenus(strRootMenus);
 					foreach (string strRoot in strRootMenus)
 					{
-						short iAttributeId = aDeviceDriver.GetTLOId(strRoot);
+						short iTLOId = aDeviceDriver.GetTLOId(strRoot);
 						int i = 0;
-						if (iAttributeId != 0)
+						if (iTLOId != 0)
 						{
 							// Now get members of the root menu
-							i = aDeviceDriver.GetTLOAttributeId(iAttributeId, (short)Types.eElementType.etMenuItems);
+							i = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etMenuItems);
 							Types.tAttributeFlags byAttrType = 0;
 							Types.tParamFlags paramFlags = 0;
 							Types.IAttrValueMenuItems myMenuItemList = aDeviceDriver.TriggerObserve(i, onofflineIdx,
@@ -1226,7 +1226,7 @@ namespace CyleNor
 			string [,] strElements = DTMModule.Resource.GetMenuElements(strModule, strMenuId);
 			for (int i = 0; i < strElements.GetLength(0); i++)
 			{
-				short iAttributeId;
+				short iTLOId;
 
 				switch (strElements[i, 1])
 				{
@@ -1234,28 +1234,28 @@ namespace CyleNor
 						BrowseModuleMenu(strModule, strElements[i, 0], dataSet, pEvents, iLevel + 1);
 						break;
 					case _cstrDianavVAR:
-						iAttributeId = aDeviceDriver.GetTLOId(strElements[i, 0]);
-						int i1 = 0;
+						iTLOId = aDeviceDriver.GetTLOId(strElements[i, 0]);
+						int iAttrId = 0;
 						Types.tAttributeFlags attrFlags = 0;
 						Types.tParamFlags paramFlags = 0;
-						Types.IAttrValueBoolean myValueAValue = null;
+						Types.IAttrValueBoolean visibility = null;
 						Types.IAttrValueSingleValueBase myValue = null;
 						Types.IAttrValueStringId myString = null;
 
-						i1 = aDeviceDriver.GetTLOAttributeId(iAttributeId, (short)Types.eElementType.etVisibility);
-						if (i1 == 0)
+						iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etVisibility);
+						if (iAttrId == 0)
 							break;
 
-						myValueAValue = aDeviceDriver.TriggerObserve(i1, onofflineIdx,
+						visibility = aDeviceDriver.TriggerObserve(iAttrId, onofflineIdx,
 							out attrFlags, out paramFlags) as Types.IAttrValueBoolean;
-						if ((myValueAValue == null) || !myValueAValue.GetValue())
+						if ((visibility == null) || !visibility.GetValue())
 							break;
 
-						i1 = aDeviceDriver.GetTLOAttributeId(iAttributeId, (short)Types.eElementType.etValue);
-						if (i1 == 0)
+						iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etValue);
+						if (iAttrId == 0)
 							break;
 
-						myValue = aDeviceDriver.TriggerObserve(i1, onofflineIdx,
+						myValue = aDeviceDriver.TriggerObserve(iAttrId, onofflineIdx,
 							out attrFlags, out paramFlags) as Types.IAttrValueSingleValueBase;
 						if (myValue == null)
 							break;
@@ -1312,10 +1312,10 @@ namespace CyleNor
 						strDescription = BaseDefinitions.BaseFunctions.EscapeForXMLAttributeValue(DTMModule.Resource.GetResourceDescription(strElements[i, 0]));
 						string strUnit = "";
 
-						i1 = aDeviceDriver.GetTLOAttributeId(iAttributeId, (short)Types.eElementType.etUnit);
-						if (i1 != 0)
+						iAttrId = aDeviceDriver.GetTLOAttributeId(iTLOId, (short)Types.eElementType.etUnit);
+						if (iAttrId != 0)
 						{
-							myString = aDeviceDriver.TriggerObserve(i1, onofflineIdx,
+							myString = aDeviceDriver.TriggerObserve(iAttrId, onofflineIdx,
 								out attrFlags, out paramFlags) as Types.IAttrValueStringId;
 							if ((myString != null) && (myString.GetValue() != ""))
 								strUnit = BaseDefinitions.BaseFunctions.EscapeForXMLAttributeValue(myString.GetValue());
