@@ -167,11 +167,11 @@ namespace CyleNor
 
 			if (genType.DataType == ZenbeFen.BaseDefinitions.DATATYPES.ASCIISTRING && genType.PaddingSize > 0)
 			{
-				string dummy = System.Convert.ToString(Value);
+				string strValue = System.Convert.ToString(Value);
 
-				if (dummy != null && dummy.Length < genType.PaddingSize )
+				if (strValue != null && strValue.Length < genType.PaddingSize )
 				{
-					Value = dummy.PadRight( genType.PaddingSize, genType.PaddingChar );
+					Value = strValue.PadRight( genType.PaddingSize, genType.PaddingChar );
 				}
 			}
 				
@@ -237,54 +237,54 @@ namespace CyleNor
 		}
 		internal bool AddObjectInternal(int NewId, CWGenericDataType data, ObjectChanged ChangeCallBack)
 		{
-			bool ret1 = false;
-			bool ret2 = false;
+			bool bOnlineAdded = false;
+			bool bOfflineAdded = false;
 
 			// Online
-			if (m_DataSet[0] != null)
+			if (m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Online] != null)
 			{
 				CWGenericDataType newData = new CWGenericDataType(data);
 				newData.SetDataSet = ZenbeFen.BaseDefinitions.DATASET.Online;
-				ret1 = m_DataSet[0].AddObject(NewId, newData, ChangeCallBack);
+				bOnlineAdded = m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Online].AddObject(NewId, newData, ChangeCallBack);
 				newData.SetValidEnums(DTMModule.Resource.GetEnumItems(data.Name));
 			}
-			if (m_DataSet[1] != null)
+			if (m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Offline] != null)
 			{
 				// Offline
 				data.SetDataSet = ZenbeFen.BaseDefinitions.DATASET.Offline;
-				ret2 = m_DataSet[1].AddObject(NewId, data, ChangeCallBack);
-				if (ret2)
+				bOfflineAdded = m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Offline].AddObject(NewId, data, ChangeCallBack);
+				if (bOfflineAdded)
 				{
-					if (m_DataSet[1][NewId].MakePersistent == ZenbeFen.BaseDefinitions.PERSISTENT.CSR)
+					if (m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Offline][NewId].MakePersistent == ZenbeFen.BaseDefinitions.PERSISTENT.CSR)
 					{
-						m_DataSet[1][NewId].AddValueDelegate( new ValueChanged(OnDatasetChanged) );
+						m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Offline][NewId].AddValueDelegate( new ValueChanged(OnDatasetChanged) );
 					}
 					else
 					{
-						if (m_DataSet[1][NewId].MakePersistent == ZenbeFen.BaseDefinitions.PERSISTENT.FULL)
+						if (m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Offline][NewId].MakePersistent == ZenbeFen.BaseDefinitions.PERSISTENT.FULL)
 						{
-							m_DataSet[1][NewId].AddValueDelegate( new ValueChanged(OnDatasetChanged) );
-							m_DataSet[1][NewId].AddUnitDelegate( new UnitChanged(OnDatasetUnitChanged) );
-							m_DataSet[1][NewId].AddHandlingDelegate( new HandlingChanged(OnDatasetHandlingChanged) );
-							m_DataSet[1][NewId].AddValidityDelegate( new ValidityChanged(OnDatasetValidityChanged) );
+							m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Offline][NewId].AddValueDelegate( new ValueChanged(OnDatasetChanged) );
+							m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Offline][NewId].AddUnitDelegate( new UnitChanged(OnDatasetUnitChanged) );
+							m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Offline][NewId].AddHandlingDelegate( new HandlingChanged(OnDatasetHandlingChanged) );
+							m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Offline][NewId].AddValidityDelegate( new ValidityChanged(OnDatasetValidityChanged) );
 						}
 					}
 					data.SetValidEnums(DTMModule.Resource.GetEnumItems(data.Name));
 				}
 			}
-			return ret1 && ret2;
+			return bOnlineAdded && bOfflineAdded;
 		}
 		
 		public int AddObject(CWGenericDataType data, ObjectChanged ChangeCallBack)
 		{
 			int ret = 0;
-			if (m_DataSet[0] != null)
-				ret = m_DataSet[0].AddObject(data, ChangeCallBack);
-			if (m_DataSet[1] != null)
+			if (m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Online] != null)
+				ret = m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Online].AddObject(data, ChangeCallBack);
+			if (m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Offline] != null)
 				if (ret == 0)
-					ret = m_DataSet[1].AddObject(data, ChangeCallBack);
+					ret = m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Offline].AddObject(data, ChangeCallBack);
 				else
-					m_DataSet[1].AddObject(ret, data, ChangeCallBack);
+					m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Offline].AddObject(ret, data, ChangeCallBack);
 			return ret;
 		}
 
@@ -292,15 +292,15 @@ namespace CyleNor
 		{
 			if (NewOnlineDataSet != null)
 			{
-				if (m_DataSet[0] == null)
-					m_DataSet[0] = NewOnlineDataSet;
+				if (m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Online] == null)
+					m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Online] = NewOnlineDataSet;
 				else
 					throw new Exception("Online Dataset already set");
 			}
 			if (NewOfflineDataSet != null)
 			{
-				if (m_DataSet[1] == null)
-					m_DataSet[1] = NewOfflineDataSet;
+				if (m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Offline] == null)
+					m_DataSet[(int)ZenbeFen.BaseDefinitions.DATASET.Offline] = NewOfflineDataSet;
 				else
 					throw new Exception("Offline Dataset already set");
 			}
@@ -424,35 +424,35 @@ namespace CyleNor
 			// For both Datasets
 			for (int i=0; i<=1; i++)
 			{
-				Hashtable onlineTable=null;
+				Hashtable dataTable=null;
 
 				if (i == 0)
 				{
 					if (DataSet(ZenbeFen.BaseDefinitions.DATASET.Online) != null)
-						onlineTable
+						dataTable
 							= DataSet(ZenbeFen.BaseDefinitions.DATASET.Online).DataHashTable;
 				}
 				else
 				{
 					if (DataSet(ZenbeFen.BaseDefinitions.DATASET.Offline) != null)
-						onlineTable
+						dataTable
 							= DataSet(ZenbeFen.BaseDefinitions.DATASET.Offline).DataHashTable;
 				}
 				
-				if (onlineTable != null)
+				if (dataTable != null)
 				{
-					foreach (DictionaryEntry data in onlineTable)
+					foreach (DictionaryEntry data in dataTable)
 					{
-						CWGenericDataType dummy = (CWGenericDataType) data.Value;
+						CWGenericDataType genType = (CWGenericDataType) data.Value;
 
 						// Main prefix + Dataset + Variablename
-						string longKey = CMAINPERSISTPREFIX + i.ToString() + "_" + dummy.Name;
+						string longKey = CMAINPERSISTPREFIX + i.ToString() + "_" + genType.Name;
 
-						dummy.InitValue = GetEntry( dict, longKey, dummy.Value);
+						genType.InitValue = GetEntry( dict, longKey, genType.Value);
 						
-							dummy.Validity = (bool)       GetEntry( dict, longKey + "_VALIDITY", dummy.Validity);
-							dummy.Handling = (ZenbeFen.BaseDefinitions.HANDLING)GetEntry( dict, longKey + "_HANDLING", dummy.Handling);
-							dummy.Unit =     (string)     GetEntry( dict, longKey + "_UNIT", dummy.Unit);
+							genType.Validity = (bool)       GetEntry( dict, longKey + "_VALIDITY", genType.Validity);
+							genType.Handling = (ZenbeFen.BaseDefinitions.HANDLING)GetEntry( dict, longKey + "_HANDLING", genType.Handling);
+							genType.Unit =     (string)     GetEntry( dict, longKey + "_UNIT", genType.Unit);
 					}
 				}
 			}
@@ -469,42 +469,42 @@ namespace CyleNor
 			// For both Datasets
 			for (int i=0; i<=1; i++)
 			{
-				Hashtable onlineTable=null;
+				Hashtable dataTable=null;
 
 				if (i == 0)
 				{
 					if (DataSet(ZenbeFen.BaseDefinitions.DATASET.Online) != null)
-						onlineTable
+						dataTable
 							= DataSet(ZenbeFen.BaseDefinitions.DATASET.Online).DataHashTable;
 				}
 				else
 				{
 					if (DataSet(ZenbeFen.BaseDefinitions.DATASET.Offline) != null)
-						onlineTable
+						dataTable
 							= DataSet(ZenbeFen.BaseDefinitions.DATASET.Offline).DataHashTable;
 				}
 
 				
-				if (onlineTable != null)
+				if (dataTable != null)
 				{
-					foreach (DictionaryEntry data in onlineTable)
+					foreach (DictionaryEntry data in dataTable)
 					{
-						CWGenericDataType dummy = (CWGenericDataType) data.Value;
+						CWGenericDataType genType = (CWGenericDataType) data.Value;
 						
 						// Save all CSR and FULL parameters
-						if (dummy.MakePersistent != ZenbeFen.BaseDefinitions.PERSISTENT.NONE)
+						if (genType.MakePersistent != ZenbeFen.BaseDefinitions.PERSISTENT.NONE)
 						{
 							// Main prefix + Dataset + Variablename
-							string longKey = CMAINPERSISTPREFIX + i.ToString() + "_" + dummy.Name;
+							string longKey = CMAINPERSISTPREFIX + i.ToString() + "_" + genType.Name;
 
-							resWriter.AddResource(longKey, dummy.Value );
+							resWriter.AddResource(longKey, genType.Value );
 
 							// For FULL data variables Unit and Validity are also saved
-							if (dummy.MakePersistent == ZenbeFen.BaseDefinitions.PERSISTENT.FULL)
+							if (genType.MakePersistent == ZenbeFen.BaseDefinitions.PERSISTENT.FULL)
 							{
-								resWriter.AddResource(longKey + "_VALIDITY",	dummy.Validity);
-								resWriter.AddResource(longKey + "_HANDLING",	(int)dummy.Handling);
-								resWriter.AddResource(longKey + "_UNIT",		dummy.Unit);
+								resWriter.AddResource(longKey + "_VALIDITY",	genType.Validity);
+								resWriter.AddResource(longKey + "_HANDLING",	(int)genType.Handling);
+								resWriter.AddResource(longKey + "_UNIT",		genType.Unit);
 							}
 						}
 					}
