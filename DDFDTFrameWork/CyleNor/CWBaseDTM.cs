@@ -585,7 +585,7 @@ namespace CyleNor
 				{
 					if (DTMHasChannels() == true)
 					{
-						foreach (CWChannel aChannel in ((CWCommDTM)(object)this).ChannelCollection)
+						foreach (CWChannel aChannel in ((CWCommDTM)this).ChannelCollection)
 							aChannel.ConnectionResult (true);
 					}
 
@@ -608,7 +608,7 @@ namespace CyleNor
 
 					if (DTMHasChannels() == true)
 					{
-						foreach (CWChannel aChannel in ((CWCommDTM)(object)this).ChannelCollection)
+						foreach (CWChannel aChannel in ((CWCommDTM)this).ChannelCollection)
 							aChannel.ConnectionResult (false);
 					}
 				}
@@ -618,7 +618,7 @@ namespace CyleNor
 				{
 					if (DTMHasChannels() == true)
 					{
-						foreach (CWChannel aChannel in ((CWCommDTM)(object)this).ChannelCollection)
+						foreach (CWChannel aChannel in ((CWCommDTM)this).ChannelCollection)
 							aChannel.AbortAllCommLinks ();
 					}
 				}
@@ -630,7 +630,7 @@ namespace CyleNor
 
 					if (DTMHasChannels() == true)
 					{
-						foreach (CWChannel aChannel in ((CWCommDTM)(object)this).ChannelCollection)
+						foreach (CWChannel aChannel in ((CWCommDTM)this).ChannelCollection)
 							aChannel.ConnectionResult (true);
 					}
 
@@ -652,7 +652,7 @@ namespace CyleNor
 					(DTMHasChannels() == true)  
 					)
 				{
-					foreach (CWChannel aChannel in ((CWCommDTM)(object)this).ChannelCollection)
+					foreach (CWChannel aChannel in ((CWCommDTM)this).ChannelCollection)
 						aChannel.ConnectionResult (false);
 				}
 				#endregion

@@ -1795,12 +1795,12 @@ namespace CyleNor
 
 		public void AbortAllCommLinks()
 		{
-			Hashtable		ClonedtableOfOpenGUIChildren;
+			Hashtable		ClonedCommLinks;
 			BaseChannelConnectInfo					CInfo;
 
-			ClonedtableOfOpenGUIChildren = (Hashtable) _ChildDTMs.Clone();
+			ClonedCommLinks = (Hashtable) _ChildDTMs.Clone();
 
-			foreach (DictionaryEntry de in ClonedtableOfOpenGUIChildren)
+			foreach (DictionaryEntry de in ClonedCommLinks)
 			{
 				CInfo = (BaseChannelConnectInfo) de.Value;
 				try
@@ -1814,7 +1814,7 @@ namespace CyleNor
 				CInfo.Callback.OnAbort((string) de.Key);
 			}
 
-			ClonedtableOfOpenGUIChildren.Clear();
+			ClonedCommLinks.Clear();
 			_ChildDTMs.Clear();
 		}
 

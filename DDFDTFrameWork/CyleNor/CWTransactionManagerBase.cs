@@ -94,7 +94,7 @@ namespace CyleNor
 			//
 			// this type should be able to provide communication
 			_pDefaultCallback = _CommModule as ZenbeFen.Communication.ITransactionCallback;
-			_TMUpDownload = (ZenbeFen.Communication.ITMUpDownload)(object)_CommModule;
+			_TMUpDownload = (ZenbeFen.Communication.ITMUpDownload)_CommModule;
 			//
 			// CW-FDT internal transaction (blocks) initialisation
 			_PendingTransactions = new System.Collections.Hashtable();
@@ -1019,11 +1019,11 @@ namespace CyleNor
 		public void SetPriorityQueueLimit(params uint[] iPriorityQueueMaximum)
 		{
 			int i = 0;
-			foreach (uint X in iPriorityQueueMaximum)
+			foreach (uint uiMaximum in iPriorityQueueMaximum)
 			{
 				if (i < (int)TRANSACTION_PRIORITY.TPRIO_UNDEFINED)
 				{
-					_PriorityQueueLimit[i] = X;
+					_PriorityQueueLimit[i] = uiMaximum;
 					i++;
 				}
 			}
@@ -1193,9 +1193,9 @@ namespace CyleNor
 							DTMModule.Events.OnProgress("", 100, false);
 					}
 				}
-				foreach (string X in TransactionBlocksRemove)
+				foreach (string strInvokeId in TransactionBlocksRemove)
 				{
-					_htWaitingTransactionBlocks.Remove(X);
+					_htWaitingTransactionBlocks.Remove(strInvokeId);
 				}
 				for (int i = 0; _strExclusiveKey == null && i < (int)TRANSACTION_PRIORITY.TPRIO_UNDEFINED; i++)
 				{

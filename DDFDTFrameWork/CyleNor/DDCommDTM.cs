@@ -232,9 +232,7 @@ namespace CyleNor
                         try
                         {
                             ObjectHandle hDevice = Activator.CreateInstance(device.FullName, DEVICEDRIVER_CLASSIDENTIFICATION);
-                            object obj = hDevice.Unwrap();
-
-                             _pDeviceDriver = (IDeviceDriver)obj;
+                            _pDeviceDriver = (IDeviceDriver)hDevice.Unwrap();
                         }
                         catch (Exception exp)
                         {
@@ -477,7 +475,7 @@ namespace CyleNor
                         if (ThisDeviceType.DDRev == "")
                             ThisDeviceType.SetDDRev = pElem.Attributes[DEVICELIST_ATTRIBUTE_DDREV].InnerText;
 
-                        if ((int)ThisDeviceType.ClassificationId == -1)
+                        if (ThisDeviceType.ClassificationId == CLASSIFICATION.CLASSIFICATION_UNDEFINED)
                             ThisDeviceType.SetClassificationId = (CLASSIFICATION) Convert.ToInt16(pElem.Attributes[DEVICELIST_ATTRIBUTE_CLASSIFICATIONID].InnerText);
                  }
 

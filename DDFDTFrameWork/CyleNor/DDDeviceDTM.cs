@@ -222,9 +222,7 @@ namespace CyleNor
 							// Instantiate assembly object via Activator
 							System.Runtime.Remoting.ObjectHandle pHandle = Activator.CreateInstance(assembly.FullName, DEVICEDRIVER_CLASSIDENTIFICATION);
 
-							Object pOwner = pHandle.Unwrap();
-
-							_pDeviceDriver = (IDeviceDriver)pOwner;
+							_pDeviceDriver = (IDeviceDriver)pHandle.Unwrap();
 						}
 						catch(Exception e)
 						{

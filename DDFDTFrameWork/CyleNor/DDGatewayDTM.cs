@@ -263,8 +263,7 @@ namespace CyleNor
 							oHandle = Activator.CreateInstance
 								( ThisAssembly.FullName, DEVICEDRIVER_CLASSIDENTIFICATION );
 
-							object o = oHandle.Unwrap();
-							_pDeviceDriver = (IDeviceDriver)o;
+							_pDeviceDriver = (IDeviceDriver)oHandle.Unwrap();
 						}
 						catch (Exception e) 
 						{

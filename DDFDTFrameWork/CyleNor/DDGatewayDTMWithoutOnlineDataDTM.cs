@@ -235,8 +235,7 @@ namespace CyleNor
                         try
                         {
                             ObjectHandle objectHandle = Activator.CreateInstance(pAssembly.FullName, DEVICEDRIVER_CLASSIDENTIFICATION);
-                            object object1 = (object)objectHandle.Unwrap();
-                            _pDeviceDriver = (IDeviceDriver)(object1);
+                            _pDeviceDriver = (IDeviceDriver)objectHandle.Unwrap();
                         }
                         catch (Exception ex)
                         {

@@ -206,8 +206,7 @@ namespace CyleNor
                         try
                         {
                             ObjectHandle ObjHandle = Activator.CreateInstance(DrvAssembly.FullName, DEVICEDRIVER_CLASSIDENTIFICATION);
-                            object obj =ObjHandle.Unwrap();
-                            _pDeviceDriver = (IDeviceDriver)obj;
+                            _pDeviceDriver = (IDeviceDriver)ObjHandle.Unwrap();
                         }
                         catch (Exception e)
                         {

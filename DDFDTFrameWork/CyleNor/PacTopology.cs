@@ -179,28 +179,26 @@ namespace CyleNor
                 {
                     fDeleted = _FdtTopology.DeleteChild(DTMSystemTag, ChannelPath);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string sTmp = ex.Message;
                 }
             }
             return fDeleted;
         }
         public bool MoveChild(string SystemTag, string DestinationPath)
         {
-            bool fDeleted = false;
+            bool fMoved = false;
             if (_FdtTopology != null)
             {
                 try
                 {
-                    fDeleted = _FdtTopology.MoveChild(SystemTag, DestinationPath);
+                    fMoved = _FdtTopology.MoveChild(SystemTag, DestinationPath);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string sTmp = ex.Message;
                 }
             }
-            return fDeleted;
+            return fMoved;
         }
         public bool GetParentNodes(string SystemTag, ref string PrimaryParent, ref string[] SystemTagList)
         {

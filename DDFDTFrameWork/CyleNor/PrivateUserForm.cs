@@ -148,7 +148,7 @@ namespace CyleNor
             labelMessage.Text = strText;
             textInput.Text = strInput;
 
-            if (functionBtn1 == 0)
+            if (functionBtn1 == DialogResult.None)
             {
                 button1.Hide();
             }
@@ -162,7 +162,7 @@ namespace CyleNor
                 }
             }
 
-            if (functionBtn2 == 0)
+            if (functionBtn2 == DialogResult.None)
             {
                 button2.Hide();
             }
@@ -176,7 +176,7 @@ namespace CyleNor
                 }
             }
 
-            if (functionBtn3 == 0)
+            if (functionBtn3 == DialogResult.None)
             {
                 button3.Hide();
             }

@@ -560,8 +560,8 @@ namespace ZenbeFen.BaseDefinitions
 		{
 			MemoryStream Memory_Stream = new MemoryStream(byData, false);
 			BZip2InputStream bzipStream = new BZip2InputStream(Memory_Stream);
-			byte[] Buffer = new byte[(int)iTargetSize];
-			bzipStream.Read(Buffer, 0, (int)iTargetSize);
+			byte[] Buffer = new byte[iTargetSize];
+			bzipStream.Read(Buffer, 0, iTargetSize);
 			return Buffer;
 		}
 		#endregion

@@ -164,7 +164,7 @@ namespace ZenbeFen.BaseDefinitions
             // function groups info element must be a standard info element
             if (m_bStandardFunction)
             {
-                functionsInfo = AddFunction(true, GetApplicationElement(applId), fdtName, help, functionId, iStatus, (FEATURE)0);
+                functionsInfo = AddFunction(true, GetApplicationElement(applId), fdtName, help, functionId, iStatus, FEATURE.FEATURE_NONE);
                 if (functionsInfo != "")
                 {
                     m_Functions += functionsInfo;
@@ -224,7 +224,7 @@ namespace ZenbeFen.BaseDefinitions
                 infoLocal += "fdt:name=\"" + fdtName + "\" ";
                 infoLocal += "help=\"" + help + "\" ";
                 infoLocal += "functionId=\"" + functionId + "\" ";
-                if (iFeature != (FEATURE)0 )
+                if (iFeature != FEATURE.FEATURE_NONE )
                 {
                     if(((int)iFeature & (int)FEATURE.NONPRINTABLE) > 0)
                     {

@@ -42,8 +42,7 @@ namespace ZenbeFen.Communication.Hart
                                                                       string protocolId,
                                                                       string strConnectRequest)
 		{
-			BaseChannelConnectInfo	baseConnectInfo	= new CWHartChannelConnectInfo(callback, invokeId, strConnectRequest);
-			return baseConnectInfo;
+			return new CWHartChannelConnectInfo(callback, invokeId, strConnectRequest);
 		}
 
 		// Convert a TransactionRequest string to a BaseTransactionInfo.
@@ -53,7 +52,7 @@ namespace ZenbeFen.Communication.Hart
 		}
 
 		// Convert a DisconnectRequest string to a BaseDisconnectInfo.
-		public override BaseDisconnectInfo ConvertDisconnectRequest(string strTransactionRequest)
+		public override BaseDisconnectInfo ConvertDisconnectRequest(string strDisconnectRequest)
 		{
 			return null;
 		}
@@ -73,7 +72,7 @@ namespace ZenbeFen.Communication.Hart
 		}
 
 		// Get the CommRef in the XML transction document.
-        public override string GetCommRefInTransactionRequest(string strDisconnect)
+        public override string GetCommRefInTransactionRequest(string strTransactionRequest)
 		{
 			return null;
 		}
