@@ -119,10 +119,10 @@ namespace DDFDTFrameWork
                 XmlNode node = xml.SelectSingleNode("//x:FDT/x:ConnectResponse");
                 if (node != null)
                 {
-                    XmlNode minNode = node.Attributes.GetNamedItem(strAttrId);
-                    if (minNode != null)
+                    XmlNode attrNode = node.Attributes.GetNamedItem(strAttrId);
+                    if (attrNode != null)
                     {
-                        ret = minNode.InnerText;
+                        ret = attrNode.InnerText;
                     }
                 }
             }

@@ -390,10 +390,10 @@ namespace DDFDTFrameWork
             _bUpDownloadCancelSuccess = false;
 
             // upload from device
-            bool bUploadOk = ((IDriverManagement)((o as CallUpDownloadContainer).m_o as DDDeviceDTM).DeviceDriver).PerformUploadFromDevice();
+            bool bUploadOk = ((IDriverManagement)((o as CallUpDownloadContainer).m_DTMModule as DDDeviceDTM).DeviceDriver).PerformUploadFromDevice();
             if (!_bUpDownloadCancelSuccess)
             {
-                ((o as CallUpDownloadContainer).m_o as DDDeviceDTM).Events.OnUploadFinished(invokeID, bUploadOk);
+                ((o as CallUpDownloadContainer).m_DTMModule as DDDeviceDTM).Events.OnUploadFinished(invokeID, bUploadOk);
             }
             _bUpDownloadCancelSuccess = false;
         }
@@ -405,10 +405,10 @@ namespace DDFDTFrameWork
             string invokeID = (o as CallUpDownloadContainer).m_invokeID;
             _bUpDownloadCancelSuccess = false;
             // download to device
-            bool bDownloadOk = ((IDriverManagement)((o as CallUpDownloadContainer).m_o as DDDeviceDTM).DeviceDriver).PerformDownloadToDevice();
+            bool bDownloadOk = ((IDriverManagement)((o as CallUpDownloadContainer).m_DTMModule as DDDeviceDTM).DeviceDriver).PerformDownloadToDevice();
             if (!_bUpDownloadCancelSuccess)
             {
-                ((o as CallUpDownloadContainer).m_o as DDDeviceDTM).Events.OnDownloadFinished(invokeID, bDownloadOk);
+                ((o as CallUpDownloadContainer).m_DTMModule as DDDeviceDTM).Events.OnDownloadFinished(invokeID, bDownloadOk);
             }
             _bUpDownloadCancelSuccess = false;
         }
@@ -510,7 +510,7 @@ namespace DDFDTFrameWork
         #region variables
 
         /// <summary>DeviceDTM object</summary>
-        public object m_o;
+        public object m_DTMModule;
 
         /// <summary>invoke id (used to identify call)</summary>
         public string m_invokeID;
@@ -518,9 +518,9 @@ namespace DDFDTFrameWork
         #endregion variables
 
         /// <summary>Constructor</summary>
-        public CallUpDownloadContainer(object o, string invokeID)
+        public CallUpDownloadContainer(object DTMModule, string invokeID)
         {
-            m_o = o;
+            m_DTMModule = DTMModule;
             m_invokeID = invokeID;
         }
     }

@@ -244,8 +244,8 @@ namespace DDFDTFrameWork
             {
                 // Adapt GUI language settings
                 string strHexLangID = "";
-                int gUIDLANGID = 16;
-                strHexLangID = _csHexHeader + GetUserGeoID(gUIDLANGID).ToString("X2");
+                int geoClassNation = 16;
+                strHexLangID = _csHexHeader + GetUserGeoID(geoClassNation).ToString("X2");
                 int iLocale = 1033; // Default en-US: 1033 decimal
                 if (strHexLangID.ToUpper() == "0X7A" | strHexLangID.ToUpper() == "JPN" | strHexLangID.ToUpper() == "JP") // Use hex geocoding because of problems with foreign language support - use JP translation where possible
                     iLocale = 1041;
@@ -293,11 +293,11 @@ namespace DDFDTFrameWork
             DeviceTypeInfo DevTyp = new DeviceTypeInfo(DEVICE_NAME_DDFDTFrameWork, VENDORNAME, "", "", "", DTMACCESS.DTMACCESS_OPSTANDARD, AssemblyVersion.ToString(4), DTM_DATE);
             DevTyp.AddLanguage(LANGUAGE_ID.LANGUAGE_ENGLISH_US);
 
-            CWCDICommXmlConverter CWCDICommXMLConverter = new CWCDICommXmlConverter();
-            DevTyp.AddBusCategory(CWCDICommXMLConverter.ProtocolId, CWCDICommXMLConverter.SDKProtocolName, COMMTYPE.COMMTYPE_NORMAL);
+            CWCDICommXmlConverter cdiConverter = new CWCDICommXmlConverter();
+            DevTyp.AddBusCategory(cdiConverter.ProtocolId, cdiConverter.SDKProtocolName, COMMTYPE.COMMTYPE_NORMAL);
 
-            CWCDITCPIPCommXmlConverter CWCDITCPIPCommXmlConverter = new CWCDITCPIPCommXmlConverter();
-            DevTyp.AddBusCategory(CWCDITCPIPCommXmlConverter.ProtocolId, CWCDITCPIPCommXmlConverter.SDKProtocolName, COMMTYPE.COMMTYPE_NORMAL);
+            CWCDITCPIPCommXmlConverter cdiTcpIpConverter = new CWCDITCPIPCommXmlConverter();
+            DevTyp.AddBusCategory(cdiTcpIpConverter.ProtocolId, cdiTcpIpConverter.SDKProtocolName, COMMTYPE.COMMTYPE_NORMAL);
 
 
             if (File.Exists(Path.Combine(DtmDataPath, "Device.ico")))
@@ -313,11 +313,11 @@ namespace DDFDTFrameWork
             ParamInfo.Initialize(DtmDeviceName, VENDORNAME, DTMACCESS.DTMACCESS_OPSTANDARD, this.AssemblyVersion.ToString(4), DTM_DATE);
             ParamInfo.AddLanguage(LANGUAGE_ID.LANGUAGE_ENGLISH_US);
 
-            CWCDICommXmlConverter CWCDICommXMLConverter = new CWCDICommXmlConverter();
-            ParamInfo.AddBusCategory(CWCDICommXMLConverter.ProtocolId, CWCDICommXMLConverter.SDKProtocolName, COMMTYPE.COMMTYPE_NORMAL);
+            CWCDICommXmlConverter cdiConverter = new CWCDICommXmlConverter();
+            ParamInfo.AddBusCategory(cdiConverter.ProtocolId, cdiConverter.SDKProtocolName, COMMTYPE.COMMTYPE_NORMAL);
 
-            CWCDITCPIPCommXmlConverter CWCDITCPIPCommXmlConverter = new CWCDITCPIPCommXmlConverter();
-            ParamInfo.AddBusCategory(CWCDITCPIPCommXmlConverter.ProtocolId, CWCDITCPIPCommXmlConverter.SDKProtocolName, COMMTYPE.COMMTYPE_NORMAL);
+            CWCDITCPIPCommXmlConverter cdiTcpIpConverter = new CWCDITCPIPCommXmlConverter();
+            ParamInfo.AddBusCategory(cdiTcpIpConverter.ProtocolId, cdiTcpIpConverter.SDKProtocolName, COMMTYPE.COMMTYPE_NORMAL);
 
             ParamInfo.BusInformation = new ZenbeFen.Communication.Hart.CWHartBusInformation();
             return true;
@@ -962,13 +962,13 @@ namespace DDFDTFrameWork
 
         internal void WriteValueToVariable(string strVarName, object oValueToWrite)
         {
-            short var_online_gui_uri = ((IAttributeIDTable)DeviceDriver).GetTLOId(strVarName);  // R1.3.0 - Avoid exception if DDFDTFrameWork is used with different DD!
-            if(var_online_gui_uri != 0)
+            short tloId = ((IAttributeIDTable)DeviceDriver).GetTLOId(strVarName);  // Avoid exception if DDFDTFrameWork is used with different DD!
+            if(tloId != 0)
             {
-                int var_online_gui_uri_Value = ((IAttributeIDTable)DeviceDriver).GetTLOAttributeId(var_online_gui_uri, (short)Types.eVarAttributeTypes.eValue);
-                if(var_online_gui_uri_Value != 0)
+                int valueAttrId = ((IAttributeIDTable)DeviceDriver).GetTLOAttributeId(tloId, (short)Types.eVarAttributeTypes.eValue);
+                if(valueAttrId != 0)
                 {
-                    ((IControlManagement)DeviceDriver).ValueMenuItemSetValue(var_online_gui_uri_Value, Types.eOnOfflineIdx.eOffline, oValueToWrite, null);
+                    ((IControlManagement)DeviceDriver).ValueMenuItemSetValue(valueAttrId, Types.eOnOfflineIdx.eOffline, oValueToWrite, null);
                 }
             }
         }
@@ -989,15 +989,15 @@ namespace DDFDTFrameWork
        internal object ReadVariableValue(string strVarName)
        {
             object oDataValue = null;
-            short var_online_gui_uri = ((IAttributeIDTable)DeviceDriver).GetTLOId(strVarName);
-            if (var_online_gui_uri !=0)
+            short tloId = ((IAttributeIDTable)DeviceDriver).GetTLOId(strVarName);
+            if (tloId !=0)
             {
-                int var_online_gui_uri_Value = ((IAttributeIDTable)DeviceDriver).GetTLOAttributeId(var_online_gui_uri, (short)Types.eVarAttributeTypes.eValue);
-                if (var_online_gui_uri_Value != 0)        
+                int valueAttrId = ((IAttributeIDTable)DeviceDriver).GetTLOAttributeId(tloId, (short)Types.eVarAttributeTypes.eValue);
+                if (valueAttrId != 0)        
                 {
                     Types.tAttributeFlags enAttrflags;
                     Types.tParamFlags enParamflags;
-                    oDataValue = ((ISimpleObserve)DeviceDriver).TriggerObserve(var_online_gui_uri_Value, Types.eOnOfflineIdx.eOffline, out enAttrflags, out enParamflags);
+                    oDataValue = ((ISimpleObserve)DeviceDriver).TriggerObserve(valueAttrId, Types.eOnOfflineIdx.eOffline, out enAttrflags, out enParamflags);
                 }
             }
             return oDataValue;
@@ -1006,15 +1006,15 @@ namespace DDFDTFrameWork
         private string StartObservingStringValue(string strVarName, tObserverCallBack Callback)
         {
             string strReadValue = String.Empty;
-            short var_online_gui_uri = ((IAttributeIDTable)DeviceDriver).GetTLOId(strVarName);
-            if (var_online_gui_uri != 0)
+            short tloId = ((IAttributeIDTable)DeviceDriver).GetTLOId(strVarName);
+            if (tloId != 0)
             {
-                int var_online_gui_uri_Value = ((IAttributeIDTable)DeviceDriver).GetTLOAttributeId(var_online_gui_uri, (short)Types.eVarAttributeTypes.eValue);
-                if (var_online_gui_uri_Value != 0)
+                int valueAttrId = ((IAttributeIDTable)DeviceDriver).GetTLOAttributeId(tloId, (short)Types.eVarAttributeTypes.eValue);
+                if (valueAttrId != 0)
                 {
                     Types.tAttributeFlags enAttrflags;
                     Types.tParamFlags enParamflags;
-                    Types.IAttributeValueBase vValueBase = ((ISimpleObserve)DeviceDriver).StartObserve(var_online_gui_uri_Value, Types.eOnOfflineIdx.eOffline, Callback, out enAttrflags, out enParamflags);
+                    Types.IAttributeValueBase vValueBase = ((ISimpleObserve)DeviceDriver).StartObserve(valueAttrId, Types.eOnOfflineIdx.eOffline, Callback, out enAttrflags, out enParamflags);
                     if (vValueBase != null && vValueBase is IParamValueString)
                     {
                         IParamValueString isValue = (IParamValueString)vValueBase;
@@ -1029,13 +1029,13 @@ namespace DDFDTFrameWork
         { 
             if (DeviceDriver != null)
             {
-                short var_online_gui_uri = ((IAttributeIDTable)DeviceDriver).GetTLOId(strVarName);  // R1.3.0 - Avoid exception if DDFDTFrameWork is used with different DD!
-                if (var_online_gui_uri != 0)
+                short tloId = ((IAttributeIDTable)DeviceDriver).GetTLOId(strVarName);  // Avoid exception if DDFDTFrameWork is used with different DD!
+                if (tloId != 0)
                 {
-                    int var_online_gui_uri_Value = ((IAttributeIDTable)DeviceDriver).GetTLOAttributeId(var_online_gui_uri, (short)Types.eVarAttributeTypes.eValue);
-                    if (var_online_gui_uri_Value != 0)
+                    int valueAttrId = ((IAttributeIDTable)DeviceDriver).GetTLOAttributeId(tloId, (short)Types.eVarAttributeTypes.eValue);
+                    if (valueAttrId != 0)
                     {
-                        ((ISimpleObserve)DeviceDriver).StopObserve(var_online_gui_uri_Value, Types.eOnOfflineIdx.eOffline, Callback);
+                        ((ISimpleObserve)DeviceDriver).StopObserve(valueAttrId, Types.eOnOfflineIdx.eOffline, Callback);
                     }
                 }
             }
@@ -1065,8 +1065,8 @@ namespace DDFDTFrameWork
             bool bRet = busInformationNode != null && busInformationNode.ChildNodes.Count > 0;
             if (bRet)
             {
-                CWCDITCPIPCommXmlConverter CWCDITCPIPCommXmlConverter = new CWCDITCPIPCommXmlConverter();
-                if (this.Topology.DTMParentSupportsProtocol(CWCDITCPIPCommXmlConverter.ProtocolId, true))
+                CWCDITCPIPCommXmlConverter cdiTcpIpConverter = new CWCDITCPIPCommXmlConverter();
+                if (this.Topology.DTMParentSupportsProtocol(cdiTcpIpConverter.ProtocolId, true))
                 {
                     XmlElement userDefinedBusDataElement = xmlDocumentParameters.CreateElement(_cstrUserDefinedBus, _cstrDTMParameterSchemaDef);
                     XmlElement tcpIPAdrDataElement = xmlDocumentParameters.CreateElement(_cstrTCPIPAddress);

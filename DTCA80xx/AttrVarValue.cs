@@ -453,10 +453,10 @@ namespace DeviceDriver
         private bool CmdHasAllRequiredWriteParameters(CCmd writeCmd, bool bStartObserver)
         {
             bool bResult = true;
-            short iThisTLOValue = CDataBase.AttrId2TloId(this.AttrId);
+            short shThisTloId = CDataBase.AttrId2TloId(this.AttrId);
             for (int i = 0; i < writeCmd.WriteVarIds.Length; i++)
             {
-                if (iThisTLOValue != writeCmd.WriteVarIds[i])
+                if (shThisTloId != writeCmd.WriteVarIds[i])
                 {
                     CAttrVarValue vv = DataBase.GetAttrVarValue(eOnOfflineIdx.variableOnline, writeCmd.WriteVarIds[i]);
                     if (vv != null)

@@ -14,10 +14,10 @@ namespace DeviceDriver
 	public	class	CDataBase
 	{
 		public const int							_ciHARTFieldDeviceSpecificeResponseCode	= 129;
-		private const int							_ciTOLAttributeFactor 		= 100;
+		private const int							_ciTLOAttributeFactor 		= 100;
 		public const string							_csTextEncoding					= "windows-1252";
 		public const char						_ccPadChar	= ' ';
-		private const int _csPersistentDataVersion	= 1;
+		private const int _ciPersistentDataVersion	= 1;
 		private const int _ciDataSetModifiedValueModified = 1;
 		private const int _ciDynamicRefreshTimeDefault = 5;															//  5 Second
 
@@ -748,7 +748,7 @@ namespace DeviceDriver
 			reader.XmlResolver = null;
 			DeviceTypePersistencyXmlSerializer ser = new DeviceTypePersistencyXmlSerializer();
 			DeviceTypePersistency	data =  ser.Deserialize(reader) as DeviceTypePersistency;
-			if(data.Version == _csPersistentDataVersion)
+			if(data.Version == _ciPersistentDataVersion)
 			{
 				foreach(Parameter p in data)
 				{
@@ -805,7 +805,7 @@ namespace DeviceDriver
 		public	object				GetPersistentData()
 		{
 			DeviceTypePersistency ret = new DeviceTypePersistency();
-			ret.Version = _csPersistentDataVersion;
+			ret.Version = _ciPersistentDataVersion;
 
 			for(short i=1; i<_dsOffline.Count; i++)
 			{
@@ -924,17 +924,17 @@ namespace DeviceDriver
 		#region Attribute Id's
 		public static short	AttrId2TloId(int id)
 		{
-			return Convert.ToInt16(id / _ciTOLAttributeFactor);
+			return Convert.ToInt16(id / _ciTLOAttributeFactor);
 		}
 
 		public static short AttrId2AttrTypeId(int id)
 		{
-			return Convert.ToInt16(id % _ciTOLAttributeFactor);
+			return Convert.ToInt16(id % _ciTLOAttributeFactor);
 		}
 
 		public static int TLOAttrTypeId2AttrId(short TLO, short AttributeTypeId)
 		{
-			return (TLO * _ciTOLAttributeFactor + AttributeTypeId);
+			return (TLO * _ciTLOAttributeFactor + AttributeTypeId);
 		}
 		#endregion
 
