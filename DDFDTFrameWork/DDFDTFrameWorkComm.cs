@@ -313,7 +313,7 @@ namespace DDFDTFrameWork
                         XmlDocument xmlConfiguration = null;
                         if (DeviceConfiguration != null && DeviceConfiguration != string.Empty &&
                             dtmModuleClass.ReadAndValidateXML(DeviceConfiguration,
-                            Path.Combine((dtmModuleClass as CWBaseDTM).DtmDataPath, "DeviceConfigurationSchema.xsd"), ref xmlConfiguration))
+                            Path.Combine(dtmModuleClass.DtmDataPath, "DeviceConfigurationSchema.xsd"), ref xmlConfiguration))
                         {
                             // read configuration store datapath
                             XmlNamespaceManager oNSMgr = new XmlNamespaceManager(xmlConfiguration.NameTable);

@@ -440,11 +440,7 @@ namespace DDFDTFrameWork
 
         protected override bool HandleIDtm_InvokeFunctionRequest(string invokeId, long functionId, string functionCall)
         {
-            bool bRet = false;
-
-            bRet = base.HandleIDtm_InvokeFunctionRequest(invokeId, functionId, functionCall);
-           
-            return bRet;
+            return base.HandleIDtm_InvokeFunctionRequest(invokeId, functionId, functionCall);
         }
 
         protected override bool HandleIDtmActiveXInformation_GetActiveXProgId(string functionCall, int iFunctionId, ref string ProgId)
@@ -893,24 +889,22 @@ namespace DDFDTFrameWork
 
         internal void SetPrintFunctionUri(int functionId, string sUri)
         {
-            Hashtable _ht = _htPrintFunctionUris;
-            if (_ht.Contains(functionId))
+            if (_htPrintFunctionUris.Contains(functionId))
             {
-                _ht[functionId] = sUri;
+                _htPrintFunctionUris[functionId] = sUri;
             }
             else
             {
-                _ht.Add(functionId, sUri);
+                _htPrintFunctionUris.Add(functionId, sUri);
             }
         }
 
         internal string GetPrintFunctionUri(int functionId)
         {
             string sUri = null;
-            Hashtable _ht = _htPrintFunctionUris;
-            if (_ht.Contains(functionId))
+            if (_htPrintFunctionUris.Contains(functionId))
             {
-                sUri = _ht[functionId] as string;
+                sUri = _htPrintFunctionUris[functionId] as string;
             }
             return sUri;
         }

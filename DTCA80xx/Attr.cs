@@ -236,7 +236,7 @@ namespace DeviceDriver
 							short[] ai = RdHdlCmd.ReadVarIds;
 							for (int i = 0; i < ai.Length; ++i)
 							{
-								CAttrVarValue avv = thisVar.DataBase.GetAttrVarValue(eOnOfflineIdx.offline, ai[i]) as CAttrVarValue;
+								CAttrVarValue avv = thisVar.DataBase.GetAttrVarValue(eOnOfflineIdx.offline, ai[i]);
 								if (avv != null)
 								{     // Start to read
 									avv.ReadActiveInc();
@@ -246,7 +246,7 @@ namespace DeviceDriver
 							{
 								for (int i = 0; i < RdHdlCmd.WriteVarIds.Length; ++i)
 								{
-									CAttrVarValue avv = thisVar.DataBase.GetAttrVarValue(eOnOfflineIdx.offline, RdHdlCmd.WriteVarIds[i]) as CAttrVarValue;
+									CAttrVarValue avv = thisVar.DataBase.GetAttrVarValue(eOnOfflineIdx.offline, RdHdlCmd.WriteVarIds[i]);
 									if (avv != null)
 									{     // Start to write
 										avv.WriteActiveInc();

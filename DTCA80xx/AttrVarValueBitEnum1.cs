@@ -38,10 +38,10 @@ namespace DeviceDriver
         {
             if (src._TLOTimeVar != null)
                 {
-                _TLOTimeVar = (CTLO)src._TLOTimeVar.GetCopiedRef();
+                _TLOTimeVar = src._TLOTimeVar.GetCopiedRef();
                 if (_TLOTimeVar == null)
                 {
-                    _TLOTimeVar = (CTLO)src._TLOTimeVar.Copy();
+                    _TLOTimeVar = src._TLOTimeVar.Copy();
                 }
             }
         }

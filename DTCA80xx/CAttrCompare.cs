@@ -440,8 +440,7 @@ namespace DeviceDriver
 			_menuQualifiers = new Types.eMenuItemQualifier[_menuTloItems.Length];
 			for (int i = 0; i < src._menuTloItems.Length; ++i)
 			{
-				CTLO _t     = (CTLO) src._menuTloItems[i];
-				_menuTloItems[i]   = _t.GetCopiedRef();
+				_menuTloItems[i]   = src._menuTloItems[i].GetCopiedRef();
 				_menuQualifiers[i] = src._menuQualifiers[i];
 			}
 		}
@@ -1111,8 +1110,7 @@ namespace DeviceDriver
 			_CTLOenumItems = new CTLO [src._CTLOenumItems.Length];
 			for (int i = 0; i < src._CTLOenumItems.Length; ++i)
 			{
-				CTLO _t         = (CTLO) src._CTLOenumItems[i];
-				_CTLOenumItems[i] = _t.GetCopiedRef ();
+				_CTLOenumItems[i] = src._CTLOenumItems[i].GetCopiedRef ();
 			}
 			
 			// do this copy for _CTLOvarDynamic, otherwise there's an error

@@ -45,9 +45,9 @@ namespace DeviceDriver
                 // Set the Observer onb the controlling variable
                 _CurEnumList = null;
                 _CTLOVarRef.GetAttr((int)tAttributeIds.enAttrVarValue).
-                    StartObserve((int)this.AttrId, new tObserverCallBack(OnValueUpdate));
+                    StartObserve(this.AttrId, new tObserverCallBack(OnValueUpdate));
                 _CTLOVarRef.GetAttr((int)tAttributeIds.enAttrVarEnumList).
-                    StartObserve((int)this.AttrId, new tObserverCallBack(OnEnumUpdate));
+                    StartObserve(this.AttrId, new tObserverCallBack(OnEnumUpdate));
             }
 
             base.StartObserve(iAttrId, observer);
@@ -60,9 +60,9 @@ namespace DeviceDriver
             {
                 // remove observer on the controling variable
                 _CTLOVarRef.GetAttr((int)tAttributeIds.enAttrVarValue).
-                    StopObserve((int)this.AttrId, new tObserverCallBack(OnValueUpdate));
+                    StopObserve(this.AttrId, new tObserverCallBack(OnValueUpdate));
                 _CTLOVarRef.GetAttr((int)tAttributeIds.enAttrVarEnumList).
-                    StopObserve((int)this.AttrId, new tObserverCallBack(OnEnumUpdate));
+                    StopObserve(this.AttrId, new tObserverCallBack(OnEnumUpdate));
             }
         }
 

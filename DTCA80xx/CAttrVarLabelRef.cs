@@ -37,7 +37,7 @@ namespace DeviceDriver
                 // it is dynamic
                 _bValueUpdated = false;
                 // Set the Observer onb the controlling variable
-                _CTLOVarRef.GetAttr((int)tAttributeIds.enAttrVarValue).StartObserve((int)this.AttrId, new tObserverCallBack(OnValueUpdate));
+                _CTLOVarRef.GetAttr((int)tAttributeIds.enAttrVarValue).StartObserve(this.AttrId, new tObserverCallBack(OnValueUpdate));
             }
 
             base.StartObserve(iAttrId, observer);
@@ -48,7 +48,7 @@ namespace DeviceDriver
             if ((this._enAttrFlags & tAttributeFlags.enAttrStatic) == 0)
             {
                 // remove observer on the controling variable
-                _CTLOVarRef.GetAttr((int)tAttributeIds.enAttrVarValue).StopObserve((int)this.AttrId, new tObserverCallBack(OnValueUpdate));
+                _CTLOVarRef.GetAttr((int)tAttributeIds.enAttrVarValue).StopObserve(this.AttrId, new tObserverCallBack(OnValueUpdate));
             }
         }
         private void OnValueUpdate(Types.IAttributeValueBase newValue, tAttributeFlags byFlags, tParamFlags enFlags, int iAttributeId, eOnOfflineIdx byOnline)

@@ -65,9 +65,9 @@ namespace DeviceDriver
                 _CurEnumList = null;
                 // Set the Observer onb the controlling variable
                 _CTLOUnitVal.GetAttr((int)tAttributeIds.enAttrVarValue).
-                    StartObserve((int)this.AttrId, new tObserverCallBack(OnValueUpdate));
+                    StartObserve(this.AttrId, new tObserverCallBack(OnValueUpdate));
                 _CTLOUnitVal.GetAttr((int)tAttributeIds.enAttrVarEnumList).
-                    StartObserve((int)this.AttrId, new tObserverCallBack(OnEnumUpdate));
+                    StartObserve(this.AttrId, new tObserverCallBack(OnEnumUpdate));
             }
 
             base.StartObserve(iAttrId, observer);
@@ -80,9 +80,9 @@ namespace DeviceDriver
             {
                 // remove observer on the controling variable
                 _CTLOUnitVal.GetAttr((int)tAttributeIds.enAttrVarValue).
-                    StopObserve((int)this.AttrId, new tObserverCallBack(OnValueUpdate));
+                    StopObserve(this.AttrId, new tObserverCallBack(OnValueUpdate));
                 _CTLOUnitVal.GetAttr((int)tAttributeIds.enAttrVarEnumList).
-                    StopObserve((int)this.AttrId, new tObserverCallBack(OnEnumUpdate));
+                    StopObserve(this.AttrId, new tObserverCallBack(OnEnumUpdate));
             }
         }
 

@@ -604,8 +604,8 @@ namespace DeviceDriver
             else if (attr is CAttrVarValueBitEnum1)
             {
                 byte b;
-                b = ((Types.IAttrValueUnsignedInteger1)(CAttrVarValueBitEnum1)attr).GetValue();
-                _db.GetAttrVarValue(eOnfDst, shTloIdDst).SetValueAndFlags((object)b);
+                b = ((Types.IAttrValueUnsignedInteger1)attr).GetValue();
+                _db.GetAttrVarValue(eOnfDst, shTloIdDst).SetValueAndFlags(b);
             }
             else if (attr is CAttrVarValueTimeValue4)
             {

@@ -96,7 +96,7 @@ namespace DeviceDriver
 					                      &&
 				                          ((value == enumSDKAsyncStatus.enumSDKRequestCompleted)
                                             ||
-                                           	 ((int)value == (int)enumSDKAsyncStatus.enumSDKRequestCommunicationError)
+                                           	 (value == enumSDKAsyncStatus.enumSDKRequestCommunicationError)
 											||
 											 (value == enumSDKAsyncStatus.enumSDKRequestMethodAborted)
 				                            );
@@ -105,7 +105,7 @@ namespace DeviceDriver
 
 				// finalize transaction task, when these cases are true.
 				if (_enStatus == enumSDKAsyncStatus.enumSDKRequestCompleted ||
-					(int)_enStatus == (int)enumSDKAsyncStatus.enumSDKRequestCommunicationError ||
+					_enStatus == enumSDKAsyncStatus.enumSDKRequestCommunicationError ||
 					_enStatus == enumSDKAsyncStatus.enumSDKRequestError ||
 					_enStatus == enumSDKAsyncStatus.enumSDKDevicebusy ||
 					_enStatus == enumSDKAsyncStatus.enumSDKRequestMethodAborted) 

@@ -186,7 +186,7 @@ namespace DeviceDriver
 			{
 				for(int i=0;i<cmd.WriteVarIds.Length;i++)
 				{
-					CAttrVarValue avv = (CAttrVarValue)GetAttrVarValue(Types.eOnOfflineIdx.eOnline, cmd.WriteVarIds[i]);
+					CAttrVarValue avv = GetAttrVarValue(Types.eOnOfflineIdx.eOnline, cmd.WriteVarIds[i]);
 					if(avv == null)
 					{
 						requestData = null;
@@ -195,7 +195,7 @@ namespace DeviceDriver
 					byte[] nr = new byte[requestData.Length + avv.ByteSize];
 					requestData.CopyTo(nr, 0);
 					avv.ByteArrayValue.CopyTo(nr, requestData.Length);
-					requestData = (byte[])nr;
+					requestData = nr;
 				}
 			}
 			return requestData;
@@ -294,7 +294,7 @@ namespace DeviceDriver
 
 				for(int i=0;i<cqi.Cmd.ReadVarIds.Length;i++)
 				{
-					CAttrVarValue avv = (CAttrVarValue)GetAttrVarValue(Types.eOnOfflineIdx.eOnline, cqi.Cmd.ReadVarIds[i]);
+					CAttrVarValue avv = GetAttrVarValue(Types.eOnOfflineIdx.eOnline, cqi.Cmd.ReadVarIds[i]);
 					if(bSucc)
 					{
 						avv.SetValueBytes((byte[])cqi.HartProtocol.ReplyData, ref offset);
@@ -303,17 +303,17 @@ namespace DeviceDriver
 
 				for(int i=0;i<cqi.Cmd.ReadVarIds.Length;i++)
 				{
-					CAttrVarValue avv = (CAttrVarValue)GetAttrVarValue(Types.eOnOfflineIdx.eOnline, cqi.Cmd.ReadVarIds[i]);
+					CAttrVarValue avv = GetAttrVarValue(Types.eOnOfflineIdx.eOnline, cqi.Cmd.ReadVarIds[i]);
 					avv.RaisePostRead(ref bRun, ref bSucc, ref rspCode, ref _sCurrentResponseCodeMessage);
 				}
 				for(int i=0;i<cqi.Cmd.ReadVarIds.Length;i++)
 				{
-					CAttrVarValue avv = (CAttrVarValue)GetAttrVarValue(Types.eOnOfflineIdx.eOnline, cqi.Cmd.ReadVarIds[i]);
+					CAttrVarValue avv = GetAttrVarValue(Types.eOnOfflineIdx.eOnline, cqi.Cmd.ReadVarIds[i]);
 					avv.CommunicationDone(bSucc, rspCode, true);
 				}
 				for(int i=0;i<cqi.Cmd.ReadVarIds.Length;i++)
 				{
-					CAttrVarValue avv = (CAttrVarValue)GetAttrVarValue(Types.eOnOfflineIdx.eOnline, cqi.Cmd.ReadVarIds[i]);
+					CAttrVarValue avv = GetAttrVarValue(Types.eOnOfflineIdx.eOnline, cqi.Cmd.ReadVarIds[i]);
 					avv.RunRefreshRelations();
 				}
 			}
@@ -323,7 +323,7 @@ namespace DeviceDriver
 				bNeedCommDone = false;
 				for(int i=0;i<cqi.Cmd.WriteVarIds.Length;i++)
 				{
-					CAttrVarValue avv = (CAttrVarValue)GetAttrVarValue(Types.eOnOfflineIdx.eOnline, cqi.Cmd.WriteVarIds[i]);
+					CAttrVarValue avv = GetAttrVarValue(Types.eOnOfflineIdx.eOnline, cqi.Cmd.WriteVarIds[i]);
 					avv.CommunicationDone(bSucc, rspCode, false);
 				}
 			}

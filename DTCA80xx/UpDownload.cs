@@ -381,7 +381,7 @@ namespace DeviceDriver
                 for (shCnt = 0; (_bRun) && (shCnt < shMenuCnt); shCnt++)
                 {
                     shTLOId = _UDlMenu.GetItemAttribute_TLOId(shCnt);
-                    if (!ht.ContainsKey((object)shTLOId))
+                    if (!ht.ContainsKey(shTLOId))
                     {
                         VarValOff = _db.GetAttrVarValue(Types.eOnOfflineIdx.OffLine, shTLOId);
                         if (VarValOff != null)
@@ -413,9 +413,9 @@ namespace DeviceDriver
                                             for (int iLoop = 0; iLoop < cmd.WriteVarIds.Length; iLoop++)
                                             {
                                                 short shWriteAttrId = cmd.WriteVarIds[iLoop];
-                                                if (!ht.ContainsKey((object)shWriteAttrId))
+                                                if (!ht.ContainsKey(shWriteAttrId))
                                                 {
-                                                    ht.Add((object)shWriteAttrId, null);
+                                                    ht.Add(shWriteAttrId, null);
 
                                                     // Reset edit flags on the written variables to keep them in a clean state.
                                                     CAttrVarValue VarWriteVal = _db.GetAttrVarValue(Types.eOnOfflineIdx.OffLine, shWriteAttrId);
