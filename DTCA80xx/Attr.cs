@@ -217,7 +217,7 @@ namespace DeviceDriver
 							// ReadHandling, remove dirty flag.
 							if (DataBase != null)
 							{
-								CAttrVarHandling varFree = DataBase.GetAttr(CDataBase.TLOAttrTypeId2AttrId(CDataBase.AttrId2TloId(AttrId), 2 /* VAR BLOCK_VAR_HANDLING */), _enOnOfflineIdx) as CAttrVarHandling;
+								CAttrVarHandling varFree = DataBase.GetAttr(CDataBase.TLOAttrTypeId2AttrId(CDataBase.AttrId2TloId(AttrId), (short)tAttributeIds.enAttrVarHandling), _enOnOfflineIdx) as CAttrVarHandling;
 								if (varFree != null)
 								{
 									if ((varFree.GetValue() & eHandling.ReadOnline) == 0)

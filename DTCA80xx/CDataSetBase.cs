@@ -239,7 +239,7 @@ namespace DeviceDriver
 		// **************************************************************
 		public Types.eTLOKind GetTLOKind(short iTloIdx)
 		{
-			Types.eTLOKind	aKind	= (Types.eTLOKind) 0;
+			Types.eTLOKind	aKind	= Types.eTLOKind.eUnknown;
 
 			if(_alTLOs.Count > iTloIdx && iTloIdx > 0)
 			{
@@ -281,7 +281,7 @@ namespace DeviceDriver
 			int	iResult = 0;
 
 			if(shTLOid > 0 && shTLOid <_alTLOs.Count
-				&& shAttributeTypeId >= 0 && shAttributeTypeId < 13)
+				&& shAttributeTypeId >= 0 && shAttributeTypeId < CTLO._ciMaxAttributes)
 			{
 				CTLO tlo = (CTLO)_alTLOs[shTLOid];
 				if(tlo != null)

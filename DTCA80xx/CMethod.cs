@@ -91,8 +91,8 @@ namespace DeviceDriver
         {
             this._db = db;
             _progress = new CProgress(_db);
-            _iAttrId_upload = GetAttrId(CConsts.GetEnumDescription(enumTLO.method_persistent_data_upload), 2);
-            _iAttrId_download = GetAttrId(CConsts.GetEnumDescription(enumTLO.method_persistent_data_download), 2);
+            _iAttrId_upload = GetAttrId(CConsts.GetEnumDescription(enumTLO.method_persistent_data_upload), AttributeTypes.Execute);
+            _iAttrId_download = GetAttrId(CConsts.GetEnumDescription(enumTLO.method_persistent_data_download), AttributeTypes.Execute);
         }
         public void DeviceIsOffline()
         {
@@ -462,7 +462,7 @@ namespace DeviceDriver
 
         private void OnTransaction(Types.IAttributeValueBase value, Types.tParamFlags enFlags, int iAttributeId, Types.eOnOfflineIdx onOffline)
         {
-            _bComSuccess = ((int)enFlags & 0x8000) == 0;
+            _bComSuccess = (enFlags & Types.tParamFlags.PARAM_FLAG_VALIDATION) == 0;
             CAttr attr = null;
 
             if (CDataBase.AttrId2TloId(iAttributeId) != 0)

@@ -116,7 +116,7 @@ namespace DeviceDriver
 			if ((_iCommand == _ciHARTEncapCmd) &&
 				(_abReplyData.Length >= _ciCmdSize))
 			{
-				byte[] abData = new byte[_abReplyData.Length - 2];
+				byte[] abData = new byte[_abReplyData.Length - _ciCmdSize];
 
 				_iCommand 	= _abReplyData[_ciCmdHighOffset];
 				_iCommand <<= _ciBitsPerByte;

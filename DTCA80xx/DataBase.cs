@@ -178,7 +178,7 @@ namespace DeviceDriver
 			byte[] requestData = new byte[0];
 			if(cmd is CCmdIndexed)
 			{
-				requestData = new byte[2];
+				requestData = new byte[CCmdIndexed._ciIndexSize];
 				requestData[0] = Convert.ToByte(((CCmdIndexed)cmd).Index >> 8);
 				requestData[1] = Convert.ToByte(((CCmdIndexed)cmd).Index & 0xFF);
 			}
@@ -289,7 +289,7 @@ namespace DeviceDriver
 
 				if(cqi.Cmd is CCmdIndexed)
 				{
-					offset += 2;
+					offset += CCmdIndexed._ciIndexSize;
 				}
 
 				for(int i=0;i<cqi.Cmd.ReadVarIds.Length;i++)

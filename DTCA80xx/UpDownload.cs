@@ -557,7 +557,7 @@ namespace DeviceDriver
         //****************************************************************************
         private void OnUploadUpdate(Types.IAttributeValueBase newValue, Types.tAttributeFlags byFlags, Types.tParamFlags enFlags, int iAttributeId, Types.eOnOfflineIdx byOnline)
         {
-            if (((enFlags & (Types.tParamFlags)0x0801) == 0) ||
+            if (((enFlags & (Types.tParamFlags.PARAM_FLAG_DIRTY | Types.tParamFlags.PARAM_FLAG_VAR_READ_ACTIVE)) == 0) ||
                 ((enFlags & Types.tParamFlags.EDIT_DISPLAY) != 0))
             {
                 short shTLOId = CDataBase.AttrId2TloId(iAttributeId);

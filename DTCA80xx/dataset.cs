@@ -292,14 +292,14 @@ namespace DeviceDriver
 
 		private void AddIndexedCmds(ushort index, CTLOvariable var)
 		{
-			CAttrVarHandling handling = var.GetAttr(2) as CAttrVarHandling;
+			CAttrVarHandling handling = var.GetAttr((short)tAttributeIds.enAttrVarHandling) as CAttrVarHandling;
 
-			if (handling == null || ((int)handling.GetValue() & 1) != 0 || !handling.Constant)
+			if (handling == null || (handling.GetValue() & eHandling.Read) != 0 || !handling.Constant)
 			{
 				AddCmd(new CCmdIndexed(_cusIdxCmdRead, index, null, new CTLOvariable[] { var }, _cCmd172RspCodes));
 			}
 
-			if (handling == null || ((int)handling.GetValue() & 2) != 0 || !handling.Constant)
+			if (handling == null || (handling.GetValue() & eHandling.Write) != 0 || !handling.Constant)
 			{
 				AddCmd(new CCmdIndexed(_cusIdxCmdWrite, index, new CTLOvariable[] { var }, new CTLOvariable[] { var }, _cCmd173RspCodes));
 			}

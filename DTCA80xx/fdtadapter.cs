@@ -176,7 +176,7 @@ namespace DeviceDriver
 		{
 			get
 			{
-				return 17;
+				return LocalDefinitions.CMANUFACTURERID;
 			}
 		}
 
@@ -224,7 +224,7 @@ namespace DeviceDriver
 		{
 			get
 			{
-				return 0;
+				return LocalDefinitions.CCLASSIFICATIONID;
 			}
 		}
 
@@ -232,7 +232,7 @@ namespace DeviceDriver
 		{
 			get
 			{
-				return 159;
+				return LocalDefinitions.CUIDEVICETYPEID;
 			}
 		}
 
@@ -240,7 +240,7 @@ namespace DeviceDriver
 		{
 			get
 			{
-				return 1;
+				return LocalDefinitions.CUIDDREVISIONID;
 			}
 		}
 
@@ -256,7 +256,7 @@ namespace DeviceDriver
 		{
 			get
 			{
-				return 143;
+				return LocalDefinitions.CUIDEVICEREVISIONID;
 			}
 		}
 
