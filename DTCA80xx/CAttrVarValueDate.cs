@@ -255,7 +255,7 @@ namespace DeviceDriver
 		// Reorders a packed date value so that year is most significant, then month, then day
 		private static UInt32 ToSortable(UInt32 uiValue)
 		{
-			return ((uiValue & _ciItemMask) << _ciDayShift) | (uiValue & ((UInt32)_ciItemMask << _ciMonthShift)) | ((uiValue >> _ciDayShift) & _ciItemMask);
+			return ((uiValue & _ciItemMask) << _ciDayShift) | (uiValue & (_ciItemMask << _ciMonthShift)) | ((uiValue >> _ciDayShift) & _ciItemMask);
 		}
 	}
 }

@@ -6,7 +6,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Xml;
-using CWBASEINTERFACESLib;
 using DDFDTFrameWork;
 using Jigfdt.COMInterop;
 using Jigfdt.Fdt100;
@@ -59,8 +58,7 @@ namespace Example
 			Step("IDtm.Environment(\"" + SystemTag + "\", frame)", () => dtm.Environment(SystemTag, frame));
 			Step("IDtmInformation.GetInformation", () =>
 			{
-				string info = dtm.GetInformation();
-				var doc = Load(info);
+				var doc = Load(dtm.GetInformation());
 				foreach (XmlElement t in doc.GetElementsByTagName("DtmDeviceType", "x-schema:FDTDataTypesSchema.xml"))
 				{
 					var v = (XmlElement)t.GetElementsByTagName("VersionInformation", "x-schema:FDTDataTypesSchema.xml")[0];
@@ -222,7 +220,7 @@ namespace Example
 			string progId = dtm.GetActiveXProgId(call);
 			Console.WriteLine("    GUI container the DTM names: ProgId '" + progId + "', GUID '" + dtm.GetActiveXGuid(call) + "' (the stand-in GuiContainer hosts it)");
 			if (progId == "") return false;
-			using (var form = new GuiContainer(((ICWGUIConnProvider)dtm).GetGuiConnector(), invokeId, call))
+			using (var form = new GuiContainer(dtm.GetGuiConnector(), invokeId, call))
 			{
 				if (form.Error != null) { Console.WriteLine("    " + form.Error); return false; }
 				form.Show();

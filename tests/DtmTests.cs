@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
-using CWBASEINTERFACESLib;
 using Stubs;
 using Xunit;
 using ZenbeFen.BaseDefinitions;
@@ -136,7 +135,7 @@ namespace DDFDTFrameWork.Tests
                 var dtm = MainDtm.Configured(new FdtFrame());
                 dtm.GetFunctions(Engineering);
                 Assert.Equal("CWGUICONTAINER.GalroNiaGUIContainer", dtm.GetActiveXProgId(Call(2)));
-                using (var container = new GuiContainer(((ICWGUIConnProvider)dtm).GetGuiConnector(), "gui2", Call(2)))
+                using (var container = new GuiContainer(dtm.GetGuiConnector(), "gui2", Call(2)))
                 {
                     var browser = (AxSHDocVw.AxWebBrowser)container.InnerControl.Controls[0];
                     Assert.True(dtm.SetCommunication(new CommunicationDtm(new HartDevice(), "127.0.0.1", web.Port) { SupportedProtocols = new[] { CommunicationDtm.CdiProtocolId } }));
@@ -153,14 +152,14 @@ namespace DDFDTFrameWork.Tests
             var dtm = MainDtm.Configured(frame);
             dtm.GetFunctions(Engineering);
             Assert.Equal("CWGC7SIMPLE.CWGC7SimpleCtrl.1", dtm.GetActiveXProgId(Call(20002)));
-            using (var container = new GuiContainer(((ICWGUIConnProvider)dtm).GetGuiConnector(), "about", Call(20002)))
+            using (var container = new GuiContainer(dtm.GetGuiConnector(), "about", Call(20002)))
             {
                 string text = ((PrisaLio.GenericAboutBox)container.InnerControl).Controls[0].Text;
                 Assert.Equal(new[] { "DDFDTFrameWork", "Version 1.0.22.0", "Copyright © ZenbeFen GmbH 2003", "", "This DTM was developed by ZenbeFen (c) 2017" },
                     text.Split(new[] { Environment.NewLine }, StringSplitOptions.None));
             }
             // a container closed before its inner control was created
-            var gui = ((ICWGUIConnProvider)dtm).GetGuiConnector();
+            var gui = dtm.GetGuiConnector();
             Assert.True(gui.OnInit("about2", Call(20002)));
             gui.OnPrepareToRelease("about2");
             Assert.True(frame.WaitFor("ApplicationClosed about2"));

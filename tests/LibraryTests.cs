@@ -50,7 +50,7 @@ namespace DDFDTFrameWork.Tests
             Assert.Contains("<Device name=\"" + DeviceName + "\" assembly=\"DTCA80xx.dll\" manufacturerid=\"17\" devicetypeid=\"159\" devicetyperev=\"143\" ddrev=\"1\"", dfo);
 
             Assert.True(dtm.InitNew(DeviceType(DeviceName)));
-            Assert.Equal(DeviceName, ((IDeviceType)((ITemplate)dtm).Driver).DeviceName);
+            Assert.Equal(DeviceName, ((ITemplate)dtm).Driver.DeviceName);
             Assert.EndsWith(Path.Combine("DTCA80xx", "DTCA80xx"), dtm.DtmDataPath);
         }
 

@@ -240,7 +240,7 @@ namespace DDFDTFrameWork.Tests
             dtm = dtm ?? new DDFDTFrameWorkMain();
             dtm.InitNew();
             Assert.True(dtm.Environment("TIC1", frame));
-            Assert.True(dtm.SetLanguage(1033));
+            Assert.True(dtm.SetLanguage((int)LANGUAGE_ID.LANGUAGE_ID_EN));
             var doc = new XmlDocument();
             doc.LoadXml(dtm.GetInformation());
             var ns = new XmlNamespaceManager(doc.NameTable);
@@ -269,7 +269,7 @@ namespace DDFDTFrameWork.Tests
         /// <summary>The string value of a variable in the DD's offline data set.</summary>
         public static string OfflineString(this DDDeviceDTM dtm, string variable)
         {
-            int attr = dtm.DeviceDriver.GetTLOAttributeId(dtm.DeviceDriver.GetTLOId(variable), 7);
+            int attr = dtm.DeviceDriver.GetTLOAttributeId(dtm.DeviceDriver.GetTLOId(variable), (short)Types.eVarAttributeTypes.eValue);
             Types.tAttributeFlags af;
             Types.tParamFlags pf;
             return ((Types.IAttrValueSingleValueBase)dtm.DeviceDriver.TriggerObserve(attr, Types.eOnOfflineIdx.eOffline, out af, out pf)).GetValueString();

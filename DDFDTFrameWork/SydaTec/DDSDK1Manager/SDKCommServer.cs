@@ -32,13 +32,13 @@ namespace SydaTec.DDSDK1Manager
 
 		public void AsynchronousTransaction( ISDKAsyncStatus pAsyncStatus, object protocolData )
 		{
-			((clsInvokeManager) _DTMModule.JobManager).QueueJob( 
+			_DTMModule.JobManager.QueueJob( 
 				new SDKJobCommServerAsynchronousTransaction( pAsyncStatus, protocolData, 0, "CommServerAsynchronousTransaction", _JobExecuter ) );
 		}
 
 		public void OnTransactionResponse( BaseTransactionInfo TInfo )
 		{
-			((clsInvokeManager) _DTMModule.JobManager).QueueJob( 
+			_DTMModule.JobManager.QueueJob( 
 				new SDKJobCommServerTransactionResponse( TInfo, 0, "CommServerTransactionResponse", _JobExecuter ) );
 		}
 
@@ -117,7 +117,7 @@ namespace SydaTec.DDSDK1Manager
 			}
 			else
 			{
-				pAsyncStatus.ErrorInformation = "Communication error: " + TInfo.CommError.ToString();
+				pAsyncStatus.ErrorInformation = "Communication error: " + TInfo.CommError;
 				pAsyncStatus.Status = enumSDKAsyncStatus.enumSDKRequestCommunicationError;
 			}
 		}
