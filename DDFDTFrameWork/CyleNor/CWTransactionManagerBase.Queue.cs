@@ -47,6 +47,21 @@ namespace CyleNor
 			return bSkipped ? GetNextTransactionBlock(startPriority) : null;
 		}
 
+		/// <summary>
+		/// Puts the blocks suspended while an exclusive access was held back in line, ahead of the blocks that came meanwhile
+		/// (called under the lock of the pending transactions once the access is released).
+		/// </summary>
+		private void ResumeSuspendedTransactionBlocks()
+		{
+			for (int i = 0; i < (int)TRANSACTION_PRIORITY.TPRIO_UNDEFINED; i++)
+			{
+				while (_queueWaitingTransactionBlocks[i].Count > 0)
+					_queueSuspendedTransactionBlocks[i].Enqueue(_queueWaitingTransactionBlocks[i].Dequeue());
+				_queueWaitingTransactionBlocks[i] = _queueSuspendedTransactionBlocks[i];
+				_queueSuspendedTransactionBlocks[i] = new System.Collections.Queue();
+			}
+		}
+
 		private bool LowerPriorityWaiting(int nPrio)
 		{
 			for (int i = nPrio + 1; i < (int)TRANSACTION_PRIORITY.TPRIO_UNDEFINED; i++)

@@ -923,15 +923,7 @@ namespace CyleNor
 								{
 									_strExclusiveKey = null;
 									TLocRELET.ReleaseAccepted = true;
-									for (int i = 0; i < (int)TRANSACTION_PRIORITY.TPRIO_UNDEFINED; i++)
-									{
-										while (_queueWaitingTransactionBlocks[i].Count > 0)
-										{
-											_queueSuspendedTransactionBlocks[i].Enqueue(_queueWaitingTransactionBlocks[i].Dequeue());
-										}
-										_queueWaitingTransactionBlocks[i] = _queueSuspendedTransactionBlocks[i];
-										_queueSuspendedTransactionBlocks[i] = new System.Collections.Queue();
-									}
+									ResumeSuspendedTransactionBlocks();
 								}
 								else
 								{
@@ -1197,13 +1189,8 @@ namespace CyleNor
 				{
 					_htWaitingTransactionBlocks.Remove(strInvokeId);
 				}
-				for (int i = 0; _strExclusiveKey == null && i < (int)TRANSACTION_PRIORITY.TPRIO_UNDEFINED; i++)
-				{
-					while (_queueWaitingTransactionBlocks[i].Count > 0)
-						_queueSuspendedTransactionBlocks[i].Enqueue(_queueWaitingTransactionBlocks[i].Dequeue());
-					_queueWaitingTransactionBlocks[i] = _queueSuspendedTransactionBlocks[i];
-					_queueSuspendedTransactionBlocks[i] = new System.Collections.Queue();
-				}
+				if (_strExclusiveKey == null)
+					ResumeSuspendedTransactionBlocks();
 			}
 		}
 
