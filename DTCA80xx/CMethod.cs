@@ -676,10 +676,11 @@ namespace DeviceDriver
             return sErr;
         }
 
-        private StreamReader GetHttpStream(string uri, out int length, out string errorMessage)
+        private StreamReader GetHttpStream(string uri, out int length, out string errorMessage, out bool lengthKnown)
         {
             errorMessage = string.Empty;
             length = 0;
+            lengthKnown = false;
             HttpWebRequest request;
             HttpWebResponse response = null;
             StreamReader result = null;
@@ -706,6 +707,7 @@ namespace DeviceDriver
                 try
                 {
                     length = Convert.ToInt32(response.ContentLength & Int32.MaxValue);
+                    lengthKnown = true;
                     Stream receive = response.GetResponseStream();
                     result = new StreamReader(receive, Encoding.ASCII);
                 }
@@ -744,7 +746,7 @@ namespace DeviceDriver
             getData = null;
             int length;
             byte[] buffer = null;
-            StreamReader reader = GetHttpStream(uri, out length, out errorMessage);
+            StreamReader reader = GetHttpStream(uri, out length, out errorMessage, out bool lengthKnown);
             if (reader != null)
             {
                 _progress.Start("Upload");
@@ -784,7 +786,8 @@ namespace DeviceDriver
                     _progress.Set((totalRead * _UpperProgressLimitPercent) / length);
                 }
                 res = (totalRead == length);
-                if (!res && totalRead > 0)
+                // a read that failed, or stopped short of the announced length (the buffer never grew), is no upload
+                if (!res && totalRead > 0 && errorMessage == string.Empty && (buffer != null || !lengthKnown))
                 {
                     if (length > totalRead)
                     {
@@ -931,7 +934,7 @@ namespace DeviceDriver
             errorMessage = string.Empty;
             getData = null;
             int length = 0;
-            StreamReader reader = GetHttpStream(uri, out length, out errorMessage);
+            StreamReader reader = GetHttpStream(uri, out length, out errorMessage, out _);
             if (reader != null)
             {
                 getData = new byte[length];

@@ -62,6 +62,8 @@ namespace Stubs
         public TimeSpan PreparationTime { get; set; }
         public TimeSpan ProcessingTime { get; set; }
         public int DownloadCount { get; private set; }
+        /// <summary>Bytes of the upload data that the device sends before its connection breaks; -1: all of them.</summary>
+        public int UploadBreaksAfter { get; set; } = -1;
         /// <summary>The device's parameter data: served by the upload URI, replaced by a download.</summary>
         public byte[] Data { get { lock (_lock) return _data; } set { lock (_lock) _data = value; } }
         /// <summary>"METHOD path" of every request so far.</summary>
@@ -152,8 +154,9 @@ namespace Stubs
                 resp.ContentType = type;
                 resp.KeepAlive = false;
                 resp.ContentLength64 = body.Length;
-                resp.OutputStream.Write(body, 0, body.Length);
-                resp.Close();
+                int sent = path == UploadUri && code == 200 && UploadBreaksAfter >= 0 ? Math.Min(UploadBreaksAfter, body.Length) : body.Length;
+                resp.OutputStream.Write(body, 0, sent);
+                if (sent < body.Length) resp.Abort(); else resp.Close();
             }
             catch (Exception) { }
         }

@@ -110,6 +110,10 @@ namespace DDFDTFrameWork.Tests
                 Assert.True(rig.Dtm.DownloadRequest("down2", "") && rig.Frame.WaitFor("DownloadFinished down2"));
                 Assert.Contains("DownloadFinished down2 False", rig.Frame.Events);
                 Assert.Equal(1, rig.Web.DownloadCount);
+                // the connection breaks during an upload: it fails
+                rig.Web.UploadBreaksAfter = 4;
+                Assert.True(rig.Dtm.UploadRequest("up3", "") && rig.Frame.WaitFor("UploadFinished up3"));
+                Assert.Contains("UploadFinished up3 False", rig.Frame.Events);
             }
         }
 
