@@ -70,6 +70,26 @@ namespace DDFDTFrameWork.Tests
         }
 
         [Fact]
+        public void BusinessObjectFloatSurvivesExportAndImportOnMachinesOfOtherLocales()
+        {
+            var bo = new TestBusinessObject();
+            int id = bo.AddObject(new CyleNor.CWGenericDataType("Damping", 1.5f, "s"), null);
+            var doc = new XmlDocument();
+            var device = doc.AppendChild(doc.CreateElement("FDT", "x-schema:DTMParameterSchema.xml")).AppendChild(doc.CreateElement("DtmDevice"));
+            var culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                Assert.True(bo.ExportVariables(doc, device, EXPORT.ALLVARIABLES));
+                bo.DataSet(DATASET.Offline)[id].Float = 0;
+                Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+                Assert.True(bo.ImportVariables(new XmlParameters(doc.OuterXml, null, "", ""), EXPORT.ALLVARIABLES));
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+            Assert.Equal(1.5f, bo.DataSet(DATASET.Offline)[id].Float);
+        }
+
+        [Fact]
         public void DeviceTypeSurvivesSaveAndLoad()
         {
             var type = new DeviceTypeInfo("CSPxx", "Vendor", "17", CLASSIFICATION.ELECTROCHEMICAL_ANALYZER, "159", "",

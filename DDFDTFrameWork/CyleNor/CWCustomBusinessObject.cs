@@ -606,7 +606,7 @@ namespace CyleNor
 											xmlNodes = ((XmlElement)xmlNodes[0]).GetElementsByTagName("NumberData","x-schema:FDTDataTypesSchema.xml");
 											if (xmlNodes!=null && xmlNodes.Count>0)
 											{
-												genType.Float = System.Convert.ToSingle(((XmlElement)xmlNodes[0]).GetAttribute("number"));
+												genType.Float = System.Convert.ToSingle(((XmlElement)xmlNodes[0]).GetAttribute("number"), System.Globalization.CultureInfo.InvariantCulture);
 											}
 											break;
 										case "unsigned":
@@ -794,7 +794,7 @@ namespace CyleNor
 				case ZenbeFen.BaseDefinitions.DATATYPES.FLOAT:
 					variant.SetAttribute("dataType", "float");
 					datavalue = xmlDoc.CreateElement("fdt","NumberData","x-schema:FDTDataTypesSchema.xml");
-					datavalue.SetAttribute("number", data.Float.ToString());
+					datavalue.SetAttribute("number", data.Float.ToString(System.Globalization.CultureInfo.InvariantCulture));
 					break;
 				case ZenbeFen.BaseDefinitions.DATATYPES.INT32:
 					variant.SetAttribute("dataType", "int");
