@@ -226,7 +226,7 @@ namespace ZenbeFen.BaseDefinitions
                 infoLocal += "functionId=\"" + functionId + "\" ";
                 if (iFeature != FEATURE.FEATURE_NONE )
                 {
-                    if(((int)iFeature & (int)FEATURE.NONPRINTABLE) > 0)
+                    if(((int)iFeature & (int)FEATURE.NONPRINTABLE) == 0)
                     {
                         infoLocal += "printable=\"1\" ";
                     }
